@@ -1,0 +1,12 @@
+namespace Jalnetia.Merging
+{
+    /// <summary>
+    /// Holds no result data.
+    /// </summary>
+    public class MergeResult
+    {
+        public MergeResult()
+        {
+        }
+    }
+}
