@@ -511,17 +511,16 @@ namespace Jalnetia.Dom
 
 						switch (props[i].PropertyType)
 						{
-							case NodePropertyType.ReferenceList: 	propertyValueType = PropertyType.ReferenceList; 	break;
-							case NodePropertyType.ReferenceValue: 	propertyValueType = PropertyType.ReferenceValue; 	break;
-							case NodePropertyType.NodeValue: 		propertyValueType = PropertyType.SimpleValue; 		break;
-							case NodePropertyType.NodeList: 		propertyValueType = PropertyType.SimpleValueList; 	break;
-							case NodePropertyType.NodeUnspecified: 	propertyValueType = PropertyType.Unspecified; 		break;
+							case NodePropertyType.PropertyListReference: 	propertyValueType = PropertyType.ReferenceList; 	break;
+							case NodePropertyType.PropertyReference: 	propertyValueType = PropertyType.ReferenceValue; 	break;
+							case NodePropertyType.PropertySimple: 		propertyValueType = PropertyType.SimpleValue; 		break;
+							case NodePropertyType.PropertyListSimple: 		propertyValueType = PropertyType.SimpleValueList; 	break;
 							default: 								propertyValueType = PropertyType.Unspecified; 		break;
 						}
 
 						Property p = new Property(props[i].Name, propertyValueType);
 						
-						if (props[i].PropertyType == NodePropertyType.NodeValue)
+						if (props[i].PropertyType == NodePropertyType.PropertySimple)
 						{
 							if (props[i].DefaultValue != null)
 							{
@@ -634,8 +633,8 @@ namespace Jalnetia.Dom
 				{
 					NodePropertyInfo npi = Node.GetPropertyInfoByName(TypeType, p.Name, true);
 					
-					if (npi.ContainerType == NodePropertyInfo.PropertyContainerType.SimpleValue ||
-					    npi.ContainerType == NodePropertyInfo.PropertyContainerType.Unspecified)
+					if (npi.ContainerType == NodePropertyInfo.PropertyContainerType.SimpleProperty ||
+					    npi.ContainerType == NodePropertyInfo.PropertyContainerType.NotContainer)
 					{
 						if (npi.GetPropertyType() != typeof (Reference))
 						{
