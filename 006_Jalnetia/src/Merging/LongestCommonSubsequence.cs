@@ -56,6 +56,14 @@ namespace Jalnetia.Merging
             }
         }
 
+        /// <summary>
+        /// Compares item i of x with item j of y, through the comparer when one was given.
+        /// </summary>
+        private bool CompareItems(int i, int j)
+        {
+            return (m_comparer ?? EqualityComparer<T>.Default).Equals(m_x[i], m_y[j]);
+        }
+
         public LongestCommonSubsequence(T[] x, T[] y)
             : this(x, y, null)
         { ; }
