@@ -75,7 +75,7 @@ namespace Jalnetia.Dag
 		}
 		protected virtual DagCreateSpecification CreateCreateSpecification(DagNode left, DagNode leftParent, DagNode rightParent, string parentField)
 		{
-			return new DagCreateSpecification(left, leftParent, rightParent, parentField);
+			return new DagCreateSpecification(left, leftParent, rightParent, parentField, DagEdit);
 		}
 
 		protected virtual DagDeleteSpecification CreateDeleteSpecification(DagNode r)

@@ -80,6 +80,9 @@ namespace Jalnetia.Merging
                     pos1++;
                 }
 
+                // A diff that ends in Same items only gives no further hunk.
+                if (pos1 >= fullDiff.Count) break;
+
                 int curSameCount = pos1 - curPos;
 
                 // Skips leading Same items so only the last ContextLength remain as leading
@@ -132,8 +135,6 @@ namespace Jalnetia.Merging
 
                 int hunkEndPos = curPos;
 
-                // A diff that ends in Same items only produces an empty range here, which is
-                // dropped.
                 if (hunkEndPos - hunkStartPos > 0)
                 {
                     SequencePatchHunk<L, T> hunk = new SequencePatchHunk<L, T>();
