@@ -1,7 +1,5 @@
 namespace Jalnetia.Graphics {
 using System;
-using System.ComponentModel;
-using System.Globalization;
 
 /// <summary>
 /// Converts a ColorRGBA to and from its "red green blue alpha" string through ColorRGBA.Parse
@@ -9,24 +7,15 @@ using System.Globalization;
 /// </summary>
 public class ColorRGBATypeConverter : ColorRGBTypeConverter
 {
-    public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+    protected override object Parse(string s, IFormatProvider fp)
     {
-        string s = value as string;
-        if (s != null)
-        {
-            return ColorRGBA.Parse(s, culture ?? CultureInfo.InvariantCulture);
-        }
-        return base.ConvertFrom(context, culture, value);
+        return ColorRGBA.Parse(s, fp);
     }
 
-    public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+    protected override string Format(object value, IFormatProvider fp)
     {
         ColorRGBA color = value as ColorRGBA;
-        if (destinationType == typeof(string) && color != null)
-        {
-            return color.ToString(null, culture ?? CultureInfo.InvariantCulture);
-        }
-        return base.ConvertTo(context, culture, value, destinationType);
+        return color == null ? base.Format(value, fp) : color.ToString(null, fp);
     }
 }
 } // namespace Jalnetia.Graphics

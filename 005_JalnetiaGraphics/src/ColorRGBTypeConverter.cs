@@ -5,7 +5,7 @@ using System.Globalization;
 
 /// <summary>
 /// Converts a ColorRGB to and from its "red green blue" string through ColorRGB.Parse and
-/// ColorRGB.ToString.
+/// ColorRGB.ToString. A null culture means the invariant culture.
 /// </summary>
 public class ColorRGBTypeConverter : TypeConverter
 {
@@ -24,19 +24,29 @@ public class ColorRGBTypeConverter : TypeConverter
         string s = value as string;
         if (s != null)
         {
-            return ColorRGB.Parse(s, culture ?? CultureInfo.InvariantCulture);
+            return Parse(s, culture ?? CultureInfo.InvariantCulture);
         }
         return base.ConvertFrom(context, culture, value);
     }
 
     public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
     {
+        string s = destinationType == typeof(string) ? Format(value, culture ?? CultureInfo.InvariantCulture) : null;
+        return s ?? base.ConvertTo(context, culture, value, destinationType);
+    }
+
+    protected virtual object Parse(string s, IFormatProvider fp)
+    {
+        return ColorRGB.Parse(s, fp);
+    }
+
+    /// <summary>
+    /// The colour's text, or null when value is no colour.
+    /// </summary>
+    protected virtual string Format(object value, IFormatProvider fp)
+    {
         ColorRGB color = value as ColorRGB;
-        if (destinationType == typeof(string) && color != null)
-        {
-            return color.ToString(null, culture ?? CultureInfo.InvariantCulture);
-        }
-        return base.ConvertTo(context, culture, value, destinationType);
+        return color == null ? null : color.ToString(null, fp);
     }
 }
 } // namespace Jalnetia.Graphics
