@@ -14,7 +14,6 @@ using Microsoft.CSharp;
 using System.Text;
 using Jalnetia.Reflection;
 using System.Text.RegularExpressions;
-using Jalnetia.Exceptions;
 using log4net;
 using System.Globalization;
 using System.Configuration;
@@ -62,12 +61,8 @@ namespace Jalnetia.Dom
             {
                 "Jalnetia.dll",
                 "Jalnetia.Core.dll",
-                "Jalnetia.Input.dll",
                 "Jalnetia.Math.dll",
                 "Jalnetia.Graphics.dll",
-                "Jalnetia.VisualFx.dll",
-                "Jalnetia.Deployment.dll",
-                "Jalnetia.Configuration.dll",
             };
 
             s_defaultAssemblyReferences = new ReadOnlyCollection<string>(defaultAssemblyReferences);
@@ -443,9 +438,7 @@ namespace Jalnetia.Dom
             compilerParams.ReferencedAssemblies.Add("Jalnetia.dll");
             compilerParams.ReferencedAssemblies.Add("Jalnetia.Core.dll");
             compilerParams.ReferencedAssemblies.Add("Jalnetia.Math.dll");
-            compilerParams.ReferencedAssemblies.Add("Jalnetia.Input.dll");
             compilerParams.ReferencedAssemblies.Add("Jalnetia.Graphics.dll");
-            compilerParams.ReferencedAssemblies.Add("Jalnetia.Timing.dll");
 
             foreach (string assemblyRef in m_assemblyReferences)
             {

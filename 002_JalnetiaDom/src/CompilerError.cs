@@ -1,15 +1,9 @@
 using System;
 using System.IO;
 using Jalnetia.Core;
-using Jalnetia.Core.TimingEval;
-using Jalnetia.Core.TimingSource;
-using Jalnetia.Core.Visitors;
-using Jalnetia.Core.Visitors.Decoration;
 using Jalnetia.Graphics;
-using Jalnetia.Graphics.Animation;
 using Jalnetia.Math;
 using Jalnetia.Reflection;
-using Jalnetia.Core.Collections;
 
 using Jalnetia.Core.Reflection;
 

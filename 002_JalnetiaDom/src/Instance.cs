@@ -190,7 +190,7 @@ namespace Jalnetia.Dom {
             }
             pv.Add(
                 new ReferenceInstance(
-                    ReferenceInstance.SourceType.SCENE_TABLE,
+                    ReferenceInstance.SourceType.Instance,
                     node,
                     new string[] { 
                         "scene", 

@@ -16,7 +16,7 @@ namespace Jalnetia.Dom
         /// </summary>
         public static NodePath ComputeRelativePath(NodeInstancePath fromPath, NodeInstancePath toPath)
         {
-            int len = Math.Max(fromPath.Count, toPath.Count);
+            int len = System.Math.Max(fromPath.Count, toPath.Count);
             int same = 0;
             
             for (; same < len; same++)
@@ -35,14 +35,14 @@ namespace Jalnetia.Dom
             
             for (int from = fromPath.Count - 1; from > same; --from)
             {
-                NodePathPart part = new NodePathPart(NodePathPart.PartType.Regexp,
+                NodePathPart part = new NodePathPart(NodePathPart.PartType.NamedParent,
                     fromPath[from-1].DerrivedName);
                 parts.Add(part);
             }
 
             for (int to = same + 1; to < toPath.Count; ++to)
             {
-                parts.Add(new NodePathPart(NodePathPart.PartType.ChildName,
+                parts.Add(new NodePathPart(NodePathPart.PartType.Name,
                     toPath[to].DerrivedName));
             }
             
@@ -78,7 +78,7 @@ namespace Jalnetia.Dom
                     if (toPath.Contains(fromNode)) // Cannot point back to self or child nodes...
                         break;
                     
-                    int len = Math.Min(fromPath.Count, toPath.Count);
+                    int len = System.Math.Min(fromPath.Count, toPath.Count);
                     int same = 0;
                     
                     // Unlike the overload above, a fully shared prefix leaves same at len, not one
@@ -96,14 +96,14 @@ namespace Jalnetia.Dom
                     
                     for (int from = fromPath.Count - 1; from > same; --from)
                     {
-                        NodePathPart part = new NodePathPart(NodePathPart.PartType.Regexp,
+                        NodePathPart part = new NodePathPart(NodePathPart.PartType.NamedParent,
                             fromPath[from-1].DerrivedName);
                         parts.Add(part);
                     }
         
                     for (int to = same + 1; to < toPath.Count; ++to)
                     {
-                        parts.Add(new NodePathPart(NodePathPart.PartType.ChildName,
+                        parts.Add(new NodePathPart(NodePathPart.PartType.Name,
                             toPath[to].DerrivedName));
                     }
                     

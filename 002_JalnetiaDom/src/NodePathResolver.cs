@@ -144,10 +144,10 @@ namespace Jalnetia.Dom
 
 				switch (part.Type)
 				{
-				    case Jalnetia.Core.NodePathPart.PartType.Concat:
+				    case Jalnetia.Core.NodePathPart.PartType.AnyParent:
 						throw new NotImplementedException();
 
-				    case Jalnetia.Core.NodePathPart.PartType.Regexp:
+				    case Jalnetia.Core.NodePathPart.PartType.NamedParent:
 					    throw new NotImplementedException();
 
 				    case Jalnetia.Core.NodePathPart.PartType.Id:
@@ -167,7 +167,7 @@ namespace Jalnetia.Dom
 				    case Jalnetia.Core.NodePathPart.PartType.Index:
 				        throw new Jalnetia.Core.SyntaxErrorNodePathException();
 
-				    case Jalnetia.Core.NodePathPart.PartType.ChildName:
+				    case Jalnetia.Core.NodePathPart.PartType.Name:
 				        {
 				     		if (null==currentNode)
 							{
@@ -226,7 +226,7 @@ namespace Jalnetia.Dom
 						}
 				        break;
 
-				    case Jalnetia.Core.NodePathPart.PartType.Absolute:
+				    case Jalnetia.Core.NodePathPart.PartType.Root:
 				        currentNode = sg.RootNode;
 				        // An absolute part restarts the chain at the root, so earlier relative
 				        // context is dropped.
@@ -440,7 +440,7 @@ namespace Jalnetia.Dom
 
 				switch (part.Type)
 				{
-				    case Jalnetia.Core.NodePathPart.PartType.Concat:
+				    case Jalnetia.Core.NodePathPart.PartType.AnyParent:
 				        {
 				            // Takes the first in-edge's source. A node with no in-edges, such as
 				            // the root, has no parent to step to here.
@@ -451,7 +451,7 @@ namespace Jalnetia.Dom
 				            break;
 					    }
 
-				    case Jalnetia.Core.NodePathPart.PartType.Regexp:
+				    case Jalnetia.Core.NodePathPart.PartType.NamedParent:
 				        {
 				            QuickGraph.Collections.EdgeCollection edges = g.InEdges(currentNode);
 				            DomVertex source = null;
@@ -493,7 +493,7 @@ namespace Jalnetia.Dom
 				    case Jalnetia.Core.NodePathPart.PartType.Index:
 				        throw new Jalnetia.Core.SyntaxErrorNodePathException();
 
-				    case Jalnetia.Core.NodePathPart.PartType.ChildName:
+				    case Jalnetia.Core.NodePathPart.PartType.Name:
 				        {
                             if (null == currentNode)
 							{
@@ -564,7 +564,7 @@ namespace Jalnetia.Dom
 			            currentNode = resultVertex;
 				        break;
 
-				    case Jalnetia.Core.NodePathPart.PartType.Absolute:
+				    case Jalnetia.Core.NodePathPart.PartType.Root:
 				        currentNode = root;
 				        break;
 

@@ -248,7 +248,7 @@ namespace Jalnetia.Dom
 				NodePathPart[] parts = nodePath1.PathParts();
 
 
-					if (parts.Length > 0 && parts[0].Type == NodePathPart.PartType.Identifier)
+					if (parts.Length > 0 && parts[0].Type == NodePathPart.PartType.Id)
 					{
 						return true;
 					}
@@ -267,7 +267,7 @@ namespace Jalnetia.Dom
 				NodePath nodePath1 = new NodePath(m_target);
 				NodePathPart[] parts = nodePath1.PathParts();
 
-				if (parts.Length > 0 && parts[0].Type == NodePathPart.PartType.Identifier)
+				if (parts.Length > 0 && parts[0].Type == NodePathPart.PartType.Id)
 				{
 					return parts[0].Value;
 				}

@@ -4,9 +4,7 @@ using System.Collections.Specialized;
 using System.Text;
 
 using Jalnetia.Core;
-using Jalnetia.Core.Collections;
 using Jalnetia.Graphics;
-using Jalnetia.Graphics.Animation;
 using Jalnetia.Math;
 using Jalnetia.Reflection;
 
@@ -31,7 +29,7 @@ namespace Jalnetia.Dom
     /// is reported as failure without retrying.
     /// </summary>
     private Dictionary<string, object> m_resolvedTypesCache = new Dictionary<string,object>();
-    private Jalnetia.Reflection.TypeResolver m_resolver = new Jalnetia.Reflection.TypeResolver(Jalnetia.Reflection.TypeResolver.AsmLoadContext.LoadFrom);
+    private Jalnetia.Reflection.TypeResolver m_resolver = new Jalnetia.Reflection.TypeResolver(Jalnetia.Reflection.TypeResolver.AsmLoadContext.Execution);
 
     private List<string> m_refAssemblies = new List<string>();
     private List<string> m_assemblySearchPath = new List<string>();

@@ -204,7 +204,7 @@ namespace Jalnetia.Dom.Xml
                         // The Using list is only known after the Head element has been read, so
                         // type names that depend on a Using namespace resolve only in the body of
                         // the document.
-                        TypeResolver resolver = new TypeResolver(TypeResolver.AsmLoadContext.Default, this.m_assemblyReferences, m_assemblySearchPaths, m_usingList);
+                        Jalnetia.Reflection.TypeResolver resolver = new Jalnetia.Reflection.TypeResolver(Jalnetia.Reflection.TypeResolver.AsmLoadContext.Execution, this.m_assemblyReferences, m_assemblySearchPaths, m_usingList);
                         t = resolver.Resolve(type);
                     }
                     catch (TypeResolveException e)
