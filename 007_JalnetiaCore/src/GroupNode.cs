@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using Jalnetia.ComponentModel;
 using Jalnetia.Core.EventSystem;
 using Jalnetia.Core.Visuals;
-using Jalnetia.Profiling;
 using Jalnetia.IO;
 
 namespace Jalnetia.Core

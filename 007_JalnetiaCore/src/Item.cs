@@ -3,8 +3,6 @@ using System;
 using Jalnetia.Core;
 using Jalnetia.Core.Visuals;
 using Jalnetia.IO;
-using Jalnetia.Profiling;
-using Jalnetia.Runtime;
 using Jalnetia.Timing;
 
 namespace Jalnetia.Core

@@ -3,8 +3,6 @@ using System;
 using Jalnetia.Core.Visuals;
 using Jalnetia.IO;
 using Jalnetia.Math;
-using Jalnetia.Profiling;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core
 {

@@ -1,6 +1,5 @@
 using System;
 
-using Jalnetia.Runtime.Properties;
 
 namespace Jalnetia.Core
 {

@@ -1,7 +1,5 @@
 using Jalnetia.Core.Visuals;
-using Jalnetia.Profiling;
 using Jalnetia.Math;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core
 {

@@ -1,9 +1,7 @@
 using System;
 
 using Jalnetia.Core.EventSystem;
-using Jalnetia.Profiling;
 using Jalnetia.Timing;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core
 {

@@ -375,7 +375,7 @@ namespace Jalnetia.Core
 
         switch ( e.toState )
         {
-          case RunState.Start:
+          case RunState.Started:
             eh = host.started;
             if ( eh != null )
             {
@@ -383,7 +383,7 @@ namespace Jalnetia.Core
             }
             break;
 
-          case RunState.Stop:
+          case RunState.Stopped:
             eh = host.stopped;
             if ( eh != null )
             {
@@ -391,7 +391,7 @@ namespace Jalnetia.Core
             }
             break;
 
-          case RunState.Pause:
+          case RunState.Paused:
             eh = host.paused;
             if ( eh != null )
             {
@@ -407,7 +407,7 @@ namespace Jalnetia.Core
     /// <summary>
     /// Defaults to Start, so a new manager wants to run until told otherwise.
     /// </summary>
-    private RunState desiredRunState = RunState.Start;
+    private RunState desiredRunState = RunState.Started;
     private RunState currentRunState;
 
     

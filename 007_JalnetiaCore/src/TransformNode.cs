@@ -1,9 +1,7 @@
 using System;
 
 using Jalnetia.Core.Visuals;
-using Jalnetia.Profiling;
 using Jalnetia.Math;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core
 {

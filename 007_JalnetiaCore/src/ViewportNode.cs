@@ -9,8 +9,6 @@ using Jalnetia.Graphics;
 using Jalnetia.Graphics.Rendering;
 using Jalnetia.IO;
 using Jalnetia.Math;
-using Jalnetia.Profiling;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core
 {

@@ -1,4 +1,3 @@
-using Jalnetia.Runtime.Properties;
 
 namespace Jalnetia.Core
 {

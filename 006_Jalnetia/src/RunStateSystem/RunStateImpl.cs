@@ -157,7 +157,7 @@ namespace Jalnetia.RunStateSystem
         }
         private void DoStart()
         {
-            if (host.CurrentRunState == RunState.Started)
+            if (host.CurrentRunState == RunState.Started || DisableRunStateChange)
             {
                 return;
             }
@@ -172,7 +172,7 @@ namespace Jalnetia.RunStateSystem
 
         private void DoStop()
         {
-            if (host.CurrentRunState == RunState.Stopped)
+            if (host.CurrentRunState == RunState.Stopped || DisableRunStateChange)
             {
                 return;
             }
@@ -185,7 +185,7 @@ namespace Jalnetia.RunStateSystem
 
         private void DoPause()
         {
-            if (host.CurrentRunState == RunState.Paused)
+            if (host.CurrentRunState == RunState.Paused || DisableRunStateChange)
             {
                 return;
             }
@@ -253,6 +253,11 @@ namespace Jalnetia.RunStateSystem
             }
             return null;
         }
+
+        /// <summary>
+        /// While set, the host keeps its current state: no transition runs.
+        /// </summary>
+        public bool DisableRunStateChange { get; set; }
 
         public ISynchronizeInvoke Dispatcher
         {

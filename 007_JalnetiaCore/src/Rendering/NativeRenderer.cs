@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 
 using Jalnetia.Math;
 using Jalnetia.Graphics;
-using Jalnetia.Utilities;
-using Jalnetia.Logger;
 
 using Jalnetia.Core.Visuals;
 using Jalnetia.Core.Rendering;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using Jalnetia.Diagnostics;
 using log4net;
 using Jalnetia.Math;
 

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 
 using Jalnetia.Configuration;
-using Jalnetia.Diagnostics;
 using Jalnetia.Math;
 using Jalnetia.RunStateSystem;
 using Jalnetia.Timing;

@@ -1,7 +1,6 @@
 using System.Reflection;
 
 using Jalnetia.Math;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core.Visuals
 {

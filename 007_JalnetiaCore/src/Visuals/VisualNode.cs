@@ -3,7 +3,6 @@ using System;
 using System.CodeDom;
 
 using Jalnetia.IO;
-using Jalnetia.Profiling;
 
 namespace Jalnetia.Core.Visuals
 {
