@@ -353,7 +353,7 @@ namespace Jalnetia.Core
 		public virtual void SwitchToWindowMode(WindowMode mode)
 		{
 			WindowManagerService windowManager = WindowManagerService.Instance;
-			View wmDeferredView = (View)windowManager.MainWindow;
+			View wmDeferredView = windowManager.MainWindow;
 
 			if (mode == WindowMode.FullScreen)
 			{
@@ -370,7 +370,7 @@ namespace Jalnetia.Core
 			get
 			{
 				WindowManagerService windowManager = WindowManagerService.Instance;
-				View wmDeferredView = (View)windowManager.MainWindow;
+				View wmDeferredView = windowManager.MainWindow;
 
 				if (wmDeferredView.Fullsize)
 				{
@@ -430,7 +430,7 @@ namespace Jalnetia.Core
 		private void ToggleFullscreen()
 		{
 			WindowManagerService windowManager = WindowManagerService.Instance;
-			View wmDeferredView = (View)windowManager.MainWindow;
+			View wmDeferredView = windowManager.MainWindow;
 			wmDeferredView.Fullsize = !wmDeferredView.Fullsize;
 		}
 

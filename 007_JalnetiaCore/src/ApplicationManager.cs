@@ -259,8 +259,7 @@ namespace Jalnetia.Core
 		/// <returns>The remote object provide an access to the application.</returns>
 		public RemoteObject LoadApplication(Type type)
 		{
-			// Unlike the string and URI overloads, this takes no lock and does no null check. A
-			// null type fails inside Activator.CreateInstance.
+			// Unlike the string and URI overloads, this takes no lock.
 			return LoadApplicationRaw(type);
 		}
 		
@@ -495,9 +494,16 @@ namespace Jalnetia.Core
 
 		private RemoteObject LoadApplicationRaw(Type type)
 		{
-			// Needs a public parameterless constructor. A type that does not derive from
-			// Application fails at the cast with InvalidCastException, not TypeLoadException. A
-			// previously loaded application is overwritten without being disposed.
+			if(type==null)
+			{
+				throw new ArgumentNullException("type");
+			}
+			// Needs a public parameterless constructor. A previously loaded application is
+			// overwritten without being disposed.
+			if(!typeof(Application).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes)==null)
+			{
+				throw new TypeLoadException("The type is not a Jalnetia.Core.Application with a public parameterless constructor: " + type.FullName);
+			}
 			m_application = (Application)Activator.CreateInstance(type);
 			// Settles the new application's run state right after construction, starting from an
 			// empty visited set.
