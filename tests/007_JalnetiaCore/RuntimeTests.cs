@@ -1,0 +1,167 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Remoting;
+using System.Threading;
+using Jalnetia.Core;
+using Jalnetia.RunStateSystem;
+using log4net;
+using log4net.Appender;
+using Xunit;
+
+namespace Jalnetia.Tests.Core
+{
+	/// <summary>
+	/// The runtime is one per domain: every test that creates one runs in this collection, alone.
+	/// </summary>
+	[CollectionDefinition("Runtime", DisableParallelization = true)]
+	public class RuntimeCollection
+	{
+	}
+
+	public class EmptyApplication : Application
+	{
+	}
+
+	[Collection("Runtime")]
+	public class RuntimeTests
+	{
+		[Fact]
+		public void RuntimeStartsPausesAndStopsItsServices()
+		{
+			Runtime runtime = Runtime.Create();
+			try
+			{
+				Assert.Same(runtime, Runtime.Create());
+				Service simulation = runtime.GetService(typeof(SimulationService));
+
+				runtime.Start();
+				Assert.Equal(RunState.Started, simulation.CurrentRunState);
+				Assert.Equal(RunState.Started, runtime.ApplicationManager.CurrentRunState);
+				runtime.Pause();
+				Assert.Equal(RunState.Paused, simulation.CurrentRunState);
+				runtime.Stop();
+				Assert.Equal(RunState.Stopped, simulation.CurrentRunState);
+			}
+			finally
+			{
+				runtime.Dispose();
+			}
+			Assert.Null(Runtime.Instance);
+		}
+
+		[Fact]
+		public void RuntimeSetupLogAppenderGetsTheLogUntilTheRuntimeIsDisposed()
+		{
+			MemoryAppender appender = new MemoryAppender();
+			RuntimeSetup setup = new RuntimeSetup();
+			setup.LogAppender = appender;
+			setup.ErrorManager = ErrorManager.Instance;
+			ILog log = LogManager.GetLogger(typeof(RuntimeTests));
+
+			using (Runtime.Create(setup))
+			{
+				log.Info("while running");
+			}
+			log.Info("after dispose");
+
+			string[] messages = appender.GetEvents().Select(e => e.RenderedMessage).ToArray();
+			Assert.Contains("while running", messages);
+			Assert.DoesNotContain("after dispose", messages);
+		}
+
+		[Fact]
+		public void RuntimeManagerRunsARuntimeInItsOwnDomain()
+		{
+			RuntimeSetup setup = new RuntimeSetup();
+			setup.ErrorManager = ErrorManager.Instance;
+
+			Runtime runtime = RuntimeManager.CreateRuntime(setup);
+			Assert.True(RemotingServices.IsTransparentProxy(runtime));
+			Assert.Null(Runtime.Instance);
+			runtime.Start();
+			Assert.Equal(RunState.Started, runtime.ServiceManager.CurrentRunState);
+
+			RuntimeManager.DisposeRuntime(runtime);
+			Assert.ThrowsAny<Exception>(() => runtime.CurrentRunState);
+		}
+
+		[Fact]
+		public void ApplicationManagerLoadsByTypeByAssemblyNameAndFromUriAndUnloads()
+		{
+			using (Runtime runtime = Runtime.Create())
+			{
+				ApplicationManager manager = runtime.ApplicationManager;
+				string assemblyName = typeof(EmptyApplication).Assembly.GetName().Name;
+				string typeName = typeof(EmptyApplication).FullName;
+				runtime.Start();
+
+				Assert.NotNull(manager.LoadApplication(typeof(EmptyApplication)));
+				Application application = manager.Application;
+				Assert.IsType<EmptyApplication>(application);
+				Assert.Equal(RunState.Started, application.CurrentRunState);
+				manager.UnloadApplication();
+				Assert.Null(manager.Application);
+				Assert.Equal(RunState.Stopped, application.CurrentRunState);
+
+				manager.LoadApplication(assemblyName, typeName);
+				Assert.IsType<EmptyApplication>(manager.Application);
+				manager.UnloadApplication();
+
+				manager.LoadApplicationFrom(new Uri(typeof(EmptyApplication).Assembly.Location), typeName);
+				Assert.IsType<EmptyApplication>(manager.Application);
+				manager.UnloadApplication();
+			}
+		}
+
+		[Fact]
+		public void ApplicationManagerRejectsBadNamesAndTypesThatAreNotApplications()
+		{
+			using (Runtime runtime = Runtime.Create())
+			{
+				ApplicationManager manager = runtime.ApplicationManager;
+				string assemblyName = typeof(EmptyApplication).Assembly.GetName().Name;
+
+				Assert.Throws<ArgumentNullException>(() => manager.LoadApplication((string)null));
+				Assert.Throws<ArgumentException>(() => manager.LoadApplication(""));
+				Assert.Throws<FileNotFoundException>(() => manager.LoadApplication("No.Such.Assembly"));
+				Assert.Throws<ArgumentNullException>(() => manager.LoadApplicationFrom(null));
+				Assert.Throws<TypeLoadException>(() => manager.LoadApplication(typeof(object)));
+				Assert.Throws<TypeLoadException>(() => manager.LoadApplication(assemblyName, "No.Such.Type"));
+				Assert.Null(manager.Application);
+			}
+		}
+
+		[Fact]
+		public void SimulationTicksAdvanceTimeOnlyWhileStartedAndInvokeRunsOnItsThread()
+		{
+			using (Runtime runtime = Runtime.Create())
+			{
+				SimulationService simulation = SimulationService.Instance;
+				int ticks = 0;
+				AutoResetEvent ticked = new AutoResetEvent(false);
+				EventHandler<TickEventArgs> onTick = (sender, e) => { Interlocked.Increment(ref ticks); ticked.Set(); };
+				simulation.Tick += onTick;
+
+				runtime.Start();
+				for (int i = 0; i < 3; i++)
+				{
+					Assert.True(ticked.WaitOne(5000));
+				}
+				Assert.True(simulation.Timer.Time > 0.0);
+
+				runtime.Pause();
+				Thread.Sleep(50);
+				int pausedTicks = Volatile.Read(ref ticks);
+				double pausedTime = simulation.Clock.Time;
+				Thread.Sleep(100);
+				Assert.Equal(pausedTicks, Volatile.Read(ref ticks));
+				Assert.Equal(pausedTime, simulation.Clock.Time);
+
+				Assert.True(simulation.InvokeRequired);
+				Assert.Equal(simulation.ThreadID, simulation.Invoke(new Func<int>(() => Thread.CurrentThread.ManagedThreadId)));
+				simulation.Tick -= onTick;
+			}
+		}
+	}
+}
