@@ -82,6 +82,14 @@ namespace Jalnetia.Timing
             get { return m_frameDuration; }
         }
 
+        /// <summary>
+        /// Frames per second from the filtered frame duration; 0 before the first frame.
+        /// </summary>
+        public double FrameRate
+        {
+            get { return m_frameDuration > 0.0 ? 1.0 / m_frameDuration : 0.0; }
+        }
+
         public void Dispose()
         {
             m_source = null;
