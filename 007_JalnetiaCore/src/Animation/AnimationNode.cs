@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Jalnetia.Runtime;
 using Jalnetia.RunStateSystem;
 
 namespace Jalnetia.Core.Animation

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Jalnetia.Runtime;
-using Jalnetia.Runtime.Properties;
 using Jalnetia.RunStateSystem;
-using Jalnetia.Core.Exceptions;
 
 namespace Jalnetia.Core.Animation
 {

@@ -7,10 +7,8 @@ using Jalnetia.Math;
 using Jalnetia.Graphics;
 
 using Jalnetia.Core;
-using Jalnetia.Core.Timing;
 using Jalnetia.Core.Rendering;
 using Jalnetia.Core.Graphics;
-using Jalnetia.Core.Deployment;
 using Jalnetia.Core.Input;
 
 namespace Jalnetia.Core.Overlay
