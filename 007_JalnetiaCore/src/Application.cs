@@ -19,7 +19,7 @@ namespace Jalnetia.Core
 	/// </summary>
 	public class Application : IDisposable, IRunState, IRemotable, IFullScreen
 	{
-		private RunState desiredRunState = RunState.Running;
+		private RunState desiredRunState = RunState.Started;
 		private Scene m_scene;
 		private bool disposed = false;
 		private static readonly ILog s_log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
@@ -141,7 +141,7 @@ namespace Jalnetia.Core
 			}
 
 			// start the render graph synchronizer only if we are rendering
-			if (RenderService.Instance.CurrentRunState == RunState.Running)
+			if (RenderService.Instance.CurrentRunState == RunState.Started)
 			{
 				RenderService.Instance.RenderGraphSynchronizer.Initialize(m_scene, m_scene.Root);
 			}
@@ -318,7 +318,7 @@ namespace Jalnetia.Core
 
 				switch (e.toState)
 				{
-					case RunState.Running:
+					case RunState.Started:
 						handler = host.Started;
 						if (handler != null)
 						{
@@ -523,7 +523,7 @@ namespace Jalnetia.Core
 		{
 			// Running is the upper bound, so an empty dependency list with a hosting manager
 			// yields Running. Without a manager among the entities it yields Stopped.
-			RunState runState = RunState.Running;
+			RunState runState = RunState.Started;
 			ApplicationManager applicationManager = null;
 			foreach (IRunState rs in entities)
 			{

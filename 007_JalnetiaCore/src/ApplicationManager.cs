@@ -147,21 +147,21 @@ namespace Jalnetia.Core
 				// event fires, and any other target state raises nothing more.
 				switch(e.toState)
 				{
-				case RunState.STARTED:
+				case RunState.Started:
 					d = host.Started; 
 					if(d!=null)
 					{
 						d(host, e);
 					}
 					break;
-				case RunState.STOPPED:
+				case RunState.Stopped:
 					d = host.Stopped; 
 					if(d!=null)
 					{
 						d(host, e);
 					}
 					break;
-				case RunState.PAUSED:
+				case RunState.Paused:
 					d = host.Paused; 
 					if(d!=null)
 					{
@@ -175,7 +175,7 @@ namespace Jalnetia.Core
 			}
 		}
 
-		RunState currentRunState = RunState.STOPPED;
+		RunState currentRunState = RunState.Stopped;
 
 
 		/// <summary>Get the single instance of ApplicationManager</summary>
@@ -246,7 +246,7 @@ namespace Jalnetia.Core
 		/// from the outset. The impl writes these fields through SetDesiredRunState and
 		/// SetCurrentRunState.
 		/// </summary>
-		private RunState desiredRunState = RunState.STARTED;
+		private RunState desiredRunState = RunState.Started;
 
 		/// <summary>
 		/// Load an Application type into the current execution context, all subsequent 

@@ -148,16 +148,16 @@ namespace Jalnetia.Core
 
       public Jalnetia.RunStateSystem.RunState Combine(IEnumerable<Jalnetia.RunStateSystem.IRunState> entities)
       {
-         // A node with no scene parent reports Uninitialized regardless of the entities.
+         // A node with no scene parent reports Stopped regardless of the entities.
          if (node.HasSceneParent() == false)
          {
             // This node is not connected to any scenegraph, so leave it in an unitialized state.
-            return Jalnetia.RunStateSystem.RunState.Uninitialized;
+            return Jalnetia.RunStateSystem.RunState.Stopped;
          }
 
          // Start with the max possible value
-         Jalnetia.RunStateSystem.RunState minRunState = Jalnetia.RunStateSystem.RunState.Running;
-         // Starting at Running means an empty sequence yields Running for a connected node.
+         Jalnetia.RunStateSystem.RunState minRunState = Jalnetia.RunStateSystem.RunState.Started;
+         // Starting at Started means an empty sequence yields Started for a connected node.
          foreach (Jalnetia.RunStateSystem.IRunState state in entities)
          {
             minRunState = Jalnetia.RunStateSystem.RunStateUtils.Min(minRunState, state.CurrentRunState);
@@ -183,12 +183,12 @@ namespace Jalnetia.Core
          if (node.HasSceneParent() == false)
          {
             // This node is not connected to any scenegraph, so leave it in an unitialized state.
-            return Jalnetia.RunStateSystem.RunState.Uninitialized;
+            return Jalnetia.RunStateSystem.RunState.Stopped;
          }
 
          // Start with the lowest state.
-         Jalnetia.RunStateSystem.RunState maxRunState = Jalnetia.RunStateSystem.RunState.Uninitialized;
-         // Starting at Uninitialized means an empty sequence yields Uninitialized.
+         Jalnetia.RunStateSystem.RunState maxRunState = Jalnetia.RunStateSystem.RunState.Stopped;
+         // Starting at Stopped means an empty sequence yields Stopped.
          foreach (Jalnetia.RunStateSystem.IRunState state in entities)
          {
             maxRunState = Jalnetia.RunStateSystem.RunStateUtils.Max(maxRunState, state.CurrentRunState);

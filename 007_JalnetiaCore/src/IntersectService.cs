@@ -351,7 +351,7 @@ namespace Jalnetia.Core
 		{
 			// Outside the Running state an empty collection is returned rather than an exception,
 			// so callers can pick at any time.
-			if (CurrentRunState != RunState.Running)
+			if (CurrentRunState != RunState.Started)
 			{
 				return new HitCollection(new System.Collections.Generic.List<Hit>());
 			}
@@ -388,7 +388,7 @@ namespace Jalnetia.Core
 		/// <returns>A <see cref="HitCollection"/> that represents the intersections in world space.</returns>
 		public HitCollection Pick (Scene scene, Vector2 positionInViewport, Node camera, Node root, bool unwrapCompositeNodes)
 		{
-			if (CurrentRunState != RunState.Running)
+			if (CurrentRunState != RunState.Started)
 			{
 				return new HitCollection(new System.Collections.Generic.List<Hit>());
 			}
@@ -502,7 +502,7 @@ namespace Jalnetia.Core
 		/// <returns>A <see cref="HitCollection"/> that represents the intersections in world space.</returns>
 		public HitCollection PickRect(Scene scene, int xMin, int yMin, int xMax, int yMax, Rectangle viewportRect, Node camera, Node root, bool unwrapCompositeNodes)
 		{
-			if (CurrentRunState != RunState.Running)
+			if (CurrentRunState != RunState.Started)
 			{
 				return new HitCollection(new System.Collections.Generic.List<Hit>());
 			}

@@ -327,7 +327,7 @@ namespace Jalnetia.Core
 		internal void Update()
 		{
 			// Can update input if it is running
-			if (this.CurrentRunState != RunState.Running) {
+			if (this.CurrentRunState != RunState.Started) {
 				return;
 			}
 

@@ -116,7 +116,7 @@ namespace Jalnetia.Core
         /// </summary>
         protected override void OnPropertyChanged(NodePropertyChangedEventArgs e)
         {
-            if (CurrentRunState == Jalnetia.RunStateSystem.RunState.Running)
+            if (CurrentRunState == Jalnetia.RunStateSystem.RunState.Started)
             {
                 RegisterRoute();
             }

@@ -257,7 +257,7 @@ namespace Jalnetia.Core
 		{
 			int retval;
 
-			if (CurrentRunState == Jalnetia.RunStateSystem.RunState.Running) {
+			if (CurrentRunState == Jalnetia.RunStateSystem.RunState.Started) {
 				retval = (int) (1000.0 * (m_nextStepStartTime - m_realTime.Time));
 				if (retval < 0) {
 					retval = 0;
@@ -310,7 +310,7 @@ namespace Jalnetia.Core
 					// Queued calls are drained before each step so they see state from before the
 					// tick.
 					delegateQueue.ProcessQueue();
-					if (CurrentRunState == Jalnetia.RunStateSystem.RunState.Running) {
+					if (CurrentRunState == Jalnetia.RunStateSystem.RunState.Started) {
 						Step();
 					}
 				}

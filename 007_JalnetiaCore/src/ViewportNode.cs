@@ -317,7 +317,7 @@ namespace Jalnetia.Core
                 }
             }
 
-            if (CurrentRunState == RunStateSystem.RunState.Running)
+            if (CurrentRunState == RunStateSystem.RunState.Started)
             {
                 if (base.OnPause() == false)
                 {

@@ -1,0 +1,9 @@
+namespace Jalnetia.Core.EventSystem
+{
+	/// <summary>
+	/// Raises property changed events to the handlers added to it.
+	/// </summary>
+	public interface IEventProducer
+	{
+	}
+}

@@ -1,0 +1,28 @@
+namespace Jalnetia.Core
+{
+	/// <summary>
+	/// A node property holding one Reference, Reference.Null at first. Setting it unlinks the old
+	/// target from the owner and links the new one, before the change is told.
+	/// </summary>
+	public class ReferenceProperty : SimpleProperty<Reference>, IReferenceProperty
+	{
+		/// <param name="owner">Node holding the property.</param>
+		/// <param name="name">Name of the node property that returns this container.</param>
+		public ReferenceProperty(Node owner, string name)
+			: base(owner, name, Reference.Null)
+		{
+		}
+
+		protected override void SetValue(Reference value)
+		{
+			Node.RemoveParent(Owner, Id, Value);
+			Node.AddParent(Owner, Id, value);
+			base.SetValue(value);
+		}
+
+		void IReferenceProperty.Add(Reference r)
+		{
+			Value = r;
+		}
+	}
+}
