@@ -4,7 +4,7 @@ namespace Jalnetia.Core
 {
 	/// <summary>
 	/// A node property holding a list of References. Each reference put in links its target to
-	/// the owner and each one taken out unlinks it, before the change is told.
+	/// the owner and each one taken out unlinks it, after the list has changed.
 	/// </summary>
 	public class ReferenceListProperty : SimpleListProperty<Reference>, IReferenceProperty
 	{
@@ -25,30 +25,33 @@ namespace Jalnetia.Core
 
 		protected override void InsertItem(int index, Reference newItem)
 		{
-			Node.AddParent(Owner, Id, newItem);
 			base.InsertItem(index, newItem);
+			Node.AddParent(Owner, Id, newItem);
 		}
 
 		protected override void SetItem(int index, Reference newItem)
 		{
-			Node.RemoveParent(Owner, Id, this[index]);
-			Node.AddParent(Owner, Id, newItem);
+			Reference oldItem = this[index];
 			base.SetItem(index, newItem);
+			Node.RemoveParent(Owner, Id, oldItem);
+			Node.AddParent(Owner, Id, newItem);
 		}
 
 		protected override void RemoveItem(int index)
 		{
-			Node.RemoveParent(Owner, Id, this[index]);
+			Reference oldItem = this[index];
 			base.RemoveItem(index);
+			Node.RemoveParent(Owner, Id, oldItem);
 		}
 
 		protected override void ClearItems()
 		{
-			foreach (Reference r in this)
+			List<Reference> oldItems = new List<Reference>(this);
+			base.ClearItems();
+			foreach (Reference r in oldItems)
 			{
 				Node.RemoveParent(Owner, Id, r);
 			}
-			base.ClearItems();
 		}
 
 		protected override void ListChanged(object sender, PropertyChangedEventArgs e)

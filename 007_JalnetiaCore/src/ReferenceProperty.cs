@@ -2,7 +2,7 @@ namespace Jalnetia.Core
 {
 	/// <summary>
 	/// A node property holding one Reference, Reference.Null at first. Setting it unlinks the old
-	/// target from the owner and links the new one, before the change is told.
+	/// target from the owner and links the new one.
 	/// </summary>
 	public class ReferenceProperty : SimpleProperty<Reference>, IReferenceProperty
 	{
@@ -15,9 +15,10 @@ namespace Jalnetia.Core
 
 		protected override void SetValue(Reference value)
 		{
-			Node.RemoveParent(Owner, Id, Value);
-			Node.AddParent(Owner, Id, value);
+			Reference oldValue = Value;
 			base.SetValue(value);
+			Node.RemoveParent(Owner, Id, oldValue);
+			Node.AddParent(Owner, Id, value);
 		}
 
 		void IReferenceProperty.Add(Reference r)

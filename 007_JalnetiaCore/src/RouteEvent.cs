@@ -26,5 +26,13 @@ namespace Jalnetia.Core
         {
               m_value = startValue;
         }
+
+        /// <summary>
+        /// The value the event carries, which a route sets on its target property.
+        /// </summary>
+        public object Value
+        {
+            get { return m_value; }
+        }
     }
 }

@@ -135,6 +135,7 @@ namespace Jalnetia.Core.EventSystem
 				Delegate del=dm.CreateDelegate(eventHandlerType,ri);
 
 				ei.AddEventHandler(route.SourceObject,del);
+				ri.Handler=del;
 
 				// Add to the local routing table used for quick removal
 				ObjectField of=new ObjectField(route.SourceObject,route.SourceField);
@@ -181,11 +182,11 @@ namespace Jalnetia.Core.EventSystem
 
 				for(int i=0;i<l.Count;i++)
 				{
-					// This compares a RouteInfo against a Route, and the list entry is removed
-					// only when that comparison returns true. The event handler attached in
-					// AddRoute is not detached here.
-					if(l[i].Equals(route))
+					// The first entry for an equal route is removed, and the handler that
+					// AddRoute attached for it is detached from the source event.
+					if(l[i].Route.Equals(route))
 					{
+						route.SourceObject.GetType().GetEvent(route.SourceField).RemoveEventHandler(route.SourceObject,l[i].Handler);
 						l.RemoveAt(i);
 						return;
 					}
@@ -204,17 +205,44 @@ namespace Jalnetia.Core.EventSystem
 				m_route=r;
 			}
 
+			public Route Route
+			{
+				get
+				{
+					return m_route;
+				}
+			}
+
+			/// <summary>
+			/// The handler attached to the source event, kept so RemoveRoute can detach it.
+			/// </summary>
+			public Delegate Handler;
+
 			public void GeneralEventHandler(object sender, EventArgs e)
 			{
 				// If the target is not a Node, node is null and the GetType call throws.
 				Node node = m_route.TargetObject as Node;
-				// Only a public parameterless method whose name equals TargetField is invoked. The
-				// sender and the event args are not forwarded.
+				// TargetField names a public method that takes no argument or the event's
+				// arguments, or a node property that takes the value a RouteEvent carries.
 				MethodInfo mi=node.GetType().GetMethod(m_route.TargetField,new Type[0]);
 
 				if(mi!=null)
 				{
 					mi.Invoke(node,null);
+					return;
+				}
+
+				mi=node.GetType().GetMethod(m_route.TargetField,new Type[]{e.GetType()});
+
+				if(mi!=null)
+				{
+					mi.Invoke(node,new object[]{e});
+					return;
+				}
+
+				if(e is RouteEvent && node.GetPropertyInfoByName(m_route.TargetField,true)!=null)
+				{
+					node.SetPropertyByName(m_route.TargetField,((RouteEvent)e).Value);
 					return;
 				}
 
