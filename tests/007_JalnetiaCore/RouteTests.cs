@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Jalnetia.Tests.Core
 {
+	[Collection("Runtime")]
 	public class RouteTests
 	{
 		[Fact]
