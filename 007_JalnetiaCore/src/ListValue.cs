@@ -85,6 +85,7 @@ namespace Jalnetia.Core
     protected override void SetItem(int index, T newItem)
     {
       T oldItem = this.Items[index];
+      m_timestamp = new Timestamp();
       // For mutable item types the existing item is overwritten in place, keeping its
       // subscription. That path raises no list event itself; only the item's own change event can
       // notify.
@@ -97,7 +98,6 @@ namespace Jalnetia.Core
         base.SetItem(index, newItem);
 	OnPropertyChanged(new CollectionPropertyChangedEventArgs());	
       }
-      m_timestamp = new Timestamp();
     }
 
     protected override void RemoveItem(int index)
