@@ -315,7 +315,7 @@ namespace Jalnetia.Core
                 }
             }
 
-            if (CurrentRunState == RunStateSystem.RunState.Running)
+            if (CurrentRunState == RunStateSystem.RunState.Started)
             {
                 if (base.OnPause() == false)
                 {
