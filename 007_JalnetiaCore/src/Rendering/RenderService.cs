@@ -355,7 +355,7 @@ namespace Jalnetia.Core.Rendering
 			return result;
 		}
 
-		public Box ComputeBoundingBox (ICollection<List<Node>> selection)
+		public Box ComputeBoundingBox (ICollection<List<Jalnetia.Core.Node>> selection)
 		{
 			Box result;
 			lock (m_mainLockObject) {
@@ -363,9 +363,9 @@ namespace Jalnetia.Core.Rendering
 					throw new InvalidOperationException ("Cannot compute bounding box, no native renderer");
 				try {
 					result = null;
-					foreach (List<Node> nodePath in selection) {
+					foreach (List<Jalnetia.Core.Node> nodePath in selection) {
 						if (nodePath.Count > 0) {
-							List<Node> pathToWorldSpace = new List<Node>(nodePath);
+							List<Jalnetia.Core.Node> pathToWorldSpace = new List<Jalnetia.Core.Node>(nodePath);
 							// The last node in each path is measured in its parent's world frame.
 							// The matrix comes from the path without that node, and a one-node
 							// path uses Identity.
@@ -377,7 +377,7 @@ namespace Jalnetia.Core.Rendering
 								// Pathe of size 1, just root
 								m = Matrix4.Identity;
 							}
-							Node node = nodePath[nodePath.Count-1];
+							Jalnetia.Core.Node node = nodePath[nodePath.Count-1];
 							Box box = nativeRenderer.ComputeHierarchyBoundingBox (node.Handle, m);
 							// The result stays null when the selection is empty or holds only
 							// empty paths. Null boxes are skipped in the union.

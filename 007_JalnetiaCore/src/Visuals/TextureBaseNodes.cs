@@ -52,7 +52,7 @@ namespace Jalnetia.Core.Visuals
             }
         }
 		
-		internal Jalnetia.Core.Visuals.ImageResource ActiveResource
+		internal Jalnetia.Core.ImageResource ActiveResource
 		{
 			get
 			{
@@ -108,7 +108,7 @@ namespace Jalnetia.Core.Visuals
         {
             log4net.ILog log = log4net.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 		
-			m_resource = r as Jalnetia.Core.Visuals.ImageResource;
+			m_resource = r as Jalnetia.Core.ImageResource;
 
             if (m_resource != null)
             {
@@ -178,11 +178,11 @@ namespace Jalnetia.Core.Visuals
 				
 				    // The synchronous load blocks the caller and reports completion through
 				    // ResourceComplete before returning.
-				    Jalnetia.Core.Visuals.Resource resource = svc.CreateResource(m_imageTypeRef, this.Scene.Using);
+				    Jalnetia.Core.Resource resource = svc.CreateResource(m_imageTypeRef, this.Scene.Using);
                     ResourceComplete(resource);
 			    }
 			}
-			catch (Jalnetia.Core.Visuals.TypeNotFoundResourceServiceException)
+			catch (Jalnetia.Core.TypeNotFoundResourceServiceException)
 			{
                 log.Error("Unable to load resource " + m_imageTypeRef.TypeName);
                 m_resource = null;
