@@ -431,7 +431,7 @@ namespace Jalnetia.Core
 		{
 			// Unlike the other overloads, this one proceeds in every state except Uninitialized,
 			// and it does not validate the camera or root.
-			if (CurrentRunState == RunState.Uninitialized)
+			if (CurrentRunState == RunState.Stopped)
 			{
 				return new HitCollection(new System.Collections.Generic.List<Hit>());
 			}
@@ -470,13 +470,13 @@ namespace Jalnetia.Core
 			Node camera;
 			// The viewport's camera target must carry a CameraNode extended property, and that
 			// property node, not the target itself, is what gets passed as the camera.
-			if (!viewport.Camera.Value.Target.TryGetExtendedPropertyByType(typeof(CameraNode), out camera))
+			if (!Reference.Dereference(viewport.Camera.Value).TryGetExtendedPropertyByType(typeof(CameraNode), out camera))
 			{
 				throw new System.InvalidOperationException("Viewport points to a camera that does not contain a Camera property node.");
 			}
 
 			// Composite nodes are never unwrapped on this path.
-			return Pick(viewport.Scene, xpos, ypos, viewport.Rectangle, camera, viewport.Root.Value.Target, false);
+			return Pick(viewport.Scene, xpos, ypos, viewport.Rectangle, camera, Reference.Dereference(viewport.Root.Value), false);
 		} // Pick
 
 		/// <summary>
@@ -544,14 +544,14 @@ namespace Jalnetia.Core
 			}
 
 			Node camera;
-			if (!viewport.Camera.Value.Target.TryGetExtendedPropertyByType(typeof(CameraNode), out camera))
+			if (!Reference.Dereference(viewport.Camera.Value).TryGetExtendedPropertyByType(typeof(CameraNode), out camera))
 			{
 				throw new System.InvalidOperationException("Viewport points to a camera that does not contain a Camera property node.");
 			}
 
 			// As with Pick, the viewport's scene, rectangle and root decide the subdag, and
 			// composite nodes stay wrapped.
-			return PickRect(viewport.Scene, xMin, yMin, xMax, yMax, viewport.Rectangle, camera, viewport.Root.Value.Target, false);
+			return PickRect(viewport.Scene, xMin, yMin, xMax, yMax, viewport.Rectangle, camera, Reference.Dereference(viewport.Root.Value), false);
 		} // PickRect
 
 		#endregion

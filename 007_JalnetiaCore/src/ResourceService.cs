@@ -227,9 +227,9 @@ namespace Jalnetia.Core
     {
       // From Stop, the base pause step must succeed. From Start it also runs, and from any other
       // state pausing reports success without calling the base.
-      if ( CurrentRunState == RunState.Stop && !base.OnPause() ) { return false; }
+      if ( CurrentRunState == RunState.Stopped && !base.OnPause() ) { return false; }
 
-      if ( CurrentRunState == RunState.Start )
+      if ( CurrentRunState == RunState.Started )
       {
         if ( !base.OnPause() ) { return false; }
 
@@ -270,7 +270,7 @@ namespace Jalnetia.Core
       // Completion events are dropped entirely unless the service is in Start, so a paused or
       // stopped service never notifies listeners.
       if ( createResourceCompleted != null &&
-           CurrentRunState == RunState.Start )
+           CurrentRunState == RunState.Started )
       {
         Delegate[] dels = createResourceCompleted.GetInvocationList();
         foreach ( Delegate del in dels )

@@ -3,10 +3,7 @@ using System.Reflection;
 using System.ComponentModel;
 
 using Jalnetia.Core.Visuals;
-using Jalnetia.Core.Visuals.Shaders;
-using Jalnetia.Core.Visuals.State;
 using Jalnetia.Graphics;
-using Jalnetia.Graphics.Rendering;
 using Jalnetia.IO;
 using Jalnetia.Math;
 using Jalnetia.Profiling;

@@ -7,7 +7,6 @@ using System.Diagnostics;
 
 using Jalnetia.Math;
 using Jalnetia.Graphics;
-using Jalnetia.Graphics.Drawing;
 
 using Jalnetia.Configuration;
 using Jalnetia.Dag;
@@ -357,7 +356,7 @@ namespace Jalnetia.Core.Rendering
                 // get all referenced dag nodes
                 // this, better than maintaining the above code by hand!
 
-                System.Collections.Generic.List<string> referenceFields = l.ReferenceProperties;
+                System.Collections.Generic.IEnumerable<string> referenceFields = l.ReferenceProperties;
                 // Only properties declared as Reference, ReferenceListProperty or
                 // ReferenceProperty are followed; other types listed in ReferenceProperties are
                 // skipped.

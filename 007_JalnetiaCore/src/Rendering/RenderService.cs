@@ -141,7 +141,7 @@ namespace Jalnetia.Core.Rendering
 
 		protected override bool OnStart ()
 		{
-			if (CurrentRunState == RunState.NULL)
+			if (CurrentRunState == RunState.Stopped)
 			{
 				StartRenderThread ();
 			}
@@ -162,7 +162,7 @@ namespace Jalnetia.Core.Rendering
 
 		protected override bool OnPause ()
 		{
-			if (CurrentRunState == RunState.NULL)
+			if (CurrentRunState == RunState.Stopped)
 			{
 				StartRenderThread ();
 			}
@@ -192,7 +192,7 @@ namespace Jalnetia.Core.Rendering
 
 			CheckThreadInvariant ();
 			lock (m_mainLockObject) {
-				if (CurrentRunState != RunState.RUNNING)
+				if (CurrentRunState != RunState.Started)
 					return;
 				if (m_renderThread == null)
 					return;
@@ -739,7 +739,7 @@ namespace Jalnetia.Core.Rendering
 			// checked again under m_renderLock because CloseRenderThread takes both locks and may
 			// null it in between.
 			lock (m_mainLockObject) {
-				if (CurrentRunState == RunState.NULL)
+				if (CurrentRunState == RunState.Stopped)
 					return;
 				if (m_renderThread == null)
 					return;

@@ -140,7 +140,7 @@ namespace Jalnetia.Core.Visuals
                 m_loaded = false;
                 // Loading starts immediately only when the node has a run state; otherwise OnStart
                 // loads it later.
-                if (CurrentRunState != RunState.Invalid)
+                if (CurrentRunState != RunState.Stopped)
                     LoadResource();
 
                 // inform about change in the property

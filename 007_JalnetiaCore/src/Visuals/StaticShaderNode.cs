@@ -51,7 +51,7 @@ namespace Jalnetia.Core.Visuals
 			{
                 // Before the node has a run state, source changes are only stored. Loading happens
                 // in OnStart.
-                if ( this.CurrentRunState != RunStateSystem.RunState.Undefined )
+                if ( this.CurrentRunState != RunStateSystem.RunState.Stopped )
                 {
 				    LoadResources();
                 }

@@ -266,7 +266,7 @@ namespace Jalnetia.Core.Visuals
 
 				// Setting Image before the node is initialized only stores the reference, and the
 				// load waits for OnStart.
-				if (this.CurrentRunState != RunState.Uninitialized)
+				if (this.CurrentRunState != RunState.Stopped)
 				{
 					LoadResource();
 				}
