@@ -57,6 +57,7 @@ namespace Jalnetia.Core
                 new ValueTypeInfo( typeof(float), 0.0 ),
                 new ValueTypeInfo( typeof(Enum), 0 ),
                 new ValueTypeInfo( typeof(string), "" ),
+                new ValueTypeInfo( typeof(Array), null ),
                 new ValueTypeInfo( typeof(Vector2), new Vector2() ),
                 new ValueTypeInfo( typeof(Vector3), new Vector3() ),
                 new ValueTypeInfo( typeof(Vector4), new Vector4() ),
