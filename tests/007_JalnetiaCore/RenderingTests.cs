@@ -171,5 +171,98 @@ namespace Jalnetia.Tests.Core
                 Assert.True(tree.ContainsKey(sw.Handle.ID));
             });
         }
+
+        [Fact]
+        public void VisualNodesReachTheRendererWithTheirSettings()
+        {
+            CameraNode camera = null;
+            PointLightNode point = null;
+            SpotLightNode spot = null;
+            MaterialNode material = null;
+            TextureNode texture = null;
+            FogNode fog = null;
+            DepthStateNode depth = null;
+            LightModelNode lightModel = null;
+            GLSLMaterialNode program = null;
+            DynamicVertexShaderNode vertex = null;
+            DefaultShaderMaterialNode standard = null;
+            SkyboxNode sky = null;
+            TransformNode frame = null;
+            Run(app =>
+            {
+                frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
+                camera = app.Property(frame, new CameraNode("Camera", CameraProjectionType.Orthographic, 0.5f));
+                point = app.Property(frame, new PointLightNode("Point"));
+                point.DiffuseColor = new ColorRGB(1, 0.5f, 0.25f);
+                spot = app.Property(frame, new SpotLightNode("Spot"));
+                spot.CutOff = 0.25f;
+                fog = app.Property(frame, new FogNode("Fog"));
+                fog.Mode.Value = FogMode.Exp2;
+                fog.Color.Value = new ColorRGB(0.5f, 0.5f, 0.5f);
+                fog.Density.Value = 0.125f;
+                depth = app.Property(frame, new DepthStateNode());
+                depth.DepthFunction = DepthFunction.GREATER;
+                lightModel = app.Property(frame, new LightModelNode("LightModel"));
+                lightModel.AmbientColor = new ColorRGB(0.25f, 0.25f, 0.25f);
+                sky = app.Property(frame, new SkyboxNode("Sky", new Vector3(100, 100, 100)));
+
+                ShapeNode shape = app.Property(frame, new ShapeNode("Shape"));
+                shape.Geometry.Value = RenderTestApp.Ref(app.Add(new SphereNode("Sphere")));
+                material = app.Add(new MaterialNode("Material"));
+                material.DiffuseColor = new ColorRGB(0, 1, 0);
+                material.CullFace = CullMode.CULL_BACK;
+                shape.Material.Value = RenderTestApp.Ref(material);
+                texture = app.Add(new TextureNode("Texture"));
+                texture.WrapU = WrapMode.ClampToEdge;
+                texture.MinFilter = MinFilterMode.Nearest;
+                material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
+
+                ShapeNode programmed = app.Property(frame, new ShapeNode("Programmed"));
+                programmed.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(1, 1, 1))));
+                program = app.Add(new GLSLMaterialNode("Program"));
+                vertex = app.Add(new DynamicVertexShaderNode());
+                vertex.Source = "void main() { gl_Position = ftransform(); }";
+                program.VertexShader.Value = RenderTestApp.Ref(vertex);
+                program.SetUniformValue("scale", 2.5f);
+                program.SetUniformValue("offset", new Vector3(1, 2, 3));
+                programmed.Material.Value = RenderTestApp.Ref(program);
+
+                ShapeNode lit = app.Property(frame, new ShapeNode("Lit"));
+                lit.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box2", new Vector3(1, 1, 1))));
+                standard = app.Add(new DefaultShaderMaterialNode("Standard"));
+                lit.Material.Value = RenderTestApp.Ref(standard);
+            },
+            app =>
+            {
+                var tree = Renderer();
+                Assert.StartsWith("1 2 0 0.5 0 0.00999", Field(Line(tree, camera), "settings"));
+                Assert.StartsWith("0.05", Field(Line(tree, point), "settings"));
+                Assert.Contains(" 1 0.5 0.25 ", Field(Line(tree, point), "settings"));
+                Assert.Equal("0.25", Field(Line(tree, spot), "settings").Split(' ')[10]);
+                Assert.Equal("0 1 0", string.Join(" ", Field(Line(tree, material), "settings").Split(' ').Skip(3).Take(3)));
+                Assert.Equal("2", Field(Line(tree, material), "settings").Split(' ')[14]);
+                Assert.Contains(" texture=" + texture.Handle.ID, Line(tree, material));
+                Assert.Equal("3 1 1 0 1", string.Join(" ", Field(Line(tree, texture), "settings").Split(' ').Skip(10).Take(5)));
+                Assert.StartsWith("2 0.5 0.5 0.5", Field(Line(tree, fog), "settings"));
+                Assert.StartsWith("1 4", Field(Line(tree, depth), "settings"));
+                Assert.Equal("0.25 0.25 0.25 0", Field(Line(tree, lightModel), "settings"));
+                Assert.Equal("100 100 100", Field(Line(tree, sky), "size"));
+                string frameAttributes = Field(Line(tree, frame), "attributes");
+                Assert.Equal(3, frameAttributes.Split(' ').Length);
+                Assert.Contains(fog.Handle.ID.ToString(), frameAttributes);
+
+                Assert.Contains(" ShaderMaterial ", Line(tree, program));
+                Assert.StartsWith(vertex.Handle.ID + " ", Field(Line(tree, program), "links"));
+                Assert.Contains("textLength=" + vertex.Source.Length, Line(tree, vertex));
+                Assert.Contains(" uniform:scale:0x1406:1=[2.5]", Line(tree, program));
+                Assert.Contains(" uniform:offset:0x8B51:1=[1 2 3]", Line(tree, program));
+                Assert.Contains(" uniform:materialDiffuse:0x8B52:1=[1 0 0 1]", Line(tree, standard));
+                string standardShader = tree.Values.Single(l => l.Contains(" name=\"DefaultVS\""));
+                string source = ((DynamicShaderNode)app.Scene.FindNodeByNodeId(new Handle(uint.Parse(standardShader.Split(' ')[0])))).Source;
+                Assert.Contains("#define numberOfLights 1", source);
+                Assert.Contains("gl_Position", source);
+                Assert.Contains("textLength=" + source.Length, standardShader);
+            });
+        }
     }
 }
