@@ -224,7 +224,7 @@ namespace Jalnetia.Tests.Core
                 vertex.Source = "void main() { gl_Position = ftransform(); }";
                 program.VertexShader.Value = RenderTestApp.Ref(vertex);
                 program.SetUniformValue("scale", 2.5f);
-                program.SetUniformValue("offset", new Vector3(1, 2, 3));
+                program.SetUniformValue("offset", new Vector3F(1, 2, 3));
                 programmed.Material.Value = RenderTestApp.Ref(program);
 
                 ShapeNode lit = app.Property(frame, new ShapeNode("Lit"));
