@@ -226,14 +226,17 @@ namespace Jalnetia.Tests.Core
                 program.SetUniformValue("scale", 2.5f);
                 program.SetUniformValue("offset", new Vector3F(1, 2, 3));
                 programmed.Material.Value = RenderTestApp.Ref(program);
-
-                ShapeNode lit = app.Property(frame, new ShapeNode("Lit"));
-                lit.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box2", new Vector3(1, 1, 1))));
-                standard = app.Add(new DefaultShaderMaterialNode("Standard"));
-                lit.Material.Value = RenderTestApp.Ref(standard);
             },
             app =>
             {
+                // Its shader nodes join the scene when it starts, so it comes into a running scene.
+                Change(() =>
+                {
+                    ShapeNode lit = app.Property(frame, new ShapeNode("Lit"));
+                    lit.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box2", new Vector3(1, 1, 1))));
+                    standard = app.Add(new DefaultShaderMaterialNode("Standard"));
+                    lit.Material.Value = RenderTestApp.Ref(standard);
+                });
                 var tree = Renderer();
                 Assert.StartsWith("1 2 0 0.5 0 0.00999", Field(Line(tree, camera), "settings"));
                 Assert.StartsWith("0.05", Field(Line(tree, point), "settings"));
