@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Jalnetia.Input;
 using Jalnetia.RunStateSystem;
+using Jalnetia.Timing;
 
 namespace Jalnetia.Core
 {
@@ -327,7 +328,7 @@ namespace Jalnetia.Core
 		internal void Update()
 		{
 			// Can update input if it is running
-			if (this.CurrentRunState != RunState.Running) {
+			if (this.CurrentRunState != RunState.Started) {
 				return;
 			}
 

@@ -16,8 +16,8 @@ namespace Jalnetia.Core
     /// priority to determine the combination of the state.</summary>
     public RunState Combine( IEnumerable<IRunState> entities )
     {
-      // Starts at Start, the identity for Min, so the other entities can only lower it.
-      RunState resultantRunState  = RunState.Start;
+      // Starts at Started, the identity for Min, so the other entities can only lower it.
+      RunState resultantRunState  = RunState.Started;
       bool foundGfx               = false;
       bool foundSvcMgr            = false;
 
@@ -27,9 +27,9 @@ namespace Jalnetia.Core
         {
           foundGfx = true;
           // A RenderService can force Stop, but being paused does not lower the result.
-          if ( ent.CurrentRunState == RunState.Stop )
+          if ( ent.CurrentRunState == RunState.Stopped )
           {
-            resultantRunState = RunState.Stop;
+            resultantRunState = RunState.Stopped;
           }
         }
         else if(ent is ServiceManager)
@@ -52,7 +52,7 @@ namespace Jalnetia.Core
       }
 
       // otherwise we must have missed one.
-      return RunState.Stop;
+      return RunState.Stopped;
     }
     
   }

@@ -307,9 +307,9 @@ namespace Jalnetia.Core
 
         protected override bool OnPause()
         {
-            // From Uninitialized, a successful base pause falls through to the Running check with
+            // From Stopped, a successful base pause falls through to the Started check with
             // the state the base left.
-            if (CurrentRunState == RunStateSystem.RunState.Uninitialized)
+            if (CurrentRunState == RunStateSystem.RunState.Stopped)
             {
                 if (base.OnPause() == false)
                 {
@@ -317,7 +317,7 @@ namespace Jalnetia.Core
                 }
             }
 
-            if (CurrentRunState == RunStateSystem.RunState.Running)
+            if (CurrentRunState == RunStateSystem.RunState.Started)
             {
                 if (base.OnPause() == false)
                 {

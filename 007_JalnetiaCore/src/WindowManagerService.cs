@@ -252,12 +252,11 @@ namespace Jalnetia.Core
     /// </summary>
     /// <returns>The main window</returns>
     [CLSCompliant(false)]
-    public IWindow MainWindow
+    public View MainWindow
     {
       get
       {
-        // The cast succeeds because View implements IWindow.
-        return (IWindow)mainWindow;
+        return mainWindow;
       }
     }
 
@@ -419,7 +418,7 @@ namespace Jalnetia.Core
       RenderService renderService = RenderService.Instance;
 
       // dont send onwards events if renderservice is not running
-      if ((renderService.CurrentRunState == RunStateSystem.RunState.SUSPENDING) || (renderService.CurrentRunState == RunStateSystem.RunState.SUSPENDED))
+      if (renderService.CurrentRunState != RunStateSystem.RunState.Started)
       {
         return;
       }
@@ -450,7 +449,7 @@ namespace Jalnetia.Core
                                             !(mouseData.myRButtonState == 0),
                                             !(mouseData.myShiftState == 0),
                                             !(mouseData.myCtrlState == 0),
-                                            MouseButton.NONE);
+                                            MouseButton.None);
         myCursorMoveHandler.Invoke(this, mouseEventArgs);
       }
 
@@ -464,7 +463,7 @@ namespace Jalnetia.Core
                                             !(mouseData.myRButtonState == 0),
                                             !(mouseData.myShiftState == 0),
                                             !(mouseData.myCtrlState == 0),
-                                            MouseButton.LEFT);
+                                            MouseButton.Left);
         // A positive flank is the press edge and is sent as ButtonDown; any other flagged event is
         // sent as Clicked.
         if (mouseData.myPositiveFlankEventFlag != 0)
@@ -486,7 +485,7 @@ namespace Jalnetia.Core
                                             !(mouseData.myRButtonState == 0),
                                             !(mouseData.myShiftState == 0),
                                             !(mouseData.myCtrlState == 0),
-                                            MouseButton.MIDDLE);
+                                            MouseButton.Middle);
         if (mouseData.myPositiveFlankEventFlag != 0)
         {
           myMiddleButtonDownHandler.Invoke(this, mouseEventArgs);
@@ -506,7 +505,7 @@ namespace Jalnetia.Core
                                             !(mouseData.myRButtonState == 0),
                                             !(mouseData.myShiftState == 0),
                                             !(mouseData.myCtrlState == 0),
-                                            MouseButton.RIGHT);
+                                            MouseButton.Right);
         if (mouseData.myPositiveFlankEventFlag != 0)
         {
           myRightButtonDownHandler.Invoke(this, mouseEventArgs);
@@ -529,7 +528,7 @@ namespace Jalnetia.Core
                                             !(mouseData.myRButtonState == 0),
                                             !(mouseData.myShiftState == 0),
                                             !(mouseData.myCtrlState == 0),
-                                            MouseButton.LEFT);
+                                            MouseButton.Left);
         myLeftButtonDoubleClickedHandler.Invoke(this, mouseEventArgs);
       }
 
@@ -543,7 +542,7 @@ namespace Jalnetia.Core
                                             !(mouseData.myRButtonState == 0),
                                             !(mouseData.myShiftState == 0),
                                             !(mouseData.myCtrlState == 0),
-                                            MouseButton.MIDDLE);
+                                            MouseButton.Middle);
         myMiddleButtonDoubleClickedHandler.Invoke(this, mouseEventArgs);
       }
 
@@ -557,7 +556,7 @@ namespace Jalnetia.Core
                                             !(mouseData.myRButtonState == 0),
                                             !(mouseData.myShiftState == 0),
                                             !(mouseData.myCtrlState == 0),
-                                            MouseButton.RIGHT);
+                                            MouseButton.Right);
         myRightButtonDoubleClickedHandler.Invoke(this, mouseEventArgs);
       }
       // Keyboard data was captured at the top of Update, so it is dispatched last but reflects the

@@ -1,0 +1,9 @@
+namespace Jalnetia.Input
+{
+    /// <summary>
+    /// A mouse of an input system.
+    /// </summary>
+    public interface IMouseDevice
+    {
+    }
+}
