@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Jalnetia.Input;
 using Jalnetia.RunStateSystem;
+using Jalnetia.Timing;
 
 namespace Jalnetia.Core
 {

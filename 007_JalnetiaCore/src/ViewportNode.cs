@@ -302,9 +302,9 @@ namespace Jalnetia.Core
 
         protected override bool OnPause()
         {
-            // From Uninitialized, a successful base pause falls through to the Running check with
+            // From Stopped, a successful base pause falls through to the Started check with
             // the state the base left.
-            if (CurrentRunState == RunStateSystem.RunState.Uninitialized)
+            if (CurrentRunState == RunStateSystem.RunState.Stopped)
             {
                 if (base.OnPause() == false)
                 {
