@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Remoting;
@@ -133,30 +134,35 @@ namespace Jalnetia.Tests.Core
 		}
 
 		[Fact]
-		public void SimulationTicksAdvanceTimeOnlyWhileStartedAndInvokeRunsOnItsThread()
+		public void SimulationTicksAdvanceTimeOnlyWhileStartedWithoutJumpingOverAPauseAndInvokeRunsOnItsThread()
 		{
 			using (Runtime runtime = Runtime.Create())
 			{
 				SimulationService simulation = SimulationService.Instance;
-				int ticks = 0;
-				AutoResetEvent ticked = new AutoResetEvent(false);
-				EventHandler<TickEventArgs> onTick = (sender, e) => { Interlocked.Increment(ref ticks); ticked.Set(); };
+				List<double> tickTimes = new List<double>();
+				EventHandler<TickEventArgs> onTick = (sender, e) => { lock (tickTimes) { tickTimes.Add(simulation.Clock.Time); } };
+				Func<int> tickCount = () => { lock (tickTimes) { return tickTimes.Count; } };
 				simulation.Tick += onTick;
 
 				runtime.Start();
-				for (int i = 0; i < 3; i++)
-				{
-					Assert.True(ticked.WaitOne(5000));
-				}
+				Assert.True(SpinWait.SpinUntil(() => tickCount() >= 3, 5000));
 				Assert.True(simulation.Timer.Time > 0.0);
 
 				runtime.Pause();
 				Thread.Sleep(50);
-				int pausedTicks = Volatile.Read(ref ticks);
+				int pausedTicks = tickCount();
 				double pausedTime = simulation.Clock.Time;
 				Thread.Sleep(100);
-				Assert.Equal(pausedTicks, Volatile.Read(ref ticks));
+				Assert.Equal(pausedTicks, tickCount());
 				Assert.Equal(pausedTime, simulation.Clock.Time);
+
+				// The pause is not counted as one long frame: the first frame after it is cut short.
+				runtime.Start();
+				Assert.True(SpinWait.SpinUntil(() => tickCount() > pausedTicks, 5000));
+				lock (tickTimes)
+				{
+					Assert.InRange(tickTimes[pausedTicks] - pausedTime, 0.0, 0.034);
+				}
 
 				Assert.True(simulation.InvokeRequired);
 				Assert.Equal(simulation.ThreadID, simulation.Invoke(new Func<int>(() => Thread.CurrentThread.ManagedThreadId)));
