@@ -8,8 +8,6 @@ using Jalnetia.Graphics;
 
 using Jalnetia.Core;
 using Jalnetia.Core.Rendering;
-using Jalnetia.Core.Graphics;
-using Jalnetia.Core.Input;
 
 namespace Jalnetia.Core.Overlay
 {

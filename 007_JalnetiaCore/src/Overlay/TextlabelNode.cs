@@ -8,7 +8,6 @@ using Jalnetia.Math;
 
 using Jalnetia.Core;
 using Jalnetia.Core.Rendering;
-using Jalnetia.Core.Input;
 
 namespace Jalnetia.Core.Overlay {
 	[ NodeAttribute() ]
