@@ -147,21 +147,21 @@ namespace Jalnetia.Core
 				// event fires, and any other target state raises nothing more.
 				switch(e.toState)
 				{
-				case RunState.STARTED:
+				case RunState.Started:
 					d = host.Started; 
 					if(d!=null)
 					{
 						d(host, e);
 					}
 					break;
-				case RunState.STOPPED:
+				case RunState.Stopped:
 					d = host.Stopped; 
 					if(d!=null)
 					{
 						d(host, e);
 					}
 					break;
-				case RunState.PAUSED:
+				case RunState.Paused:
 					d = host.Paused; 
 					if(d!=null)
 					{
@@ -175,7 +175,7 @@ namespace Jalnetia.Core
 			}
 		}
 
-		RunState currentRunState = RunState.STOPPED;
+		RunState currentRunState = RunState.Stopped;
 
 
 		/// <summary>Get the single instance of ApplicationManager</summary>
@@ -246,7 +246,7 @@ namespace Jalnetia.Core
 		/// from the outset. The impl writes these fields through SetDesiredRunState and
 		/// SetCurrentRunState.
 		/// </summary>
-		private RunState desiredRunState = RunState.STARTED;
+		private RunState desiredRunState = RunState.Started;
 
 		/// <summary>
 		/// Load an Application type into the current execution context, all subsequent 
@@ -259,8 +259,7 @@ namespace Jalnetia.Core
 		/// <returns>The remote object provide an access to the application.</returns>
 		public RemoteObject LoadApplication(Type type)
 		{
-			// Unlike the string and URI overloads, this takes no lock and does no null check. A
-			// null type fails inside Activator.CreateInstance.
+			// Unlike the string and URI overloads, this takes no lock.
 			return LoadApplicationRaw(type);
 		}
 		
@@ -495,9 +494,16 @@ namespace Jalnetia.Core
 
 		private RemoteObject LoadApplicationRaw(Type type)
 		{
-			// Needs a public parameterless constructor. A type that does not derive from
-			// Application fails at the cast with InvalidCastException, not TypeLoadException. A
-			// previously loaded application is overwritten without being disposed.
+			if(type==null)
+			{
+				throw new ArgumentNullException("type");
+			}
+			// Needs a public parameterless constructor. A previously loaded application is
+			// overwritten without being disposed.
+			if(!typeof(Application).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes)==null)
+			{
+				throw new TypeLoadException("The type is not a Jalnetia.Core.Application with a public parameterless constructor: " + type.FullName);
+			}
 			m_application = (Application)Activator.CreateInstance(type);
 			// Settles the new application's run state right after construction, starting from an
 			// empty visited set.

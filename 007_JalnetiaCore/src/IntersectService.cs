@@ -351,7 +351,7 @@ namespace Jalnetia.Core
 		{
 			// Outside the Running state an empty collection is returned rather than an exception,
 			// so callers can pick at any time.
-			if (CurrentRunState != RunState.Running)
+			if (CurrentRunState != RunState.Started)
 			{
 				return new HitCollection(new System.Collections.Generic.List<Hit>());
 			}
@@ -388,7 +388,7 @@ namespace Jalnetia.Core
 		/// <returns>A <see cref="HitCollection"/> that represents the intersections in world space.</returns>
 		public HitCollection Pick (Scene scene, Vector2 positionInViewport, Node camera, Node root, bool unwrapCompositeNodes)
 		{
-			if (CurrentRunState != RunState.Running)
+			if (CurrentRunState != RunState.Started)
 			{
 				return new HitCollection(new System.Collections.Generic.List<Hit>());
 			}
@@ -431,7 +431,7 @@ namespace Jalnetia.Core
 		{
 			// Unlike the other overloads, this one proceeds in every state except Uninitialized,
 			// and it does not validate the camera or root.
-			if (CurrentRunState == RunState.Uninitialized)
+			if (CurrentRunState == RunState.Stopped)
 			{
 				return new HitCollection(new System.Collections.Generic.List<Hit>());
 			}
@@ -470,13 +470,13 @@ namespace Jalnetia.Core
 			Node camera;
 			// The viewport's camera target must carry a CameraNode extended property, and that
 			// property node, not the target itself, is what gets passed as the camera.
-			if (!viewport.Camera.Value.Target.TryGetExtendedPropertyByType(typeof(CameraNode), out camera))
+			if (!Reference.Dereference(viewport.Camera.Value).TryGetExtendedPropertyByType(typeof(CameraNode), out camera))
 			{
 				throw new System.InvalidOperationException("Viewport points to a camera that does not contain a Camera property node.");
 			}
 
 			// Composite nodes are never unwrapped on this path.
-			return Pick(viewport.Scene, xpos, ypos, viewport.Rectangle, camera, viewport.Root.Value.Target, false);
+			return Pick(viewport.Scene, xpos, ypos, viewport.Rectangle, camera, Reference.Dereference(viewport.Root.Value), false);
 		} // Pick
 
 		/// <summary>
@@ -502,7 +502,7 @@ namespace Jalnetia.Core
 		/// <returns>A <see cref="HitCollection"/> that represents the intersections in world space.</returns>
 		public HitCollection PickRect(Scene scene, int xMin, int yMin, int xMax, int yMax, Rectangle viewportRect, Node camera, Node root, bool unwrapCompositeNodes)
 		{
-			if (CurrentRunState != RunState.Running)
+			if (CurrentRunState != RunState.Started)
 			{
 				return new HitCollection(new System.Collections.Generic.List<Hit>());
 			}
@@ -544,14 +544,14 @@ namespace Jalnetia.Core
 			}
 
 			Node camera;
-			if (!viewport.Camera.Value.Target.TryGetExtendedPropertyByType(typeof(CameraNode), out camera))
+			if (!Reference.Dereference(viewport.Camera.Value).TryGetExtendedPropertyByType(typeof(CameraNode), out camera))
 			{
 				throw new System.InvalidOperationException("Viewport points to a camera that does not contain a Camera property node.");
 			}
 
 			// As with Pick, the viewport's scene, rectangle and root decide the subdag, and
 			// composite nodes stay wrapped.
-			return PickRect(viewport.Scene, xMin, yMin, xMax, yMax, viewport.Rectangle, camera, viewport.Root.Value.Target, false);
+			return PickRect(viewport.Scene, xMin, yMin, xMax, yMax, viewport.Rectangle, camera, Reference.Dereference(viewport.Root.Value), false);
 		} // PickRect
 
 		#endregion

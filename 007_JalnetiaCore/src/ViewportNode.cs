@@ -3,14 +3,9 @@ using System.Reflection;
 using System.ComponentModel;
 
 using Jalnetia.Core.Visuals;
-using Jalnetia.Core.Visuals.Shaders;
-using Jalnetia.Core.Visuals.State;
 using Jalnetia.Graphics;
-using Jalnetia.Graphics.Rendering;
 using Jalnetia.IO;
 using Jalnetia.Math;
-using Jalnetia.Profiling;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core
 {
@@ -307,9 +302,9 @@ namespace Jalnetia.Core
 
         protected override bool OnPause()
         {
-            // From Uninitialized, a successful base pause falls through to the Running check with
+            // From Stopped, a successful base pause falls through to the Started check with
             // the state the base left.
-            if (CurrentRunState == RunStateSystem.RunState.Uninitialized)
+            if (CurrentRunState == RunStateSystem.RunState.Stopped)
             {
                 if (base.OnPause() == false)
                 {
@@ -317,7 +312,7 @@ namespace Jalnetia.Core
                 }
             }
 
-            if (CurrentRunState == RunStateSystem.RunState.Running)
+            if (CurrentRunState == RunStateSystem.RunState.Started)
             {
                 if (base.OnPause() == false)
                 {
