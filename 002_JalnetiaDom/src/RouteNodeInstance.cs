@@ -4,7 +4,8 @@ using Jalnetia.Core;
 namespace Jalnetia.Dom
 {
 	/// <summary>
-	/// A route node whose Source and Target each hold one element.
+	/// A route node: the Route element's source and target, each "nodePath.field", held as
+	/// RouteNode's SourceNode, SourceEvent, TargetNode and Target.
 	/// </summary>
 	public class RouteNodeInstance : NodeInstance, IFormattable
 	{
@@ -14,8 +15,19 @@ namespace Jalnetia.Dom
 		
 		public RouteNodeInstance(string source, string target)  : base("RouteNode")
 		{
-			Properties.GetOrCreate("Source").AddElement(source);
-			Properties.GetOrCreate("Target").AddElement(target);
+			SetEnd("SourceNode", "SourceEvent", source);
+			SetEnd("TargetNode", "Target", target);
+		}
+
+		/// <summary>
+		/// Splits an end "nodePath.field" into the properties RouteNode holds: a reference to the
+		/// node path, and the event or property name after the last dot.
+		/// </summary>
+		void SetEnd(string nodeProperty, string fieldProperty, string end)
+		{
+			int dot = end.LastIndexOf('.');
+			Properties.GetOrCreate(nodeProperty).AddElement(new ReferenceInstance(end.Substring(0, dot)));
+			Properties.GetOrCreate(fieldProperty).AddElement(end.Substring(dot + 1));
 		}
 		
 		/// <summary>

@@ -2083,7 +2083,7 @@ namespace Jalnetia.Dom.Xml
             System.IO.Stream xsdstream = typeof(DomXmlReader).Assembly.GetManifestResourceStream("Jalnetia.Dom.daliml.xsd");
             XmlReader xsdreader = XmlReader.Create(xsdstream);
             
-            string schema = "http://www.obdatec.com/schemas/Jalnetia/0.1/daliml.xsd";
+            string schema = "http://www.vendor.example/schemas/Jalnetia/0.1/daliml.xsd";
             // The schema is registered under the namespace that readRoot checks, so documents in
             // another namespace are rejected there.
             s.Add(schema, xsdreader);

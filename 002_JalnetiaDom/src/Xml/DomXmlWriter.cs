@@ -658,12 +658,12 @@ namespace Jalnetia.Dom.Xml
             string typeName = ni.GetTypeName();
             if (typeName.StartsWith("Jalnetia.Core.Visuals."))
             {
-                typeName = typeName.Substring(18);
+                typeName = typeName.Substring("Jalnetia.Core.Visuals.".Length);
             }
 
             if (typeName.StartsWith("Jalnetia.Core."))
             {
-                typeName = typeName.Substring(10);
+                typeName = typeName.Substring("Jalnetia.Core.".Length);
             }
 
             if (typeName.EndsWith("Node"))
@@ -1039,7 +1039,9 @@ namespace Jalnetia.Dom.Xml
             {
                 writer.WriteAttributeString("inherit", t.Inherit);
             }
+            writeInterfaceImpl(t.InterfaceDef);
             writeScenegraph(t.SceneGraph); 
+            writeCodeBlock(t.CodeBlock);
             writer.WriteEndElement();
         }
 
