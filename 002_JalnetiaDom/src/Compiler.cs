@@ -1796,9 +1796,8 @@ namespace Jalnetia.Dom
             
             if (cnd.CodeBlock != null && cnd.CodeBlock.Code.Length != 0)
             {
-                // An empty language is treated as C#. The comparison ignores case under the
-                // current culture.
-                if (cnd.CodeBlock.Language.Length != 0 &&
+                // An empty language, CodeBlock's default "csharp" and "C#" in any case are C#.
+                if (cnd.CodeBlock.Language.Length != 0 && cnd.CodeBlock.Language != "csharp" &&
                     !(cnd.CodeBlock.Language.Equals("C#", StringComparison.CurrentCultureIgnoreCase)))
                 {
                     throw new NotSupportedException(Resources.OnlyCSharpSupported);
@@ -1933,7 +1932,7 @@ namespace Jalnetia.Dom
 
             if (ad.CodeBlock != null && ad.CodeBlock.Code != "")
             {
-                if (ad.CodeBlock.Language != "" &&
+                if (ad.CodeBlock.Language != "" && ad.CodeBlock.Language != "csharp" &&
                     !(ad.CodeBlock.Language.Equals("C#", StringComparison.CurrentCultureIgnoreCase)))
                 {
                     throw new NotSupportedException(Resources.OnlyCSharpSupported);
