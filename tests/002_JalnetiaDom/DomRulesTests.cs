@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Text;
+using Jalnetia.Core.Visuals;
+using Jalnetia.Dom;
+using Jalnetia.Dom.Xml;
+using Jalnetia.Math;
+using Xunit;
+
+namespace Jalnetia.Tests.Dom
+{
+	public class DomRulesTests
+	{
+		static NodeInstance ReadNode(string node)
+		{
+			Document doc = DomDocuments.Read(DomDocuments.Head + "<Application name='A'><Interface/><Scene>" + node + "</Scene></Application></Jalnetia>");
+			return ((ApplicationDefinition)doc.TypeDefinitions[0]).SceneGraph.Nodes[0];
+		}
+
+		[Fact]
+		public void ValuesOfOtherTypesGoThroughValueElementsByTheirTypeAndUnparsableOnesAreReadErrors()
+		{
+			Document doc = DomDocuments.Read(DomDocuments.Head + "<Application name='A'><Interface/><Scene><Node type='Shape'>" +
+				"<Property name='Cull'><Value type='CullMode'>CULL_BACK</Value></Property>" +
+				"<Property name='Count'><Value type='int'>4</Value></Property></Node></Scene></Application></Jalnetia>");
+			((ApplicationDefinition)doc.TypeDefinitions[0]).SceneGraph.Nodes[0].SetSimpleValue("Corner", new Vector4F(1, 2, 3, 4));
+			MemoryStream written = new MemoryStream();
+			DomXmlWriter.Write(written, doc);
+
+			NodeInstance node = ((ApplicationDefinition)DomDocuments.Read(Encoding.UTF8.GetString(written.ToArray())).TypeDefinitions[0]).SceneGraph.Nodes[0];
+			Assert.Equal(CullMode.CULL_BACK, node.GetSimpleValue("Cull"));
+			Assert.Equal(4, node.GetSimpleValue("Count"));
+			Assert.Equal(new Vector4F(1, 2, 3, 4), node.GetSimpleValue("Corner"));
+			Assert.Throws<XmlReadException>(() => ReadNode("<Node type='Shape'><Property name='P'><Value type='No.Such.Type'>x</Value></Property></Node>"));
+			Assert.Throws<XmlReadException>(() => ReadNode("<Node type='Shape'><Property name='P'><Value type='CameraNode'>x</Value></Property></Node>"));
+		}
+
+		[Fact]
+		public void ReaderRejectsAmbiguousOrRepeatedValuesInvalidNamesAndForeignDocuments()
+		{
+			Assert.Throws<XmlReadException>(() => ReadNode("<Group><ReferenceValue target='#a'><Group/></ReferenceValue></Group>"));
+			Assert.Throws<InvalidOperationException>(() => ReadNode("<Group><Property name='P'><Int32Value>1</Int32Value></Property><Property name='P'><Int32Value>2</Int32Value></Property></Group>"));
+			Assert.Throws<InvalidNamespaceDomException>(() => DomDocuments.Read(DomDocuments.Head.Replace("name='Sample'", "name='1st'") + "</Jalnetia>"));
+			Assert.Throws<InvalidTypenameDomException>(() => DomDocuments.Read(DomDocuments.Head + "<Application name='a-b'><Interface/><Scene/></Application></Jalnetia>"));
+			Assert.Throws<XmlReadException>(() => DomDocuments.Read(DomDocuments.Head.Replace("www.vendor.example", "other.example") + "</Jalnetia>"));
+		}
+
+		[Fact]
+		public void AVisualReferenceIsAlsoASceneReferenceAndALink()
+		{
+			NodeInstance group = ReadNode("<Group><Group name='Child' reference='visual'/></Group>");
+
+			ReferenceInstance child = Assert.IsType<ReferenceInstance>(group.Properties["Children"].Value[0]);
+			Assert.Equal(new[] { "visual", "scene", "link" }, child.Type.ToArray());
+			Assert.Equal("Child", child.TargetInstance.Name);
+		}
+	}
+}
