@@ -93,12 +93,14 @@ namespace Jalnetia.Tests.Dom
 		}
 
 		[Fact]
-		public void InterfaceMembersCodeAndCompositeNodesOfAWrittenDocumentCompileIntoTheApplication()
+		public void InterfaceMembersCodeCompositeNodesAndResourcesOfAWrittenDocumentCompileIntoTheApplication()
 		{
+			File.WriteAllText(Path.Combine(m_dir, "greeting.txt"), "Hello");
 			Document doc = DomDocuments.Read(DomDocuments.Head +
+				"<TextResource name='Greeting' file='greeting.txt'/>\n" +
 				"<CompositeNode name='SpinnerNode'><Interface/><Scene><Group name='Inner'/></Scene><Code>public int Turns = 2;</Code></CompositeNode>\n" +
 				"<Application name='Counter'><Interface>\n" +
-				"<Property name='Count' type='System.Int32' value='3'/>\n" +
+				"<Property name='Count' type='System.Int32' value='3'/><Property name='Speed' type='System.Double'/><Property name='Label' type='System.String'/>\n" +
 				"<Method name='Twice' type='System.Int32' parameters='System.Int32 extra'><Code>return Count * 2 + extra</Code></Method>\n" +
 				"<Event name='Changed'/>\n" +
 				"</Interface><Scene><Node type='SpinnerNode' name='Spinner'/></Scene>\n" +
@@ -117,6 +119,8 @@ namespace Jalnetia.Tests.Dom
 				Application counter = runtime.ApplicationManager.Application;
 				Type type = counter.GetType();
 				Assert.Equal(3, type.GetProperty("Count").GetValue(counter));
+				Assert.Equal(0.0, type.GetProperty("Speed").GetValue(counter));
+				Assert.Null(type.GetProperty("Label").GetValue(counter));
 				Assert.Equal(7, type.GetMethod("Twice").Invoke(counter, new object[] { 1 }));
 				Assert.NotNull(type.GetEvent("Changed"));
 				Assert.NotNull(type.GetInterface("Sample.ICounter"));
@@ -124,6 +128,7 @@ namespace Jalnetia.Tests.Dom
 				CompositeNode spinner = (CompositeNode)scene.FindNodeByPath("Spinner");
 				Assert.Equal("Inner", Assert.IsType<GroupNode>(spinner.InnerNode).Name);
 				Assert.Equal(2, spinner.GetType().GetField("Turns").GetValue(spinner));
+				Assert.Equal("Hello", ((TextResource)Activator.CreateInstance(type.Assembly.GetType("Sample.GreetingResource"))).Text);
 			}
 		}
 	}

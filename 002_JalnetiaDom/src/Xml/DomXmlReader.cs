@@ -1461,7 +1461,7 @@ namespace Jalnetia.Dom.Xml
               pt.Access = attr;
             attr = this.reader.GetAttribute("value");
 
-            object value = ValueObjectFromString(typeAttr, attr); 
+            object value = attr != null ? ValueObjectFromString(typeAttr, attr) : null;
             pt.DefaultValue = value;
 
             if (this.reader.IsEmptyElement)

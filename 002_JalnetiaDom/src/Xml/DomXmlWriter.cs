@@ -140,7 +140,8 @@ namespace Jalnetia.Dom.Xml
 
             writer.WriteAttributeString("type", ptd.Type);
 
-            writeValueAsAttribute("value", null, null, ptd.DefaultValue);
+            if (ptd.DefaultValue != null)
+                writeValueAsAttribute("value", null, null, ptd.DefaultValue);
 
             if (ptd.GetBridge != null || ptd.GetCode != null)
             {
