@@ -4,8 +4,10 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.Schema;
+using Jalnetia.Core.Visuals;
 using Jalnetia.Dom;
 using Jalnetia.Dom.Xml;
+using Jalnetia.Graphics;
 using Jalnetia.Math;
 using Xunit;
 
@@ -86,6 +88,35 @@ namespace Jalnetia.Tests.Dom
 			Assert.Contains("<Transform name=\"Stage\">", written);
 			Assert.Contains("<Camera name=\"Camera\" id=\"camera\"", written);
 			Assert.Equal(written, Write(again));
+		}
+
+		[Fact]
+		public void EveryValueKindTheWriterWritesReadsBackAsItWas()
+		{
+			Document doc = DomDocuments.Read(DomDocuments.Sample);
+			NodeInstance target = ((ApplicationDefinition)doc.TypeDefinitions[0]).SceneGraph.GetNodeInstanceById("target");
+			object[] values =
+			{
+				"text", 1.5f, 2.5, new Vector2(1, 2), new Vector4(1, 2, 3, 4), new Rotation(new Vector3(0, 1, 0), 0.5),
+				new Matrix2(new double[,] { { 1, 2 }, { 3, 4 } }), new Matrix3(new double[,] { { 1, 2, 3 }, { 4, 5, 6 }, { 7, 8, 9 } }), Matrix4.Identity,
+				new Quaternion(1, 0, 0, 0), new Transform(new Vector3(1, 0, 0), new Rotation(new Vector3(0, 0, 1), 1), new Vector3(2, 2, 2), new Rotation(new Vector3(0, 1, 0), 1), true),
+				new ColorRGB(0.5f, 0.25f, 1), new ColorRGBA(0.5f, 0.25f, 1, 0.75f), new Uniform("tint", GLSLType.Float, 0.5f),
+				new Rectangle(1, 2, 3, 4), new TypeReference("Jalnetia.Core.GroupNode"),
+			};
+			for (int i = 0; i < values.Length; i++)
+			{
+				target.SetSimpleValue("Value" + i, values[i]);
+			}
+
+			string written = Write(doc);
+			Document again = DomDocuments.Read(written);
+
+			Assert.Equal(written, Write(again));
+			foreach (string kind in new[] { "String", "Float", "Double", "Vector2", "Vector4", "Rotation", "Matrix2", "Matrix3", "Matrix4",
+				"Quaternion", "Transform", "ColorRGB", "ColorRGBA", "Uniform", "Rectangle", "TypeReference" })
+			{
+				Assert.Contains("<" + kind + "Value", written);
+			}
 		}
 	}
 }

@@ -569,7 +569,7 @@ namespace Jalnetia.Dom.Xml
                 WriteTransform(v as Jalnetia.Math.Transform);
                 writer.WriteEndElement();
             }
-            else if (v is ColorRGB)
+            else if (v.GetType() == typeof(ColorRGB))
             {
                 writer.WriteStartElement("ColorRGBValue");
                 writer.WriteAttributeString("red", (v as ColorRGB).Red.ToString(CultureInfo.InvariantCulture.NumberFormat));
