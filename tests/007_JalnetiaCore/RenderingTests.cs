@@ -70,6 +70,15 @@ namespace Jalnetia.Tests.Core
     [Collection("Runtime")]
     public class RenderingTests
     {
+        static readonly IntPtr HostWindow = new IntPtr(4711);
+
+        // The renderer stand-in's input: what the windowing system would post to the host window.
+        [DllImport("JalnetiaOSGRenderer.dll")]
+        static extern int JalnetiaOSGRenderer_PostMouseEvent(IntPtr host, int kind, int x, int y, int positiveFlank, int state);
+
+        [DllImport("JalnetiaOSGRenderer.dll")]
+        static extern int JalnetiaOSGRenderer_PostKeyEvent(IntPtr host, int character, int repeat);
+
         /// <summary>Starts a runtime with a RenderTestApp whose scene build fills, and runs test.</summary>
         static void Run(Action<RenderTestApp> build, Action<RenderTestApp> test)
         {
@@ -77,6 +86,7 @@ namespace Jalnetia.Tests.Core
             Runtime runtime = Runtime.Create();
             try
             {
+                WindowManagerService.Instance.HostWindowHandle = HostWindow;
                 runtime.Start();
                 runtime.ApplicationManager.LoadApplication(typeof(RenderTestApp));
                 runtime.ApplicationManager.Start();
@@ -169,6 +179,240 @@ namespace Jalnetia.Tests.Core
                 Assert.False(tree.ContainsKey(shape.Handle.ID));
                 Assert.False(tree.ContainsKey(box.Handle.ID));
                 Assert.True(tree.ContainsKey(sw.Handle.ID));
+            });
+        }
+
+        [Fact]
+        public void VisualNodesReachTheRendererWithTheirSettings()
+        {
+            CameraNode camera = null;
+            PointLightNode point = null;
+            SpotLightNode spot = null;
+            MaterialNode material = null;
+            TextureNode texture = null;
+            FogNode fog = null;
+            DepthStateNode depth = null;
+            LightModelNode lightModel = null;
+            GLSLMaterialNode program = null;
+            DynamicVertexShaderNode vertex = null;
+            DefaultShaderMaterialNode standard = null;
+            SkyboxNode sky = null;
+            TransformNode frame = null;
+            Run(app =>
+            {
+                frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
+                camera = app.Property(frame, new CameraNode("Camera", CameraProjectionType.Orthographic, 0.5f));
+                point = app.Property(frame, new PointLightNode("Point"));
+                point.DiffuseColor = new ColorRGB(1, 0.5f, 0.25f);
+                spot = app.Property(frame, new SpotLightNode("Spot"));
+                spot.CutOff = 0.25f;
+                fog = app.Property(frame, new FogNode("Fog"));
+                fog.Mode.Value = FogMode.Exp2;
+                fog.Color.Value = new ColorRGB(0.5f, 0.5f, 0.5f);
+                fog.Density.Value = 0.125f;
+                depth = app.Property(frame, new DepthStateNode());
+                depth.DepthFunction = DepthFunction.GREATER;
+                lightModel = app.Property(frame, new LightModelNode("LightModel"));
+                lightModel.AmbientColor = new ColorRGB(0.25f, 0.25f, 0.25f);
+                sky = app.Property(frame, new SkyboxNode("Sky", new Vector3(100, 100, 100)));
+
+                ShapeNode shape = app.Property(frame, new ShapeNode("Shape"));
+                shape.Geometry.Value = RenderTestApp.Ref(app.Add(new SphereNode("Sphere")));
+                material = app.Add(new MaterialNode("Material"));
+                material.DiffuseColor = new ColorRGB(0, 1, 0);
+                material.CullFace = CullMode.CULL_BACK;
+                shape.Material.Value = RenderTestApp.Ref(material);
+                texture = app.Add(new TextureNode("Texture"));
+                texture.WrapU = WrapMode.ClampToEdge;
+                texture.MinFilter = MinFilterMode.Nearest;
+                material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
+
+                ShapeNode programmed = app.Property(frame, new ShapeNode("Programmed"));
+                programmed.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(1, 1, 1))));
+                program = app.Add(new GLSLMaterialNode("Program"));
+                vertex = app.Add(new DynamicVertexShaderNode());
+                vertex.Source = "void main() { gl_Position = ftransform(); }";
+                program.VertexShader.Value = RenderTestApp.Ref(vertex);
+                program.SetUniformValue("scale", 2.5f);
+                program.SetUniformValue("offset", new Vector3F(1, 2, 3));
+                programmed.Material.Value = RenderTestApp.Ref(program);
+            },
+            app =>
+            {
+                // Its shader nodes join the scene when it starts, so it comes into a running scene.
+                Change(() =>
+                {
+                    ShapeNode lit = app.Property(frame, new ShapeNode("Lit"));
+                    lit.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box2", new Vector3(1, 1, 1))));
+                    standard = app.Add(new DefaultShaderMaterialNode("Standard"));
+                    lit.Material.Value = RenderTestApp.Ref(standard);
+                });
+                var tree = Renderer();
+                Assert.StartsWith("1 2 0 0.5 0 0.00999", Field(Line(tree, camera), "settings"));
+                Assert.StartsWith("0.05", Field(Line(tree, point), "settings"));
+                Assert.Contains(" 1 0.5 0.25 ", Field(Line(tree, point), "settings"));
+                Assert.Equal("0.25", Field(Line(tree, spot), "settings").Split(' ')[10]);
+                Assert.Equal("0 1 0", string.Join(" ", Field(Line(tree, material), "settings").Split(' ').Skip(3).Take(3)));
+                Assert.Equal("2", Field(Line(tree, material), "settings").Split(' ')[14]);
+                Assert.Contains(" texture=" + texture.Handle.ID, Line(tree, material));
+                Assert.Equal("3 1 1 0 1", string.Join(" ", Field(Line(tree, texture), "settings").Split(' ').Skip(10).Take(5)));
+                Assert.StartsWith("2 0.5 0.5 0.5", Field(Line(tree, fog), "settings"));
+                Assert.StartsWith("1 4", Field(Line(tree, depth), "settings"));
+                Assert.Equal("0.25 0.25 0.25 0", Field(Line(tree, lightModel), "settings"));
+                Assert.Equal("100 100 100", Field(Line(tree, sky), "size"));
+                string frameAttributes = Field(Line(tree, frame), "attributes");
+                Assert.Equal(3, frameAttributes.Split(' ').Length);
+                Assert.Contains(fog.Handle.ID.ToString(), frameAttributes);
+
+                Assert.Contains(" ShaderMaterial ", Line(tree, program));
+                Assert.StartsWith(vertex.Handle.ID + " ", Field(Line(tree, program), "links"));
+                Assert.Contains("textLength=" + vertex.Source.Length, Line(tree, vertex));
+                Assert.Contains(" uniform:scale:0x1406:1=[2.5]", Line(tree, program));
+                Assert.Contains(" uniform:offset:0x8B51:1=[1 2 3]", Line(tree, program));
+                Assert.Contains(" uniform:materialDiffuse:0x8B52:1=[1 0 0 1]", Line(tree, standard));
+                string standardShader = tree.Values.Single(l => l.Contains(" name=\"DefaultVS\""));
+                string source = ((DynamicShaderNode)app.Scene.FindNodeByNodeId(new Handle(uint.Parse(standardShader.Split(' ')[0])))).Source;
+                Assert.Contains("#define numberOfLights 1", source);
+                Assert.Contains("gl_Position", source);
+                Assert.Contains("textLength=" + source.Length, standardShader);
+            });
+        }
+
+        [Fact]
+        public void IntersectionsPicksAndBoundsComeFromTheScene()
+        {
+            TransformNode frame = null, hiddenFrame = null, eye = null;
+            ShapeNode shape = null;
+            CameraNode camera = null;
+            Run(app =>
+            {
+                frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
+                frame.Transform = new Transform(new Vector3(5, 0, 0));
+                shape = app.Property(frame, new ShapeNode("Shape"));
+                shape.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(2, 2, 2))));
+                hiddenFrame = app.Child(app.Scene.Root, new TransformNode("Hidden"));
+                hiddenFrame.Transform = new Transform(new Vector3(20, 0, 0));
+                app.Property(hiddenFrame, new ShapeNode("HiddenShape")).Geometry.Value = RenderTestApp.Ref(app.Add(new SphereNode("Sphere")));
+                app.Property(hiddenFrame, new VisibilityNode("Visibility", false));
+                eye = app.Child(app.Scene.Root, new TransformNode("Eye"));
+                eye.Transform = new Transform(new Vector3(5, 0, 10));
+                camera = app.Property(eye, new CameraNode("Camera"));
+            },
+            app =>
+            {
+                Renderer();
+                HitCollection hits = IntersectService.Instance.LineSegmentIntersect(app.Scene, new LineSegment3(new Vector3(0, 0, 0), new Vector3(30, 0, 0)), null, false);
+                Assert.Equal(2, hits.Count);
+                Assert.Equal(new Node[] { app.Scene.Root, frame, shape }, hits[0].NodePath);
+                Assert.Equal(new Vector3(-1, 0, 0), hits[0].LocalIntersectPoint);
+                Assert.Equal(new Vector3(4, 0, 0), hits[0].WorldIntersectPoint);
+                Assert.Equal(new Vector3(-1, 0, 0), hits[0].WorldIntersectNormal);
+                Assert.Equal(new Vector3(6, 0, 0), hits[1].WorldIntersectPoint);
+
+                HitCollection picked = IntersectService.Instance.Pick(app.Scene, new Vector2(0, 0), camera, null, false);
+                Assert.Equal(new Vector3(5, 0, 1), picked[0].WorldIntersectPoint);
+                HitCollection pixel = IntersectService.Instance.Pick(app.Scene, 160, 100, new Rectangle(0, 0, 1, 1), camera, null, false);
+                Assert.Equal(new Vector3(5, 0, 1), pixel[0].WorldIntersectPoint);
+                Assert.Empty(IntersectService.Instance.Pick(app.Scene, 0, 0, new Rectangle(0, 0, 1, 1), camera, null, false));
+
+                Box bounds = RenderService.Instance.ComputeBoundingBox(new[] { new List<Node> { app.Scene.Root, frame } });
+                Assert.Equal(new Vector3(4, -1, -1), new Vector3(bounds.MinX, bounds.MinY, bounds.MinZ));
+                Assert.Equal(new Vector3(6, 1, 1), new Vector3(bounds.MaxX, bounds.MaxY, bounds.MaxZ));
+                Assert.Null(RenderService.Instance.ComputeHierarchyBoundingBox(eye.Handle));
+                // A hidden branch never reaches the renderer.
+                var unknown = Assert.Throws<InvalidOperationException>(() => RenderService.Instance.ComputeHierarchyBoundingBox(hiddenFrame.Handle));
+                Assert.IsType<InvalidNodeIDSceneGraphNativeRendererException>(unknown.InnerException);
+            });
+        }
+
+        [Fact]
+        public void ResourcesLoadByTypeNameAndReachTheRenderer()
+        {
+            TextureNode texture = null;
+            MeshNode mesh = null;
+            VertexShaderNode shader = null;
+            string[] usings = { "Jalnetia.Core", "Jalnetia.Core.Visuals", "Jalnetia.Tests.Core" };
+            Run(app =>
+            {
+                app.Scene.UsingAddRange(usings);
+                TransformNode frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
+                ShapeNode shape = app.Property(frame, new ShapeNode("Shape"));
+                mesh = app.Add(new MeshNode("Mesh"));
+                mesh.SynchrounousLoad = true;
+                mesh.Mesh = new TypeReference("OrbitCrossGeometry");
+                shape.Geometry.Value = RenderTestApp.Ref(mesh);
+                MaterialNode material = app.Add(new MaterialNode("Material"));
+                shape.Material.Value = RenderTestApp.Ref(material);
+                texture = app.Add(new TextureNode("Texture", new TypeReference("TestImage")));
+                texture.SynchrounousLoad = true;
+                material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
+                GLSLMaterialNode program = app.Add(new GLSLMaterialNode("Program"));
+                shader = app.Add(new VertexShaderNode("Vertex"));
+                shader.Source.Value = new TypeReference("DefaultVertexShader");
+                program.VertexShader.Value = RenderTestApp.Ref(shader);
+                app.Property(frame, new ShapeNode("Programmed")).Material.Value = RenderTestApp.Ref(program);
+            },
+            app =>
+            {
+                ResourceService resources = ResourceService.Instance;
+                Resource image = resources.CreateResource(new TypeReference("TestImage"), usings);
+                Assert.IsType<TestImageResource>(image);
+                Assert.Same(image, resources.CreateResource(new TypeReference("TestImageResource"), usings));
+                Assert.IsType<AudioResource>(resources.CreateResource(new TypeReference("Audio"), usings));
+                Assert.IsType<VideoResource>(resources.CreateResource(new TypeReference("Video"), usings));
+                Assert.Throws<TypeNotFoundResourceServiceException>(() => resources.CreateResource(new TypeReference("Missing"), usings));
+
+                var tree = Renderer();
+                Assert.True(texture.IsLoaded());
+                uint imageId = resources.GetResourceHandle(image).ID;
+                Assert.StartsWith(imageId + " ", Field(Line(tree, texture), "links"));
+                Assert.Contains(" ImageResource ", tree[imageId]);
+                Assert.Contains(" bytes=14", tree[imageId]);
+                string meshResource = tree[uint.Parse(Field(Line(tree, mesh), "links").Split(' ')[0])];
+                Assert.Contains(" MeshResource ", meshResource);
+                string textResource = tree[uint.Parse(Field(Line(tree, shader), "links").Split(' ')[0])];
+                Assert.Contains(" TextResource ", textResource);
+                Assert.Contains("textLength=" + new DefaultVertexShaderResource().Text.Length, textResource);
+            });
+        }
+
+        [Fact]
+        public void WindowsTakeTheirSizeAndInputFromTheRenderer()
+        {
+            Run(app => { }, app =>
+            {
+                WindowManagerService windows = WindowManagerService.Instance;
+                var moved = new List<MouseEventArgs>();
+                var pressed = new List<MouseEventArgs>();
+                var keys = new List<KeyboardEventArgs>();
+                windows.CursorMoveEvent += new EventHandler<MouseEventArgs>((s, e) => moved.Add(e));
+                windows.LeftButtonDownEvent += new EventHandler<MouseEventArgs>((s, e) => pressed.Add(e));
+                windows.KeyboardEvent += new EventHandler<KeyboardEventArgs>((s, e) => keys.Add(e));
+
+                JalnetiaOSGRenderer_PostMouseEvent(HostWindow, 0, 10, 20, 0, 8);
+                JalnetiaOSGRenderer_PostMouseEvent(HostWindow, 1, 11, 21, 1, 1);
+                JalnetiaOSGRenderer_PostKeyEvent(HostWindow, 'a', 2);
+                for (int i = 0; i < 100 && keys.Count == 0; i++)
+                    Thread.Sleep(50);
+                Assert.Single(moved);
+                Assert.True(moved[0].ShiftButtonState && !moved[0].LeftMouseButtonState);
+                Assert.Equal(10, windows.CursorXPosition);
+                Assert.Equal(20, windows.CursorYPosition);
+                Assert.Single(pressed);
+                Assert.True(pressed[0].LeftMouseButtonState);
+                Assert.Equal('a', keys.Single().CharacterCode);
+                Assert.Equal(2, keys.Single().RepeatCount);
+
+                windows.MainWindow.SetSize(640, 480);
+                windows.CursorShapePush(WindowManagerService.CursorShapes.Hand);
+                Renderer();
+                string file = Path.GetTempFileName();
+                RenderService.Instance.NativeRenderer.WriteTreeToFile(file);
+                string window = File.ReadAllLines(file).Single(l => l.StartsWith("window "));
+                File.Delete(file);
+                Assert.Contains(" host=4711 size=640x480 fullsize=0 ", window);
+                Assert.EndsWith(" cursor=Hand", window);
+                Assert.Equal(HostWindow, RenderService.Instance.NativeRenderer.GetRenderWindowHandle(windows.MainWindow.WindowID));
             });
         }
     }

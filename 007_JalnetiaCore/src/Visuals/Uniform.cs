@@ -1598,7 +1598,9 @@ namespace Jalnetia.Core.Visuals
 						try
 						{
 							var t = MapFromGLSLType(name);
-							TypeToGLSLTypeMap.Add(t, name);
+							// Types several GLSL types share (int[], bool[], Reference) keep the first.
+							if (!TypeToGLSLTypeMap.ContainsKey(t))
+								TypeToGLSLTypeMap.Add(t, name);
 						}
 						catch (NotImplementedException)
 						{
