@@ -104,20 +104,26 @@ namespace Jalnetia.Tests.Core
             SimulationService.Instance.Invoke(change);
         }
 
-        /// <summary>The renderer's graph after a synchronous frame, one line per node id.</summary>
-        static Dictionary<uint, string> Renderer()
+        /// <summary>What the renderer holds after a synchronous frame: a line per node, then per window.</summary>
+        static string[] RendererLines()
         {
             RenderService.Instance.RenderSynchrounously();
             string file = Path.GetTempFileName();
             try
             {
                 RenderService.Instance.NativeRenderer.WriteTreeToFile(file);
-                return File.ReadAllLines(file).Where(l => char.IsDigit(l[0])).ToDictionary(l => uint.Parse(l.Split(' ')[0]), l => l);
+                return File.ReadAllLines(file);
             }
             finally
             {
                 File.Delete(file);
             }
+        }
+
+        /// <summary>The renderer's node lines by node id.</summary>
+        static Dictionary<uint, string> Renderer()
+        {
+            return RendererLines().Where(l => char.IsDigit(l[0])).ToDictionary(l => uint.Parse(l.Split(' ')[0]), l => l);
         }
 
         static string Line(Dictionary<uint, string> tree, Node node)
@@ -405,11 +411,7 @@ namespace Jalnetia.Tests.Core
 
                 windows.MainWindow.SetSize(640, 480);
                 windows.CursorShapePush(WindowManagerService.CursorShapes.Hand);
-                Renderer();
-                string file = Path.GetTempFileName();
-                RenderService.Instance.NativeRenderer.WriteTreeToFile(file);
-                string window = File.ReadAllLines(file).Single(l => l.StartsWith("window "));
-                File.Delete(file);
+                string window = RendererLines().Single(l => l.StartsWith("window "));
                 Assert.Contains(" host=4711 size=640x480 fullsize=0 ", window);
                 Assert.EndsWith(" cursor=Hand", window);
                 Assert.Equal(HostWindow, RenderService.Instance.NativeRenderer.GetRenderWindowHandle(windows.MainWindow.WindowID));
