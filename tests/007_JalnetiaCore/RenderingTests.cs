@@ -203,6 +203,9 @@ namespace Jalnetia.Tests.Core
             DynamicVertexShaderNode vertex = null;
             DefaultShaderMaterialNode standard = null;
             SkyboxNode sky = null;
+            MultiMaterialNode multi = null;
+            ConeNode cone = null;
+            RenderTextureNode target = null;
             TransformNode frame = null;
             Run(app =>
             {
@@ -233,6 +236,18 @@ namespace Jalnetia.Tests.Core
                 texture.MinFilter = MinFilterMode.Nearest;
                 material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
 
+                ShapeNode multiShape = app.Property(frame, new ShapeNode("Multi"));
+                cone = app.Add(new ConeNode("Cone"));
+                cone.Height = 4;
+                multiShape.Geometry.Value = RenderTestApp.Ref(cone);
+                multi = app.Add(new MultiMaterialNode("Materials"));
+                multi.SubMaterials.Add(RenderTestApp.Ref(material));
+                multiShape.Material.Value = RenderTestApp.Ref(multi);
+                target = app.Property(frame, new RenderTextureNode("Target"));
+                target.Width = 4;
+                target.Height = 2;
+                target.RenderToImage = true;
+
                 ShapeNode programmed = app.Property(frame, new ShapeNode("Programmed"));
                 programmed.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(1, 1, 1))));
                 program = app.Add(new GLSLMaterialNode("Program"));
@@ -262,6 +277,11 @@ namespace Jalnetia.Tests.Core
                 Assert.Equal("2", Field(Line(tree, material), "settings").Split(' ')[14]);
                 Assert.Contains(" texture=" + texture.Handle.ID, Line(tree, material));
                 Assert.Equal("3 1 1 0 1", string.Join(" ", Field(Line(tree, texture), "settings").Split(' ').Skip(10).Take(5)));
+                Assert.Equal(material.Handle.ID.ToString(), Field(Line(tree, multi), "slots"));
+                Assert.Contains(" radius=1 height=4", Line(tree, cone));
+                RawImage image = target.ReadBufferImage();
+                Assert.Equal(4, image.Width);
+                Assert.Equal(2 * 4 * 3, image.RawData.Length);
                 Assert.StartsWith("2 0.5 0.5 0.5", Field(Line(tree, fog), "settings"));
                 Assert.StartsWith("1 4", Field(Line(tree, depth), "settings"));
                 Assert.Equal("0.25 0.25 0.25 0", Field(Line(tree, lightModel), "settings"));
@@ -352,6 +372,18 @@ namespace Jalnetia.Tests.Core
                 texture = app.Add(new TextureNode("Texture", new TypeReference("TestImage")));
                 texture.SynchrounousLoad = true;
                 material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
+
+                ShapeNode multiShape = app.Property(frame, new ShapeNode("Multi"));
+                cone = app.Add(new ConeNode("Cone"));
+                cone.Height = 4;
+                multiShape.Geometry.Value = RenderTestApp.Ref(cone);
+                multi = app.Add(new MultiMaterialNode("Materials"));
+                multi.SubMaterials.Add(RenderTestApp.Ref(material));
+                multiShape.Material.Value = RenderTestApp.Ref(multi);
+                target = app.Property(frame, new RenderTextureNode("Target"));
+                target.Width = 4;
+                target.Height = 2;
+                target.RenderToImage = true;
                 GLSLMaterialNode program = app.Add(new GLSLMaterialNode("Program"));
                 shader = app.Add(new VertexShaderNode("Vertex"));
                 shader.Source.Value = new TypeReference("DefaultVertexShader");
