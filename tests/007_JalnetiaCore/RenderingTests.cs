@@ -372,18 +372,6 @@ namespace Jalnetia.Tests.Core
                 texture = app.Add(new TextureNode("Texture", new TypeReference("TestImage")));
                 texture.SynchrounousLoad = true;
                 material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
-
-                ShapeNode multiShape = app.Property(frame, new ShapeNode("Multi"));
-                cone = app.Add(new ConeNode("Cone"));
-                cone.Height = 4;
-                multiShape.Geometry.Value = RenderTestApp.Ref(cone);
-                multi = app.Add(new MultiMaterialNode("Materials"));
-                multi.SubMaterials.Add(RenderTestApp.Ref(material));
-                multiShape.Material.Value = RenderTestApp.Ref(multi);
-                target = app.Property(frame, new RenderTextureNode("Target"));
-                target.Width = 4;
-                target.Height = 2;
-                target.RenderToImage = true;
                 GLSLMaterialNode program = app.Add(new GLSLMaterialNode("Program"));
                 shader = app.Add(new VertexShaderNode("Vertex"));
                 shader.Source.Value = new TypeReference("DefaultVertexShader");
