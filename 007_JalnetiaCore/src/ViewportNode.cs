@@ -6,8 +6,6 @@ using Jalnetia.Core.Visuals;
 using Jalnetia.Graphics;
 using Jalnetia.IO;
 using Jalnetia.Math;
-using Jalnetia.Profiling;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core
 {
@@ -304,9 +302,9 @@ namespace Jalnetia.Core
 
         protected override bool OnPause()
         {
-            // From Uninitialized, a successful base pause falls through to the Running check with
+            // From Stopped, a successful base pause falls through to the Started check with
             // the state the base left.
-            if (CurrentRunState == RunStateSystem.RunState.Uninitialized)
+            if (CurrentRunState == RunStateSystem.RunState.Stopped)
             {
                 if (base.OnPause() == false)
                 {
@@ -314,7 +312,7 @@ namespace Jalnetia.Core
                 }
             }
 
-            if (CurrentRunState == RunStateSystem.RunState.Running)
+            if (CurrentRunState == RunStateSystem.RunState.Started)
             {
                 if (base.OnPause() == false)
                 {
