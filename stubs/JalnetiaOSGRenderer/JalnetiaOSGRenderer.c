@@ -628,43 +628,46 @@ EXPORT int EON_NR_SetDepthStateProperties(intptr_t h, unsigned id, int enable, i
   WITH_NODE(h, id, if (func < 0 || func > 7) err_ = E_ARG; else set_prm(n, v, 5));
 }
 
-/* Overlay widgets keep position x, y, z and size x, y, then flags. */
+/* Overlay widgets keep position x, y, z, size x, y, the enabled and visible flags and whether x
+ * and y are in pixels (else fractions of the window), then what is their own. */
 EXPORT int EON_NR_SetTextProperties(intptr_t h, unsigned id, const char *font, const char *text, unsigned fontHeight, double px, double py,
                                     double pz, double sx, double sy, double ca, double cr, double cg, double cb, double da, double dr,
                                     double dg, double db, double ma, double mr, double mg, double mb, int enabled, int visible,
                                     int statistics, double fps, int align, int autoHeight, double autoFactor, double minx, double miny,
                                     double maxx, double maxy, int absx, int absy) {
-  double v[13] = { px, py, pz, sx, sy, enabled, visible, fontHeight, ca, cr, cg, cb, align };
-  WITH_NODE(h, id, { set_prm(n, v, 13); free(n->text); n->text = dup_str(text); });
+  double v[15] = { px, py, pz, sx, sy, enabled, visible, absx, absy, fontHeight, ca, cr, cg, cb, align };
+  WITH_NODE(h, id, { set_prm(n, v, 15); free(n->text); n->text = dup_str(text); });
 }
 
 EXPORT int EON_NR_SetGeometryProperties(intptr_t h, unsigned id, double px, double py, double pz, double sx, double sy, double ca,
                                         double cr, double cg, double cb, double da, double dr, double dg, double db, double ma, double mr,
                                         double mg, double mb, double pa, double pr, double pg, double pb, int enabled, int visible,
                                         double minx, double miny, double maxx, double maxy, int absx, int absy) {
-  double v[11] = { px, py, pz, sx, sy, enabled, visible, ca, cr, cg, cb };
-  WITH_NODE(h, id, set_prm(n, v, 11));
+  double v[13] = { px, py, pz, sx, sy, enabled, visible, absx, absy, ca, cr, cg, cb };
+  WITH_NODE(h, id, set_prm(n, v, 13));
 }
 
 EXPORT int EON_NR_SetScreenProperties(intptr_t h, unsigned id, double px, double py, double sx, double sy, int enabled, int visible,
                                       double minx, double miny, double maxx, double maxy, int absx, int absy) {
-  double v[7] = { px, py, 0, sx, sy, enabled, visible };
-  WITH_NODE(h, id, set_prm(n, v, 7));
+  double v[9] = { px, py, 0, sx, sy, enabled, visible, absx, absy };
+  WITH_NODE(h, id, set_prm(n, v, 9));
 }
 
 EXPORT int EON_NR_SetAxisWidgetProperties(intptr_t h, unsigned id, double px, double py, double pz, double sx, double sy, int enabled,
                                           int visible, double rx, double ry, double rz, double rw, int absx, int absy) {
-  double v[11] = { px, py, pz, sx, sy, enabled, visible, rx, ry, rz, rw };
-  WITH_NODE(h, id, set_prm(n, v, 11));
+  double v[13] = { px, py, pz, sx, sy, enabled, visible, absx, absy, rx, ry, rz, rw };
+  WITH_NODE(h, id, set_prm(n, v, 13));
 }
 
-/* Hit when the point lies in the widget's rectangle, which must be visible and enabled. */
+/* Hit when the pixel lies in the widget's rectangle, which must be visible and enabled; fractions
+ * are taken of the graph's first window. */
 EXPORT int EON_NR_WidgetHitTest(intptr_t h, unsigned id, int x, int y, int leftButton) {
-  int hit = 0;
   WITH_NODE(h, id, {
-    if (n->nprm >= 7 && n->prm[5] != 0 && n->prm[6] != 0)
-      hit = x >= n->prm[0] && x <= n->prm[0] + n->prm[3] && y >= n->prm[1] && y <= n->prm[1] + n->prm[4];
-    err_ = hit;
+    Graph *g = graph_of(h);
+    double w = g->nwindows ? g->windows[0].width : 0, hh = g->nwindows ? g->windows[0].height : 0;
+    double fx = n->prm[7] != 0 ? 1 : w, fy = n->prm[8] != 0 ? 1 : hh;
+    err_ = n->nprm >= 9 && n->prm[5] != 0 && n->prm[6] != 0 && x >= n->prm[0] * fx && x <= (n->prm[0] + n->prm[3]) * fx &&
+           y >= n->prm[1] * fy && y <= (n->prm[1] + n->prm[4]) * fy;
   });
 }
 
