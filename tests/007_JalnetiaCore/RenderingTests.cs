@@ -310,9 +310,12 @@ namespace Jalnetia.Tests.Core
             TransformNode frame = null, hiddenFrame = null, eye = null;
             ShapeNode shape = null;
             CameraNode camera = null;
+            GroupNode world = null;
+            ViewportNode viewport = null;
             Run(app =>
             {
-                frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
+                world = app.Child(app.Scene.Root, new GroupNode("World"));
+                frame = app.Child(world, new TransformNode("Frame"));
                 frame.Transform = new Transform(new Vector3(5, 0, 0));
                 shape = app.Property(frame, new ShapeNode("Shape"));
                 shape.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(2, 2, 2))));
@@ -323,13 +326,16 @@ namespace Jalnetia.Tests.Core
                 eye = app.Child(app.Scene.Root, new TransformNode("Eye"));
                 eye.Transform = new Transform(new Vector3(5, 0, 10));
                 camera = app.Property(eye, new CameraNode("Camera"));
+                viewport = app.Child(app.Scene.Root, new ViewportNode("Viewport"));
+                viewport.Camera.Value = RenderTestApp.Ref(eye);
+                viewport.Root.Value = RenderTestApp.Ref(world);
             },
             app =>
             {
                 Renderer();
                 HitCollection hits = IntersectService.Instance.LineSegmentIntersect(app.Scene, new LineSegment3(new Vector3(0, 0, 0), new Vector3(30, 0, 0)), null, false);
                 Assert.Equal(2, hits.Count);
-                Assert.Equal(new Node[] { app.Scene.Root, frame, shape }, hits[0].NodePath);
+                Assert.Equal(new Node[] { app.Scene.Root, world, frame, shape }, hits[0].NodePath);
                 Assert.Equal(new Vector3(-1, 0, 0), hits[0].LocalIntersectPoint);
                 Assert.Equal(new Vector3(4, 0, 0), hits[0].WorldIntersectPoint);
                 Assert.Equal(new Vector3(-1, 0, 0), hits[0].WorldIntersectNormal);
@@ -340,8 +346,14 @@ namespace Jalnetia.Tests.Core
                 HitCollection pixel = IntersectService.Instance.Pick(app.Scene, 160, 100, new Rectangle(0, 0, 1, 1), camera, null, false);
                 Assert.Equal(new Vector3(5, 0, 1), pixel[0].WorldIntersectPoint);
                 Assert.Empty(IntersectService.Instance.Pick(app.Scene, 0, 0, new Rectangle(0, 0, 1, 1), camera, null, false));
+                Assert.StartsWith(world.Handle.ID + " " + camera.Handle.ID + " ", Field(Renderer()[viewport.Handle.ID], "links"));
+                HitCollection inViewport = IntersectService.Instance.Pick(160, 100, viewport);
+                Assert.Equal(new Node[] { world, frame, shape }, inViewport[0].NodePath);
+                Assert.Equal(new Vector3(5, 0, 1), inViewport[0].WorldIntersectPoint);
+                Assert.Equal(new Node[] { world, frame, shape }, IntersectService.Instance.PickRect(150, 90, 170, 110, viewport).Single().NodePath);
+                Assert.Empty(IntersectService.Instance.PickRect(0, 0, 10, 10, viewport));
 
-                Box bounds = RenderService.Instance.ComputeBoundingBox(new[] { new List<Node> { app.Scene.Root, frame } });
+                Box bounds = RenderService.Instance.ComputeBoundingBox(new[] { new List<Node> { app.Scene.Root, world, frame } });
                 Assert.Equal(new Vector3(4, -1, -1), new Vector3(bounds.MinX, bounds.MinY, bounds.MinZ));
                 Assert.Equal(new Vector3(6, 1, 1), new Vector3(bounds.MaxX, bounds.MaxY, bounds.MaxZ));
                 Assert.Null(RenderService.Instance.ComputeHierarchyBoundingBox(eye.Handle));
