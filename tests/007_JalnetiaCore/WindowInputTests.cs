@@ -107,6 +107,17 @@ namespace Jalnetia.Tests.Core
                 Assert.False(view.Fullsize);
                 Assert.Equal(800, restored.Width);
                 Assert.Equal(600, view.Height);
+
+                // A new top window (set between steps, as the systems are polled in them) recreates the input
+                // systems; the application then listens to the new keyboard only.
+                SimulationService.Instance.Invoke(new Action(() => WindowManagerService.Instance.TopWindowHandle = new IntPtr(5)));
+                InputDevice newKeyboard = (InputDevice)peripherals.Keyboard;
+                Assert.NotSame(keyboard, newKeyboard);
+                keyboard.PressKey(KeyConstant.KP_0, AcceleratorKeys.Ctrl);
+                newKeyboard.PressKey(KeyConstant.KP_0, AcceleratorKeys.Ctrl);
+                Next(sizes);
+                Assert.True(view.Fullsize);
+                Assert.Equal(0, sizes.Count);
             }
         }
     }
