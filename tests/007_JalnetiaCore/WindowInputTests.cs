@@ -108,8 +108,8 @@ namespace Jalnetia.Tests.Core
                 Assert.Equal(800, restored.Width);
                 Assert.Equal(600, view.Height);
 
-                // A new top window (set between steps, as the systems are polled in them) recreates the input
-                // systems; the application then listens to the new keyboard only.
+                // A new top window (set between steps, where the systems are polled) recreates the
+                // input systems; the application then listens to the new keyboard only.
                 SimulationService.Instance.Invoke(new Action(() => WindowManagerService.Instance.TopWindowHandle = new IntPtr(5)));
                 InputDevice newKeyboard = (InputDevice)peripherals.Keyboard;
                 Assert.NotSame(keyboard, newKeyboard);
