@@ -1,9 +1,7 @@
 using System;
 
 using Jalnetia.Core.EventSystem;
-using Jalnetia.Profiling;
 using Jalnetia.Timing;
-using Jalnetia.Runtime;
 
 namespace Jalnetia.Core
 {
@@ -116,7 +114,7 @@ namespace Jalnetia.Core
         /// </summary>
         protected override void OnPropertyChanged(NodePropertyChangedEventArgs e)
         {
-            if (CurrentRunState == Jalnetia.RunStateSystem.RunState.Running)
+            if (CurrentRunState == Jalnetia.RunStateSystem.RunState.Started)
             {
                 RegisterRoute();
             }
