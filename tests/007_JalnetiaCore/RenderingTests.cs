@@ -427,9 +427,14 @@ namespace Jalnetia.Tests.Core
                 windows.LeftButtonDownEvent += new EventHandler<MouseEventArgs>((s, e) => pressed.Add(e));
                 windows.KeyboardEvent += new EventHandler<KeyboardEventArgs>((s, e) => keys.Add(e));
 
-                JalnetiaOSGRenderer_PostMouseEvent(HostWindow, 0, 10, 20, 0, 8);
-                JalnetiaOSGRenderer_PostMouseEvent(HostWindow, 1, 11, 21, 1, 1);
-                JalnetiaOSGRenderer_PostKeyEvent(HostWindow, 'a', 2);
+                // Posted on the simulation thread, so that no post falls between the update's
+                // reads and its clearing of the events.
+                SimulationService.Instance.Invoke(new Action(() =>
+                {
+                    JalnetiaOSGRenderer_PostMouseEvent(HostWindow, 0, 10, 20, 0, 8);
+                    JalnetiaOSGRenderer_PostMouseEvent(HostWindow, 1, 11, 21, 1, 1);
+                    JalnetiaOSGRenderer_PostKeyEvent(HostWindow, 'a', 2);
+                }));
                 for (int i = 0; i < 100 && keys.Count == 0; i++)
                     Thread.Sleep(50);
                 Assert.Single(moved);
