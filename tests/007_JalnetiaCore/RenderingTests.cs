@@ -144,9 +144,12 @@ namespace Jalnetia.Tests.Core
             TransformNode frame = null;
             ShapeNode shape = null;
             BoxNode box = null;
+            SphereNode ball = null;
+            MaterialNode paint = null;
             SwitchNode sw = null;
             GroupNode second = null;
             LevelOfDetailNode lod = null;
+            BillboardNode billboard = null;
             Run(app =>
             {
                 frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
@@ -154,6 +157,7 @@ namespace Jalnetia.Tests.Core
                 shape = app.Property(frame, new ShapeNode("Shape"));
                 box = app.Add(new BoxNode("Box", new Vector3(2, 2, 2)));
                 shape.Geometry.Value = RenderTestApp.Ref(box);
+                shape.Material.Value = RenderTestApp.Ref(paint = app.Add(new MaterialNode("Paint")));
                 sw = app.Child(app.Scene.Root, new SwitchNode("Switch"));
                 app.Child(sw, new GroupNode("First"));
                 second = app.Child(sw, new GroupNode("Second"));
@@ -161,6 +165,7 @@ namespace Jalnetia.Tests.Core
                 lod = app.Child(app.Scene.Root, new LevelOfDetailNode("Lod"));
                 lod.RangeList = new float[] { 0, 10, 100 };
                 app.Child(app.Scene.Root, new AutoTransformNode("Auto")).AutoRotateMode = AutoRotateMode.RotateToCamera;
+                billboard = app.Child(app.Scene.Root, new BillboardNode());
             },
             app =>
             {
@@ -175,15 +180,24 @@ namespace Jalnetia.Tests.Core
                 Assert.Contains(second.Handle.ID.ToString(), Field(Line(tree, sw), "children"));
                 Assert.Equal("0 10 100", Field(Line(tree, lod), "values"));
                 Assert.Equal("0 2 0", Field(tree.Values.Single(l => l.Contains(" AutoTransform ")), "settings"));
+                Assert.Contains(" Billboard ", Line(tree, billboard));
 
-                Change(() => frame.Transform = new Transform(new Vector3(0, 3, 0)));
-                Assert.Equal("1 0 0 0 0 1 0 3 0 0 1 0 0 0 0 1", Field(Line(Renderer(), frame), "matrix"));
+                Change(() =>
+                {
+                    frame.Transform = new Transform(new Vector3(0, 3, 0));
+                    shape.Geometry.Value = RenderTestApp.Ref(ball = app.Add(new SphereNode("Ball")));
+                });
+                tree = Renderer();
+                Assert.Equal("1 0 0 0 0 1 0 3 0 0 1 0 0 0 0 1", Field(Line(tree, frame), "matrix"));
+                // The new geometry replaces the old one and leaves the shape's material in place.
+                Assert.StartsWith(ball.Handle.ID + " " + paint.Handle.ID + " ", Field(Line(tree, shape), "links"));
+                Assert.False(tree.ContainsKey(box.Handle.ID));
 
                 Change(() => app.Scene.Root.Children.RemoveAt(0));
                 tree = Renderer();
                 Assert.False(tree.ContainsKey(frame.Handle.ID));
                 Assert.False(tree.ContainsKey(shape.Handle.ID));
-                Assert.False(tree.ContainsKey(box.Handle.ID));
+                Assert.False(tree.ContainsKey(ball.Handle.ID));
                 Assert.True(tree.ContainsKey(sw.Handle.ID));
             });
         }
@@ -194,6 +208,9 @@ namespace Jalnetia.Tests.Core
             CameraNode camera = null;
             PointLightNode point = null;
             SpotLightNode spot = null;
+            DirectionalLightNode sun = null;
+            EffectNode effect = null;
+            PassNode pass = null;
             MaterialNode material = null;
             TextureNode texture = null;
             FogNode fog = null;
@@ -215,6 +232,7 @@ namespace Jalnetia.Tests.Core
                 point.DiffuseColor = new ColorRGB(1, 0.5f, 0.25f);
                 spot = app.Property(frame, new SpotLightNode("Spot"));
                 spot.CutOff = 0.25f;
+                sun = app.Property(frame, new DirectionalLightNode("Sun"));
                 fog = app.Property(frame, new FogNode("Fog"));
                 fog.Mode.Value = FogMode.Exp2;
                 fog.Color.Value = new ColorRGB(0.5f, 0.5f, 0.5f);
@@ -257,22 +275,29 @@ namespace Jalnetia.Tests.Core
                 program.SetUniformValue("scale", 2.5f);
                 program.SetUniformValue("offset", new Vector3F(1, 2, 3));
                 programmed.Material.Value = RenderTestApp.Ref(program);
+                // An effect's passes, one of them without a shader yet, reach the renderer as groups.
+                effect = app.Child(frame, new EffectNode("Effect"));
+                pass = app.Add(new PassNode());
+                pass.Shader = RenderTestApp.Ref(program);
+                effect.Passes.Add(RenderTestApp.Ref(pass));
+                effect.Passes.Add(RenderTestApp.Ref(app.Add(new PassNode())));
+
+                ShapeNode lit = app.Property(frame, new ShapeNode("Lit"));
+                lit.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box2", new Vector3(1, 1, 1))));
+                standard = app.Add(new DefaultShaderMaterialNode("Standard"));
+                lit.Material.Value = RenderTestApp.Ref(standard);
             },
             app =>
             {
-                // Its shader nodes join the scene when it starts, so it comes into a running scene.
-                Change(() =>
-                {
-                    ShapeNode lit = app.Property(frame, new ShapeNode("Lit"));
-                    lit.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box2", new Vector3(1, 1, 1))));
-                    standard = app.Add(new DefaultShaderMaterialNode("Standard"));
-                    lit.Material.Value = RenderTestApp.Ref(standard);
-                });
                 var tree = Renderer();
                 Assert.StartsWith("1 2 0 0.5 0 0.00999", Field(Line(tree, camera), "settings"));
+                // Its planes from the field of view, bound to the wider side: a wide window narrows the height.
+                double radius = 0.01f * System.Math.Tan(0.25);
+                Assert.Equal(new Vector4(-radius, radius, -radius / 2, radius / 2), camera.ComputeAdjustedPlanes(2));
                 Assert.StartsWith("0.05", Field(Line(tree, point), "settings"));
                 Assert.Contains(" 1 0.5 0.25 ", Field(Line(tree, point), "settings"));
                 Assert.Equal("0.25", Field(Line(tree, spot), "settings").Split(' ')[10]);
+                Assert.Contains(" DirectionalLight ", Line(tree, sun));
                 Assert.Equal("0 1 0", string.Join(" ", Field(Line(tree, material), "settings").Split(' ').Skip(3).Take(3)));
                 Assert.Equal("2", Field(Line(tree, material), "settings").Split(' ')[14]);
                 Assert.Contains(" texture=" + texture.Handle.ID, Line(tree, material));
@@ -295,6 +320,8 @@ namespace Jalnetia.Tests.Core
                 Assert.Contains("textLength=" + vertex.Source.Length, Line(tree, vertex));
                 Assert.Contains(" uniform:scale:0x1406:1=[2.5]", Line(tree, program));
                 Assert.Contains(" uniform:offset:0x8B51:1=[1 2 3]", Line(tree, program));
+                Assert.Equal(2, Field(Line(tree, effect), "children").Split(' ').Length);
+                Assert.Equal(program.Handle.ID.ToString(), Field(Line(tree, pass), "children"));
                 Assert.Contains(" uniform:materialDiffuse:0x8B52:1=[1 0 0 1]", Line(tree, standard));
                 string standardShader = tree.Values.Single(l => l.Contains(" name=\"DefaultVS\""));
                 string source = ((DynamicShaderNode)app.Scene.FindNodeByNodeId(new Handle(uint.Parse(standardShader.Split(' ')[0])))).Source;
@@ -308,7 +335,7 @@ namespace Jalnetia.Tests.Core
         public void IntersectionsPicksAndBoundsComeFromTheScene()
         {
             TransformNode frame = null, hiddenFrame = null, eye = null;
-            ShapeNode shape = null;
+            ShapeNode shape = null, face = null;
             CameraNode camera = null;
             GroupNode world = null;
             ViewportNode viewport = null;
@@ -319,6 +346,14 @@ namespace Jalnetia.Tests.Core
                 frame.Transform = new Transform(new Vector3(5, 0, 0));
                 shape = app.Property(frame, new ShapeNode("Shape"));
                 shape.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(2, 2, 2))));
+                // A triangle across the X axis at x = 10, as an indexed face set.
+                face = app.Property(world, new ShapeNode("Face"));
+                CoordinatesNode corners = app.Add(new CoordinatesNode("Corners"));
+                corners.Points.AddRange(new[] { new Vector3(10, -1, -1), new Vector3(10, 1, -1), new Vector3(10, 0, 2) });
+                IndexedFaceSetNode triangle = app.Add(new IndexedFaceSetNode("Triangle"));
+                triangle.Coordinates.Value = RenderTestApp.Ref(corners);
+                triangle.CoordinateIndexes.AddRange(new[] { 0, 1, 2 });
+                face.Geometry.Value = RenderTestApp.Ref(triangle);
                 hiddenFrame = app.Child(app.Scene.Root, new TransformNode("Hidden"));
                 hiddenFrame.Transform = new Transform(new Vector3(20, 0, 0));
                 app.Property(hiddenFrame, new ShapeNode("HiddenShape")).Geometry.Value = RenderTestApp.Ref(app.Add(new SphereNode("Sphere")));
@@ -334,12 +369,14 @@ namespace Jalnetia.Tests.Core
             {
                 Renderer();
                 HitCollection hits = IntersectService.Instance.LineSegmentIntersect(app.Scene, new LineSegment3(new Vector3(0, 0, 0), new Vector3(30, 0, 0)), null, false);
-                Assert.Equal(2, hits.Count);
+                Assert.Equal(3, hits.Count);
                 Assert.Equal(new Node[] { app.Scene.Root, world, frame, shape }, hits[0].NodePath);
                 Assert.Equal(new Vector3(-1, 0, 0), hits[0].LocalIntersectPoint);
                 Assert.Equal(new Vector3(4, 0, 0), hits[0].WorldIntersectPoint);
                 Assert.Equal(new Vector3(-1, 0, 0), hits[0].WorldIntersectNormal);
                 Assert.Equal(new Vector3(6, 0, 0), hits[1].WorldIntersectPoint);
+                Assert.Equal(new Node[] { app.Scene.Root, world, face }, hits[2].NodePath);
+                Assert.Equal(new Vector3(10, 0, 0), hits[2].WorldIntersectPoint);
 
                 HitCollection picked = IntersectService.Instance.Pick(app.Scene, new Vector2(0, 0), camera, null, false);
                 Assert.Equal(new Vector3(5, 0, 1), picked[0].WorldIntersectPoint);

@@ -74,7 +74,7 @@ namespace Jalnetia.Core.Rendering
 			if (typeof(StateNode).IsAssignableFrom(childType))
 				m_nativeRenderer.RemoveStateAttribute(rightParentHandle, rightChildHandle);
 			else if (typeof(ShapeNode).IsAssignableFrom(parentType) && parentField == "Geometry")
-				m_nativeRenderer.SetShapeProperties(rightParentHandle, Handle.Null, Handle.Null);
+				m_nativeRenderer.SetShapeGeometry(rightParentHandle, Handle.Null);
 			else if (typeof(ShapeNode).IsAssignableFrom(parentType) && parentField == "Material")
 				m_nativeRenderer.SetShapeMaterial(rightParentHandle, Handle.Null);
 			else if (typeof(MaterialNode).IsAssignableFrom(parentType) && parentField == "DiffuseTexture")
@@ -320,6 +320,9 @@ namespace Jalnetia.Core.Rendering
 			RegisterSyncHandler(new FogSyncHandler());
 			RegisterSyncHandler(new DepthStateSyncHandler());
 			RegisterSyncHandler(new SkyboxSyncHandler());
+			RegisterSyncHandler(new BillboardSyncHandler());
+			RegisterSyncHandler(new EffectSyncHandler());
+			RegisterSyncHandler(new PassSyncHandler());
 		}
 
 		/// <summary>
@@ -555,6 +558,32 @@ namespace Jalnetia.Core.Rendering
 			{ m_nativeRenderer.CreateGroup(id); }
 			override public void Delete(Handle id)
 			{ m_nativeRenderer.DeleteGroup(id); }
+		}
+
+		class BillboardSyncHandler : SyncHandler
+		{
+			override public Type NodeType
+			{ get { return typeof(BillboardNode); } }
+			override public void Create(Handle id)
+			{ m_nativeRenderer.CreateBillboard(id); }
+			override public void Delete(Handle id)
+			{ m_nativeRenderer.DeleteBillboard(id); }
+		}
+
+		/// <summary>
+		/// The renderer has no effect objects of its own: an effect and its passes stand as groups
+		/// that hold the passes and their shaders, with no settings to push.
+		/// </summary>
+		class EffectSyncHandler : GroupSyncHandler
+		{
+			override public Type NodeType
+			{ get { return typeof(EffectNode); } }
+		}
+
+		class PassSyncHandler : GroupSyncHandler
+		{
+			override public Type NodeType
+			{ get { return typeof(PassNode); } }
 		}
 
 		class PointLightSyncHandler : SyncHandler

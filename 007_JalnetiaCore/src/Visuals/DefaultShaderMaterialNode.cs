@@ -29,8 +29,8 @@ namespace Jalnetia.Core.Visuals
 
         private void setup()
         {
-            // The shader nodes are created here but only attached to the scene and filled with
-            // source in OnStart.
+            // The shader nodes are created here, join the scene with the material (OnScene) and
+            // are filled with source in OnStart.
             m_vertexShaderNode = new DynamicVertexShaderNode();
             m_vertexShaderNode.Name = "DefaultVS";
             m_fragmentShaderNode = new DynamicFragmentShaderNode();
@@ -58,6 +58,19 @@ namespace Jalnetia.Core.Visuals
             // setDefaultValues runs after NumberOfLights so the flags and scalar factors start
             // from a known state before the first OnStart.
             setDefaultValues();
+        }
+
+        /// <summary>
+        /// The shader nodes join the scene the material joins, so that its references to them
+        /// hold when the scene is validated at the application's start.
+        /// </summary>
+        protected override void OnScene(Scene newScene)
+        {
+            if (newScene != null)
+            {
+                newScene.AttachNode(m_vertexShaderNode);
+                newScene.AttachNode(m_fragmentShaderNode);
+            }
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Jalnetia.Core.Visuals
     /// </summary>
     public class PassNode : VisualNode
     {
-        private Reference m_shader;
+        private Reference m_shader = Reference.Null;
 
         [Property]
         public Reference Shader
