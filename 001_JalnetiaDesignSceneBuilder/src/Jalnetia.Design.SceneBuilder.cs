@@ -263,7 +263,7 @@ namespace Jalnetia.Design.SceneBuilder
 		{
 			if (System.IO.Path.GetExtension(fileName).ToLowerInvariant() == ".daliml")
 			{
-				System.IO.Path.ChangeExtension(fileName, ".vis");
+				fileName = System.IO.Path.ChangeExtension(fileName, ".vis");
 			}
 			
 			try
@@ -272,6 +272,27 @@ namespace Jalnetia.Design.SceneBuilder
 			}
 			catch (System.SystemException)
 			{
+				return;
+			}
+
+			// The package's main scene becomes the document, and its resources are registered
+			// again under their node names.
+			using (Stream sceneStream = File.OpenRead(visprojFile.MainSceneFile))
+			{
+				document = Jalnetia.Dom.Xml.DomXmlReader.Read(sceneStream, Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths);
+			}
+			rootType = document.TypeDefinitions[0];
+			scenegraph = ((TypeWithInnerSceneDefinition)rootType).SceneGraph;
+			rootGroup = scenegraph.FindNodeByPath("/"+SceneGroupName);
+			viewportNode = scenegraph.FindNodeByPath("/"+ViewportNodeName);
+			resourceRepository.Clear();
+			foreach (NodeInstance node in scenegraph.Nodes)
+			{
+				string type = node.GetTypeName();
+				if (type == typeof(MaterialNode).FullName || type == typeof(MultiMaterialNode).FullName || type == typeof(TextureNode).FullName || type == typeof(MeshNode).FullName)
+				{
+					RegisterResource(node.Name, node);
+				}
 			}
 		}
 
@@ -435,7 +456,7 @@ namespace Jalnetia.Design.SceneBuilder
 				NodeInstance currentParent = rootGroup;
 				foreach(NodePathPart aPart in nodePath.Parts)
 				{
-					if (aPart.Type == NodePathPart.PartType.Node)
+					if (aPart.Type == NodePathPart.PartType.Name)
 					{
 						currentPath.Append(aPart.Value);
 						try
@@ -474,7 +495,7 @@ namespace Jalnetia.Design.SceneBuilder
 			sceneCameraProperty.SetSimpleValue("FocusDistance",  pCamera.FocusDistance);
 			sceneCameraProperty.SetSimpleValue("Near",  pCamera.NearClippingPlane);
 			sceneCameraProperty.SetSimpleValue("Far",  pCamera.FarClippingPlane);
-			sceneCameraProperty.SetSimpleValue("ProjectionType",  pCamera.Orthogonal==true?CameraProjectionType.CAMERA_PROJECTIONTYPE_ORTHOGRAPHIC:CameraProjectionType.CAMERA_PROJECTIONTYPE_PERSPECTIVE);
+			sceneCameraProperty.SetSimpleValue("ProjectionType",  pCamera.Orthogonal==true?CameraProjectionType.Orthographic:CameraProjectionType.Perspective);
 
 			scenegraph.AddNode(sceneCameraProperty);
 
@@ -485,7 +506,7 @@ namespace Jalnetia.Design.SceneBuilder
 			// so CreateDummyObject leaves them as they are.
 			NodeInstance sceneCameraNode = CreateDummyObject(pCamera.Name, location, newTransform, offset, false, true);
 			// Add the property to it:
-			sceneCameraNode.AddSimpleValue("Properties", new ReferenceInstance(ReferenceInstance.SourceType.VisualScene, sceneCameraProperty, new string[] { "scene", "property", "visual" }));
+			sceneCameraNode.AddSimpleValue("Properties", new ReferenceInstance(ReferenceInstance.SourceType.Instance, sceneCameraProperty, new string[] { "scene", "property", "visual" }));
 
 			// Make it active if required
 			if (setAsActive == true)
@@ -723,7 +744,7 @@ namespace Jalnetia.Design.SceneBuilder
 					// through CreateMaterial before the multi-material that lists it.
 					throw new System.InvalidOperationException("The sub materials referenced by a Multi-material must have been created first.");
 				}
-				matNode.AddSimpleValue("SubMaterials", new ReferenceInstance(ReferenceInstance.SourceType.VisualScene, sceneMaterialNode, new string[]{"scene", "visual"}));
+				matNode.AddSimpleValue("SubMaterials", new ReferenceInstance(ReferenceInstance.SourceType.Instance, sceneMaterialNode, new string[]{"scene", "visual"}));
 			}
 		}
 
@@ -832,7 +853,7 @@ namespace Jalnetia.Design.SceneBuilder
 					// them as its diffuse texture.
 					throw new System.InvalidOperationException("The material references a texture that has not been created yet.");
 				}
-				matNode.SetSimpleValue("DiffuseTexture", new ReferenceInstance(ReferenceInstance.SourceType.VisualScene, textureNode, new string[]{"visual", "scene"}));
+				matNode.SetSimpleValue("DiffuseTexture", new ReferenceInstance(ReferenceInstance.SourceType.Instance, textureNode, new string[]{"visual", "scene"}));
 			}
 			// Culling codes map 0 to none, 1 to back and 2 to front. Any other integer falls
 			// through and is stored as CULL_NONE.
@@ -918,18 +939,7 @@ namespace Jalnetia.Design.SceneBuilder
 				// flush and close
 				fs.Close();
 		
-				// Create the resource and add it.
-				MeshResourceDefinition resource = new MeshResourceDefinition(name, visprojFile.AddResourceFile(VisProjFile.ResourceType.Geometry, filePath));
-				// Add to our scene (NOTE: It is valid to make a resource file URI defined in the Scene section)
-				document.TypeDefinitions.Add(resource);
-
-				// Create a reference node for it.
-				NodeInstance geometryReference = new NodeInstance(typeof(MeshNode).FullName, name);
-				geometryReference.SetSimpleValue("Mesh", new TypeReference(resource.Name));
-				scenegraph.AddNode(geometryReference);
-				// Meshes are registered by resource name in the same repository as materials and
-				// textures. A later resource with the same name replaces this entry.
-				RegisterResource(resource.Name, geometryReference);
+				CreateGeometryFromFile(name, filePath);
 				
 				// delete the temp file now we no longer need it.
 				System.IO.File.Delete(filePath);
@@ -943,7 +953,18 @@ namespace Jalnetia.Design.SceneBuilder
 
 		public void CreateGeometryFromFile(string name, string sourceFile)
 		{
-			System.Diagnostics.Debugger.Break();
+			// Create the resource and add it.
+			MeshResourceDefinition resource = new MeshResourceDefinition(name, visprojFile.AddResourceFile(VisProjFile.ResourceType.Geometry, sourceFile));
+			// Add to our scene (NOTE: It is valid to make a resource file URI defined in the Scene section)
+			document.TypeDefinitions.Add(resource);
+
+			// Create a reference node for it.
+			NodeInstance geometryReference = new NodeInstance(typeof(MeshNode).FullName, name);
+			geometryReference.SetSimpleValue("Mesh", new TypeReference(resource.Name));
+			scenegraph.AddNode(geometryReference);
+			// Meshes are registered by resource name in the same repository as materials and
+			// textures. A later resource with the same name replaces this entry.
+			RegisterResource(resource.Name, geometryReference);
 		}
 
 		#endregion
@@ -989,7 +1010,7 @@ namespace Jalnetia.Design.SceneBuilder
 			// invariant.
 			NodeInstance lightPosition = CreateDummyObject(light.Name, location, xform, offset, false, true);
 			// Add the property to it:
-			lightPosition.AddSimpleValue("Properties", new ReferenceInstance(ReferenceInstance.SourceType.VisualScene, lightNode, new string[] { "scene", "property", "visual" }));
+			lightPosition.AddSimpleValue("Properties", new ReferenceInstance(ReferenceInstance.SourceType.Instance, lightNode, new string[] { "scene", "property", "visual" }));
 		}
 		#endregion
 
@@ -1018,7 +1039,7 @@ namespace Jalnetia.Design.SceneBuilder
 		/// <param name="blue">Amount of blue, from 0.0f (none) to 1.0f (maximum).</param>
 		public void SetSceneBackgroundColor(float red, float green, float blue)
 		{
-			System.Diagnostics.Debugger.Break();
+			viewportNode.SetSimpleValue("BackgroundColor", new ColorRGB(red, green, blue));
 		}
 
 		/// <summary>
