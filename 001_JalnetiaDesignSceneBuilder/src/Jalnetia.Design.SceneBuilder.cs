@@ -843,7 +843,7 @@ namespace Jalnetia.Design.SceneBuilder
 			matNode.SetSimpleValue("EmissiveColor", sceneMat.Emissive);
 			// Opacity 0.75 is written as Transparency 0.25, which mirrors the reader above.
 			matNode.SetSimpleValue("Transparency", 1.0f - sceneMat.Opacity);
-			if (sceneMat.DiffuseTexture != "")
+			if (!string.IsNullOrEmpty(sceneMat.DiffuseTexture))
 			{
 				// This links to the texture resource instance.
 				NodeInstance textureNode = LookupResource(sceneMat.DiffuseTexture);
