@@ -70,6 +70,15 @@ namespace Jalnetia.Tests.Core
     [Collection("Runtime")]
     public class RenderingTests
     {
+        static readonly IntPtr HostWindow = new IntPtr(4711);
+
+        // The renderer stand-in's input: what the windowing system would post to the host window.
+        [DllImport("JalnetiaOSGRenderer.dll")]
+        static extern int JalnetiaOSGRenderer_PostMouseEvent(IntPtr host, int kind, int x, int y, int positiveFlank, int state);
+
+        [DllImport("JalnetiaOSGRenderer.dll")]
+        static extern int JalnetiaOSGRenderer_PostKeyEvent(IntPtr host, int character, int repeat);
+
         /// <summary>Starts a runtime with a RenderTestApp whose scene build fills, and runs test.</summary>
         static void Run(Action<RenderTestApp> build, Action<RenderTestApp> test)
         {
@@ -77,6 +86,7 @@ namespace Jalnetia.Tests.Core
             Runtime runtime = Runtime.Create();
             try
             {
+                WindowManagerService.Instance.HostWindowHandle = HostWindow;
                 runtime.Start();
                 runtime.ApplicationManager.LoadApplication(typeof(RenderTestApp));
                 runtime.ApplicationManager.Start();
@@ -94,20 +104,26 @@ namespace Jalnetia.Tests.Core
             SimulationService.Instance.Invoke(change);
         }
 
-        /// <summary>The renderer's graph after a synchronous frame, one line per node id.</summary>
-        static Dictionary<uint, string> Renderer()
+        /// <summary>What the renderer holds after a synchronous frame: a line per node, then per window.</summary>
+        static string[] RendererLines()
         {
             RenderService.Instance.RenderSynchrounously();
             string file = Path.GetTempFileName();
             try
             {
                 RenderService.Instance.NativeRenderer.WriteTreeToFile(file);
-                return File.ReadAllLines(file).Where(l => char.IsDigit(l[0])).ToDictionary(l => uint.Parse(l.Split(' ')[0]), l => l);
+                return File.ReadAllLines(file);
             }
             finally
             {
                 File.Delete(file);
             }
+        }
+
+        /// <summary>The renderer's node lines by node id.</summary>
+        static Dictionary<uint, string> Renderer()
+        {
+            return RendererLines().Where(l => char.IsDigit(l[0])).ToDictionary(l => uint.Parse(l.Split(' ')[0]), l => l);
         }
 
         static string Line(Dictionary<uint, string> tree, Node node)
@@ -187,6 +203,9 @@ namespace Jalnetia.Tests.Core
             DynamicVertexShaderNode vertex = null;
             DefaultShaderMaterialNode standard = null;
             SkyboxNode sky = null;
+            MultiMaterialNode multi = null;
+            ConeNode cone = null;
+            RenderTextureNode target = null;
             TransformNode frame = null;
             Run(app =>
             {
@@ -217,6 +236,18 @@ namespace Jalnetia.Tests.Core
                 texture.MinFilter = MinFilterMode.Nearest;
                 material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
 
+                ShapeNode multiShape = app.Property(frame, new ShapeNode("Multi"));
+                cone = app.Add(new ConeNode("Cone"));
+                cone.Height = 4;
+                multiShape.Geometry.Value = RenderTestApp.Ref(cone);
+                multi = app.Add(new MultiMaterialNode("Materials"));
+                multi.SubMaterials.Add(RenderTestApp.Ref(material));
+                multiShape.Material.Value = RenderTestApp.Ref(multi);
+                target = app.Property(frame, new RenderTextureNode("Target"));
+                target.Width = 4;
+                target.Height = 2;
+                target.RenderToImage = true;
+
                 ShapeNode programmed = app.Property(frame, new ShapeNode("Programmed"));
                 programmed.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(1, 1, 1))));
                 program = app.Add(new GLSLMaterialNode("Program"));
@@ -246,6 +277,11 @@ namespace Jalnetia.Tests.Core
                 Assert.Equal("2", Field(Line(tree, material), "settings").Split(' ')[14]);
                 Assert.Contains(" texture=" + texture.Handle.ID, Line(tree, material));
                 Assert.Equal("3 1 1 0 1", string.Join(" ", Field(Line(tree, texture), "settings").Split(' ').Skip(10).Take(5)));
+                Assert.Equal(material.Handle.ID.ToString(), Field(Line(tree, multi), "slots"));
+                Assert.Contains(" radius=1 height=4", Line(tree, cone));
+                RawImage image = target.ReadBufferImage();
+                Assert.Equal(4, image.Width);
+                Assert.Equal(2 * 4 * 3, image.RawData.Length);
                 Assert.StartsWith("2 0.5 0.5 0.5", Field(Line(tree, fog), "settings"));
                 Assert.StartsWith("1 4", Field(Line(tree, depth), "settings"));
                 Assert.Equal("0.25 0.25 0.25 0", Field(Line(tree, lightModel), "settings"));
@@ -265,6 +301,157 @@ namespace Jalnetia.Tests.Core
                 Assert.Contains("#define numberOfLights 1", source);
                 Assert.Contains("gl_Position", source);
                 Assert.Contains("textLength=" + source.Length, standardShader);
+            });
+        }
+
+        [Fact]
+        public void IntersectionsPicksAndBoundsComeFromTheScene()
+        {
+            TransformNode frame = null, hiddenFrame = null, eye = null;
+            ShapeNode shape = null;
+            CameraNode camera = null;
+            GroupNode world = null;
+            ViewportNode viewport = null;
+            Run(app =>
+            {
+                world = app.Child(app.Scene.Root, new GroupNode("World"));
+                frame = app.Child(world, new TransformNode("Frame"));
+                frame.Transform = new Transform(new Vector3(5, 0, 0));
+                shape = app.Property(frame, new ShapeNode("Shape"));
+                shape.Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(2, 2, 2))));
+                hiddenFrame = app.Child(app.Scene.Root, new TransformNode("Hidden"));
+                hiddenFrame.Transform = new Transform(new Vector3(20, 0, 0));
+                app.Property(hiddenFrame, new ShapeNode("HiddenShape")).Geometry.Value = RenderTestApp.Ref(app.Add(new SphereNode("Sphere")));
+                app.Property(hiddenFrame, new VisibilityNode("Visibility", false));
+                eye = app.Child(app.Scene.Root, new TransformNode("Eye"));
+                eye.Transform = new Transform(new Vector3(5, 0, 10));
+                camera = app.Property(eye, new CameraNode("Camera"));
+                viewport = app.Child(app.Scene.Root, new ViewportNode("Viewport"));
+                viewport.Camera.Value = RenderTestApp.Ref(eye);
+                viewport.Root.Value = RenderTestApp.Ref(world);
+            },
+            app =>
+            {
+                Renderer();
+                HitCollection hits = IntersectService.Instance.LineSegmentIntersect(app.Scene, new LineSegment3(new Vector3(0, 0, 0), new Vector3(30, 0, 0)), null, false);
+                Assert.Equal(2, hits.Count);
+                Assert.Equal(new Node[] { app.Scene.Root, world, frame, shape }, hits[0].NodePath);
+                Assert.Equal(new Vector3(-1, 0, 0), hits[0].LocalIntersectPoint);
+                Assert.Equal(new Vector3(4, 0, 0), hits[0].WorldIntersectPoint);
+                Assert.Equal(new Vector3(-1, 0, 0), hits[0].WorldIntersectNormal);
+                Assert.Equal(new Vector3(6, 0, 0), hits[1].WorldIntersectPoint);
+
+                HitCollection picked = IntersectService.Instance.Pick(app.Scene, new Vector2(0, 0), camera, null, false);
+                Assert.Equal(new Vector3(5, 0, 1), picked[0].WorldIntersectPoint);
+                HitCollection pixel = IntersectService.Instance.Pick(app.Scene, 160, 100, new Rectangle(0, 0, 1, 1), camera, null, false);
+                Assert.Equal(new Vector3(5, 0, 1), pixel[0].WorldIntersectPoint);
+                Assert.Empty(IntersectService.Instance.Pick(app.Scene, 0, 0, new Rectangle(0, 0, 1, 1), camera, null, false));
+                Assert.StartsWith(world.Handle.ID + " " + camera.Handle.ID + " ", Field(Renderer()[viewport.Handle.ID], "links"));
+                HitCollection inViewport = IntersectService.Instance.Pick(160, 100, viewport);
+                Assert.Equal(new Node[] { world, frame, shape }, inViewport[0].NodePath);
+                Assert.Equal(new Vector3(5, 0, 1), inViewport[0].WorldIntersectPoint);
+                Assert.Equal(new Node[] { world, frame, shape }, IntersectService.Instance.PickRect(150, 90, 170, 110, viewport).Single().NodePath);
+                Assert.Empty(IntersectService.Instance.PickRect(0, 0, 10, 10, viewport));
+
+                Box bounds = RenderService.Instance.ComputeBoundingBox(new[] { new List<Node> { app.Scene.Root, world, frame } });
+                Assert.Equal(new Vector3(4, -1, -1), new Vector3(bounds.MinX, bounds.MinY, bounds.MinZ));
+                Assert.Equal(new Vector3(6, 1, 1), new Vector3(bounds.MaxX, bounds.MaxY, bounds.MaxZ));
+                Assert.Null(RenderService.Instance.ComputeHierarchyBoundingBox(eye.Handle));
+                // A hidden branch never reaches the renderer.
+                var unknown = Assert.Throws<InvalidOperationException>(() => RenderService.Instance.ComputeHierarchyBoundingBox(hiddenFrame.Handle));
+                Assert.IsType<InvalidNodeIDSceneGraphNativeRendererException>(unknown.InnerException);
+            });
+        }
+
+        [Fact]
+        public void ResourcesLoadByTypeNameAndReachTheRenderer()
+        {
+            TextureNode texture = null;
+            MeshNode mesh = null;
+            VertexShaderNode shader = null;
+            string[] usings = { "Jalnetia.Core", "Jalnetia.Core.Visuals", "Jalnetia.Tests.Core" };
+            Run(app =>
+            {
+                app.Scene.UsingAddRange(usings);
+                TransformNode frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
+                ShapeNode shape = app.Property(frame, new ShapeNode("Shape"));
+                mesh = app.Add(new MeshNode("Mesh"));
+                mesh.SynchrounousLoad = true;
+                mesh.Mesh = new TypeReference("OrbitCrossGeometry");
+                shape.Geometry.Value = RenderTestApp.Ref(mesh);
+                MaterialNode material = app.Add(new MaterialNode("Material"));
+                shape.Material.Value = RenderTestApp.Ref(material);
+                texture = app.Add(new TextureNode("Texture", new TypeReference("TestImage")));
+                texture.SynchrounousLoad = true;
+                material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
+                GLSLMaterialNode program = app.Add(new GLSLMaterialNode("Program"));
+                shader = app.Add(new VertexShaderNode("Vertex"));
+                shader.Source.Value = new TypeReference("DefaultVertexShader");
+                program.VertexShader.Value = RenderTestApp.Ref(shader);
+                app.Property(frame, new ShapeNode("Programmed")).Material.Value = RenderTestApp.Ref(program);
+            },
+            app =>
+            {
+                ResourceService resources = ResourceService.Instance;
+                Resource image = resources.CreateResource(new TypeReference("TestImage"), usings);
+                Assert.IsType<TestImageResource>(image);
+                Assert.Same(image, resources.CreateResource(new TypeReference("TestImageResource"), usings));
+                Assert.IsType<AudioResource>(resources.CreateResource(new TypeReference("Audio"), usings));
+                Assert.IsType<VideoResource>(resources.CreateResource(new TypeReference("Video"), usings));
+                Assert.Throws<TypeNotFoundResourceServiceException>(() => resources.CreateResource(new TypeReference("Missing"), usings));
+
+                var tree = Renderer();
+                Assert.True(texture.IsLoaded());
+                uint imageId = resources.GetResourceHandle(image).ID;
+                Assert.StartsWith(imageId + " ", Field(Line(tree, texture), "links"));
+                Assert.Contains(" ImageResource ", tree[imageId]);
+                Assert.Contains(" bytes=14", tree[imageId]);
+                string meshResource = tree[uint.Parse(Field(Line(tree, mesh), "links").Split(' ')[0])];
+                Assert.Contains(" MeshResource ", meshResource);
+                string textResource = tree[uint.Parse(Field(Line(tree, shader), "links").Split(' ')[0])];
+                Assert.Contains(" TextResource ", textResource);
+                Assert.Contains("textLength=" + new DefaultVertexShaderResource().Text.Length, textResource);
+            });
+        }
+
+        [Fact]
+        public void WindowsTakeTheirSizeAndInputFromTheRenderer()
+        {
+            Run(app => { }, app =>
+            {
+                WindowManagerService windows = WindowManagerService.Instance;
+                var moved = new List<MouseEventArgs>();
+                var pressed = new List<MouseEventArgs>();
+                var keys = new List<KeyboardEventArgs>();
+                windows.CursorMoveEvent += new EventHandler<MouseEventArgs>((s, e) => moved.Add(e));
+                windows.LeftButtonDownEvent += new EventHandler<MouseEventArgs>((s, e) => pressed.Add(e));
+                windows.KeyboardEvent += new EventHandler<KeyboardEventArgs>((s, e) => keys.Add(e));
+
+                // Posted on the simulation thread, so that no post falls between the update's
+                // reads and its clearing of the events.
+                SimulationService.Instance.Invoke(new Action(() =>
+                {
+                    JalnetiaOSGRenderer_PostMouseEvent(HostWindow, 0, 10, 20, 0, 8);
+                    JalnetiaOSGRenderer_PostMouseEvent(HostWindow, 1, 11, 21, 1, 1);
+                    JalnetiaOSGRenderer_PostKeyEvent(HostWindow, 'a', 2);
+                }));
+                for (int i = 0; i < 100 && keys.Count == 0; i++)
+                    Thread.Sleep(50);
+                Assert.Single(moved);
+                Assert.True(moved[0].ShiftButtonState && !moved[0].LeftMouseButtonState);
+                Assert.Equal(10, windows.CursorXPosition);
+                Assert.Equal(20, windows.CursorYPosition);
+                Assert.Single(pressed);
+                Assert.True(pressed[0].LeftMouseButtonState);
+                Assert.Equal('a', keys.Single().CharacterCode);
+                Assert.Equal(2, keys.Single().RepeatCount);
+
+                windows.MainWindow.SetSize(640, 480);
+                windows.CursorShapePush(WindowManagerService.CursorShapes.Hand);
+                string window = RendererLines().Single(l => l.StartsWith("window "));
+                Assert.Contains(" host=4711 size=640x480 fullsize=0 ", window);
+                Assert.EndsWith(" cursor=Hand", window);
+                Assert.Equal(HostWindow, RenderService.Instance.NativeRenderer.GetRenderWindowHandle(windows.MainWindow.WindowID));
             });
         }
     }
