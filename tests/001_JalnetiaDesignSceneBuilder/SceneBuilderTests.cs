@@ -125,7 +125,7 @@ namespace Jalnetia.Tests.SceneBuilder
 			Assert.False(builder.IsGeometryCreated("Sphere"));
 		}
 
-		[Fact(Skip = "reads with Dom's schema, which Dom has yet to ship")]
+		[Fact]
 		public void GeometryFromStreamAndFileAreMeshResourcesOfTheSavedScene()
 		{
 			builder.CreateGeometryFromStream("Streamed", new ComStream(new byte[] { 9, 8, 7 }));
@@ -248,7 +248,7 @@ namespace Jalnetia.Tests.SceneBuilder
 			Assert.Throws<Exception>(() => builder.CreateDummyObject("Box 1", At(""), Place(new Transform()), Place(new Transform()), false));
 		}
 
-		[Fact(Skip = "reads with Dom's schema, which Dom has yet to ship")]
+		[Fact]
 		public void PersistToVisWritesAZipOfTheSceneDocumentNamedAfterTheFile()
 		{
 			AddTexturedBox();
@@ -276,7 +276,7 @@ namespace Jalnetia.Tests.SceneBuilder
 			Assert.Equal(new byte[] { 4, 5 }, System.IO.File.ReadAllBytes(Path.Combine(unpacked, "resources", "meshes", "box.eog")));
 		}
 
-		[Fact(Skip = "reads with Dom's schema, which Dom has yet to ship")]
+		[Fact]
 		public void InitFromFileGoesOnFromASavedScene()
 		{
 			AddTexturedBox();
@@ -296,9 +296,26 @@ namespace Jalnetia.Tests.SceneBuilder
 			using (Stream scene = System.IO.File.OpenRead(Path.Combine(folder, "Town", "main.daliml")))
 				document = Read(scene);
 			SceneGraphInstance town = ((ApplicationDefinition)document.TypeDefinitions[0]).SceneGraph;
-			Assert.Equal("BoxMesh", Target(Node(town, "/Scene/Crate/CrateShape"), "Geometry").Name);
+			ReferenceInstance mesh = (ReferenceInstance)Node(town, "/Scene/Crate/CrateShape").GetSimpleValue("Geometry");
+			Assert.Equal("BoxMesh", mesh.ResolveNodeInstance(town).Name);
 			Assert.NotNull(Node(town, "/Scene/Box"));
 			Assert.True(System.IO.File.Exists(Path.Combine(folder, "Town", "resources", "images", "wood.png")));
+		}
+
+		[Fact]
+		public void InitFromFileTakesThePackagesSceneWhenNoneIsNamedMain()
+		{
+			AddTexturedBox();
+			builder.PersistToFile(Path.Combine(folder, "City.daliml"), null, null);
+			string unpacked = Path.Combine(folder, "City");
+			System.IO.File.Move(Path.Combine(unpacked, "main.daliml"), Path.Combine(unpacked, "City.daliml"));
+			VisProjFile.CreateFromFolder(unpacked, Path.Combine(folder, "Other.vis"));
+
+			using (JalnetiaDomSceneBuilder next = new JalnetiaDomSceneBuilder())
+			{
+				next.InitFromFile(Path.Combine(folder, "Other.vis"));
+				Assert.True(next.IsObjectCreated(At("Box")));
+			}
 		}
 
 		[Fact]
