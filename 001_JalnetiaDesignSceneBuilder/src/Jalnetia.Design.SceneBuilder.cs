@@ -281,6 +281,8 @@ namespace Jalnetia.Design.SceneBuilder
 			{
 				document = Jalnetia.Dom.Xml.DomXmlReader.Read(sceneStream, Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths);
 			}
+			// References written as paths point at their nodes again, as the builder's own do.
+			document.ResolveAndReplace(Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths);
 			rootType = document.TypeDefinitions[0];
 			scenegraph = ((TypeWithInnerSceneDefinition)rootType).SceneGraph;
 			rootGroup = scenegraph.FindNodeByPath("/"+SceneGroupName);

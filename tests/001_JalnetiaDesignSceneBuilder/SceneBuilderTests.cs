@@ -280,6 +280,10 @@ namespace Jalnetia.Tests.SceneBuilder
 		public void InitFromFileGoesOnFromASavedScene()
 		{
 			AddTexturedBox();
+			SceneMaterial oak = Material("Oak");
+			oak.DiffuseTexture = "Wood";
+			builder.CreateMaterial(oak);
+			builder.CreateObject("Shelf", "BoxMesh", "Oak", At(""), Place(new Transform()), Place(new Transform()), false);
 			builder.PersistToFile(Path.Combine(folder, "City.vis"), null, null);
 
 			using (JalnetiaDomSceneBuilder next = new JalnetiaDomSceneBuilder())
@@ -287,7 +291,8 @@ namespace Jalnetia.Tests.SceneBuilder
 				// A .daliml name stands for the .vis beside it.
 				next.InitFromFile(Path.Combine(folder, "City.daliml"));
 				Assert.True(next.IsObjectCreated(At("Box")));
-				Assert.Equal("Wood", ((SceneMaterial)next.QueryMaterial("Red")).DiffuseTexture);
+				// Oak's texture was written as a path to Red's.
+				Assert.Equal("Wood", ((SceneMaterial)next.QueryMaterial("Oak")).DiffuseTexture);
 				next.CreateObject("Crate", "BoxMesh", "Red", At(""), Place(new Transform()), Place(new Transform()), false);
 				next.PersistToFile(Path.Combine(folder, "Town.daliml"), null, null);
 			}
