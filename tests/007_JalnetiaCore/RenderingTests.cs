@@ -484,10 +484,14 @@ namespace Jalnetia.Tests.Core
                 Assert.Equal(2, keys.Single().RepeatCount);
 
                 windows.MainWindow.SetSize(640, 480);
+                windows.CursorShapeReset();
                 windows.CursorShapePush(WindowManagerService.CursorShapes.Hand);
                 string window = RendererLines().Single(l => l.StartsWith("window "));
                 Assert.Contains(" host=4711 size=640x480 fullsize=0 ", window);
                 Assert.EndsWith(" cursor=Hand", window);
+                // A pop brings back the shape beneath, in the renderer too.
+                Assert.Equal(WindowManagerService.CursorShapes.Arrow, windows.CursorShapePop());
+                Assert.EndsWith(" cursor=Arrow", RendererLines().Single(l => l.StartsWith("window ")));
                 Assert.Equal(HostWindow, RenderService.Instance.NativeRenderer.GetRenderWindowHandle(windows.MainWindow.WindowID));
             });
         }
