@@ -274,6 +274,7 @@ namespace Jalnetia.Tests.Core
                 program.VertexShader.Value = RenderTestApp.Ref(vertex);
                 program.SetUniformValue("scale", 2.5f);
                 program.SetUniformValue("offset", new Vector3F(1, 2, 3));
+                program.SetUniform(new Uniform("map", RenderTestApp.Ref(texture)));
                 programmed.Material.Value = RenderTestApp.Ref(program);
                 // An effect's passes, one of them without a shader yet, reach the renderer as groups.
                 effect = app.Child(frame, new EffectNode("Effect"));
@@ -317,9 +318,11 @@ namespace Jalnetia.Tests.Core
 
                 Assert.Contains(" ShaderMaterial ", Line(tree, program));
                 Assert.StartsWith(vertex.Handle.ID + " ", Field(Line(tree, program), "links"));
+                Assert.Contains(" vertex shader " + vertex.Handle.ID + " ", program.LastLog);
                 Assert.Contains("textLength=" + vertex.Source.Length, Line(tree, vertex));
                 Assert.Contains(" uniform:scale:0x1406:1=[2.5]", Line(tree, program));
                 Assert.Contains(" uniform:offset:0x8B51:1=[1 2 3]", Line(tree, program));
+                Assert.Contains(" uniform:map:0x8B5E:1=[" + texture.Handle.ID + " 0]", Line(tree, program));
                 Assert.Equal(2, Field(Line(tree, effect), "children").Split(' ').Length);
                 Assert.Equal(program.Handle.ID.ToString(), Field(Line(tree, pass), "children"));
                 Assert.Contains(" uniform:materialDiffuse:0x8B52:1=[1 0 0 1]", Line(tree, standard));
@@ -419,7 +422,6 @@ namespace Jalnetia.Tests.Core
                 MaterialNode material = app.Add(new MaterialNode("Material"));
                 shape.Material.Value = RenderTestApp.Ref(material);
                 texture = app.Add(new TextureNode("Texture", new TypeReference("TestImage")));
-                texture.SynchrounousLoad = true;
                 material.DiffuseTexture.Value = RenderTestApp.Ref(texture);
                 GLSLMaterialNode program = app.Add(new GLSLMaterialNode("Program"));
                 shader = app.Add(new VertexShaderNode("Vertex"));
@@ -437,8 +439,10 @@ namespace Jalnetia.Tests.Core
                 Assert.IsType<VideoResource>(resources.CreateResource(new TypeReference("Video"), usings));
                 Assert.Throws<TypeNotFoundResourceServiceException>(() => resources.CreateResource(new TypeReference("Missing"), usings));
 
+                // The texture loads in the background, as it does by default; the mesh loads at once.
+                for (int i = 0; i < 100 && !texture.IsLoaded(); i++)
+                    Thread.Sleep(50);
                 var tree = Renderer();
-                Assert.True(texture.IsLoaded());
                 uint imageId = resources.GetResourceHandle(image).ID;
                 Assert.StartsWith(imageId + " ", Field(Line(tree, texture), "links"));
                 Assert.Contains(" ImageResource ", tree[imageId]);
