@@ -16,6 +16,16 @@ namespace Jalnetia.Input
         /// <summary>
         /// The control key.
         /// </summary>
-        Ctrl = 1
+        Ctrl = 1,
+
+        /// <summary>
+        /// The shift key.
+        /// </summary>
+        Shift = 2,
+
+        /// <summary>
+        /// The alt key.
+        /// </summary>
+        Alt = 4
     }
 }

@@ -11,5 +11,10 @@ namespace Jalnetia.Input
         /// Raised when a key is pressed.
         /// </summary>
         event EventHandler<MouseKeyboardEventData> KeyboardPressEvent;
+
+        /// <summary>
+        /// Raised when a key is released.
+        /// </summary>
+        event EventHandler<MouseKeyboardEventData> KeyboardReleaseEvent;
     }
 }

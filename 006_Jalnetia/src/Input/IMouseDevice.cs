@@ -1,3 +1,5 @@
+using System;
+
 namespace Jalnetia.Input
 {
     /// <summary>
@@ -5,5 +7,9 @@ namespace Jalnetia.Input
     /// </summary>
     public interface IMouseDevice
     {
+        /// <summary>
+        /// Raised when the mouse moves or its wheel turns.
+        /// </summary>
+        event EventHandler<MouseKeyboardEventData> MouseMoveEvent;
     }
 }

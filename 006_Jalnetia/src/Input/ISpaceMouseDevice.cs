@@ -1,3 +1,5 @@
+using System;
+
 namespace Jalnetia.Input
 {
     /// <summary>
@@ -5,5 +7,14 @@ namespace Jalnetia.Input
     /// </summary>
     public interface ISpaceMouseDevice
     {
+        /// <summary>
+        /// Raised when the cap is pushed, pulled or turned.
+        /// </summary>
+        event EventHandler<SpacemouseEventData> SpacemouseMoveEvent;
+
+        /// <summary>
+        /// Raised when a button is pressed.
+        /// </summary>
+        event EventHandler<SpacemouseEventData> SpacemousePressEvent;
     }
 }

@@ -34,6 +34,16 @@ namespace Jalnetia.Input
         }
 
         /// <summary>
+        /// Unplugs a device of the given type; systems created from now on no longer hold it.
+        /// </summary>
+        public static void Disconnect(string aDeviceType)
+        {
+            lock (s_lock) {
+                s_connectedDeviceTypes.Remove(aDeviceType);
+            }
+        }
+
+        /// <summary>
         /// Creates a system with one new device for each device connected, or null when no device
         /// is connected.
         /// </summary>
@@ -51,7 +61,7 @@ namespace Jalnetia.Input
                         devices = new ArrayList();
                         system.myDevices.Add(deviceType, devices);
                     }
-                    devices.Add(new InputDevice());
+                    devices.Add(deviceType == "spacemouse" ? new SpaceMouseDevice() : new InputDevice());
                 }
                 s_systems.Add(system);
                 return system;

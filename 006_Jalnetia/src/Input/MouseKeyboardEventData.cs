@@ -18,6 +18,19 @@ namespace Jalnetia.Input
             public AcceleratorKeys myFlags;
         }
 
+        /// <summary>
+        /// The mouse motion: free X and Y movement and the wheel delta.
+        /// </summary>
+        [Serializable]
+        public struct MouseData
+        {
+            public int myMouseFreeX;
+            public int myMouseFreeY;
+            public int myMouseDeltaZ;
+        }
+
         public KeyboardData myKeyboardData;
+
+        public MouseData myMouseData;
     }
 }

@@ -633,7 +633,7 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   private void Update() {
     // Ticks can still arrive while the node is paused or stopping. When it is not active, the node
     // does nothing, not even the label fade.
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     if (myTextNode != null) {
@@ -2259,7 +2259,7 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   }
 
   private void WindowManagerService_ButtonDownEvent(object sender, MouseEventArgs e) {
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     if (e.Handled) {
@@ -2420,7 +2420,7 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   }
 
   private void WindowManagerService_ButtonReleasedEvent(object sender, MouseEventArgs e) {
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     if (e.Handled) {
@@ -2446,7 +2446,7 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   }
 
   private void WindowManagerService_MoveEvent(object sender, MouseEventArgs e) {
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     // Cursor movement is recorded only during an active drag. While idle, smoothing, spinning or
@@ -2472,14 +2472,14 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   }
 
   private void Tick(object sender, TickEventArgs e) {
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     this.Update();
   }
 
   private void SpaceMouse_SpacemouseMoveEvent(object sender, SpacemouseEventData e) {
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     if (!UseSpaceMouse.Value) { 
@@ -2504,7 +2504,7 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   }
 
   private void SpaceMouse_SpacemousePressEvent(object sender, SpacemouseEventData e) {
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     // The left device button toggles between orbit and walk mode and picks a new orbit point.
@@ -2514,7 +2514,7 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   }
 
   private void Keyboard_KeyboardPressEvent(object sender, MouseKeyboardEventData e) {
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     if (e.myKeyboardData.myKey == MomentanSwitchKeyCombination.Value.myKeyConstant &&
@@ -2602,7 +2602,7 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   }
 
   private void Keyboard_KeyboardReleaseEvent(object sender, MouseKeyboardEventData e) {
-    if (CurrentRunState != RunStateSystem.RunState.Active) {
+    if (CurrentRunState != RunStateSystem.RunState.Started) {
       return;
     }
     if (e.myKeyboardData.myKey == MomentanSwitchKeyCombination.Value.myKeyConstant &&

@@ -247,11 +247,14 @@ namespace Jalnetia.Core.Sensors
                     IntersectService.Instance.Pick( someArgs.CursorXPosition, someArgs.CursorYPosition,
                     (ViewportNode)Viewport.Value.Target );
 
-                // A later hit that matches overwrites an earlier match, because the outer loop
-                // never breaks. The reported node is therefore from the last matching hit in the
-                // collection.
+                // The hits come nearest first, and the walk stops at the first hit that matches,
+                // so the node reported is the one the cursor is on, not one hidden behind it.
                 foreach ( Hit lHit in lCollection )
                 {
+                    if ( !myNode.Value.IsNull() )
+                    {
+                        break;
+                    }
                     // With a Targets list, a hit counts when any listed node lies on the hit's
                     // node path. The node is matched as an ancestor of the geometry, so clicking a
                     // child part reports the listed node.

@@ -142,10 +142,14 @@ namespace Jalnetia.Core.Sensors
                     (ViewportNode)Viewport.Value.Target );
 
                 // Same matching rules as ClickSensorNode. The Targets list takes priority;
-                // otherwise the sensor's parents and their direct children are searched, and a
-                // later matching hit overwrites an earlier one.
+                // otherwise the sensor's parents and their direct children are searched, and the
+                // nearest matching hit is the one reported.
                 foreach ( Hit lHit in lCollection )
                 {
+                    if ( !myNode.Value.IsNull() )
+                    {
+                        break;
+                    }
                     if ( Targets.Count != 0 )
                     {
                         foreach ( Reference lReference in Targets )

@@ -224,24 +224,24 @@ namespace Jalnetia.Core.Sensors
         {
             int button = -1;
 
-            if ( someData.myKeyboardData.myKey == Key.LeftMeta ) {
+            if ( someData.myKeyboardData.myKey == KeyConstant.LeftMeta ) {
                 button = 0;
             }
-            else if ( someData.myKeyboardData.myKey == Key.RightMeta ) {
+            else if ( someData.myKeyboardData.myKey == KeyConstant.RightMeta ) {
                 button = 1;
             }
-            else if ( someData.myKeyboardData.myKey == Key.Menu ) {
+            else if ( someData.myKeyboardData.myKey == KeyConstant.Menu ) {
                 button = 2;
             }
 
             if ( button != -1 ) {
                 // The position comes from the cursor cache, not the key event. The two booleans
-                // are taken from the Alt and Shift bits of the keyboard modifier flags.
+                // are taken from the Ctrl and Shift bits of the keyboard modifier flags.
                 MouseSensorNodeButtonEventArgs lArgs 
                     = new MouseSensorNodeButtonEventArgs( button, myCursorXPosCache, myCursorYPosCache,
-                    ( ( someData.myKeyboardData.myFlags & KeyboardModifierFlags.ModifierFlagAlt )
+                    ( ( someData.myKeyboardData.myFlags & AcceleratorKeys.Ctrl )
                     != 0 ) ? true : false,
-                    ( ( someData.myKeyboardData.myFlags & KeyboardModifierFlags.ModifierFlagShift )
+                    ( ( someData.myKeyboardData.myFlags & AcceleratorKeys.Shift )
                     != 0 ) ? true : false );
 
                 if ( ButtonReleased != null )
@@ -260,22 +260,22 @@ namespace Jalnetia.Core.Sensors
         {
             int button = -1;
 
-            if ( someData.myKeyboardData.myKey == Key.LeftMeta ) {
+            if ( someData.myKeyboardData.myKey == KeyConstant.LeftMeta ) {
                 button = 0;
             }
-            else if ( someData.myKeyboardData.myKey == Key.RightMeta ) {
+            else if ( someData.myKeyboardData.myKey == KeyConstant.RightMeta ) {
                 button = 1;
             }
-            else if ( someData.myKeyboardData.myKey == Key.Menu ) {
+            else if ( someData.myKeyboardData.myKey == KeyConstant.Menu ) {
                 button = 2;
             }
 
             if ( button != -1 ) {
                 MouseSensorNodeButtonEventArgs lArgs
                     = new MouseSensorNodeButtonEventArgs( button, myCursorXPosCache, myCursorYPosCache,
-                    ( ( someData.myKeyboardData.myFlags & KeyboardModifierFlags.ModifierFlagAlt )
+                    ( ( someData.myKeyboardData.myFlags & AcceleratorKeys.Ctrl )
                     != 0 ) ? true : false,
-                    ( ( someData.myKeyboardData.myFlags & KeyboardModifierFlags.ModifierFlagShift )
+                    ( ( someData.myKeyboardData.myFlags & AcceleratorKeys.Shift )
                     != 0 ) ? true : false );
 
                 if ( ButtonPressed != null ) {
@@ -295,9 +295,9 @@ namespace Jalnetia.Core.Sensors
             MouseSensorNodeMoveEventArgs lArgs =
                 new MouseSensorNodeMoveEventArgs( myCursorXPosCache, myCursorYPosCache, 
                 someData.myMouseData.myMouseFreeX, someData.myMouseData.myMouseFreeY,
-                ( ( someData.myKeyboardData.myFlags & KeyboardModifierFlags.ModifierFlagAlt )
+                ( ( someData.myKeyboardData.myFlags & AcceleratorKeys.Ctrl )
                 != 0 ) ? true : false,
-                ( ( someData.myKeyboardData.myFlags & KeyboardModifierFlags.ModifierFlagShift )
+                ( ( someData.myKeyboardData.myFlags & AcceleratorKeys.Shift )
                 != 0 ) ? true : false );
 
             if ( Moved != null ) 
