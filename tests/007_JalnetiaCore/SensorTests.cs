@@ -41,8 +41,7 @@ namespace Jalnetia.Tests.Core
             SpaceMouseInputSystem.Connect("spacemouse");
             RenderTestApp.Build = app =>
             {
-                Frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
-                app.Property(Frame, new ShapeNode("Shape")).Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("Box", new Vector3(2, 2, 2))));
+                Frame = Box(app, "Frame", Vector3.Zero);
                 Eye = app.Child(app.Scene.Root, new TransformNode("Eye"));
                 Eye.Transform = new Transform(new Vector3(0, 0, 10));
                 app.Property(Eye, new CameraNode("Camera"));
@@ -123,6 +122,20 @@ namespace Jalnetia.Tests.Core
         {
             return (T)SimulationService.Instance.Invoke(call);
         }
+
+        public static void Sim(Action call)
+        {
+            SimulationService.Instance.Invoke(call);
+        }
+
+        /// <summary>A 2x2x2 box shape in a transform at the given place.</summary>
+        public static TransformNode Box(RenderTestApp app, string name, Vector3 place)
+        {
+            TransformNode frame = app.Child(app.Scene.Root, new TransformNode(name));
+            frame.Transform = new Transform(place);
+            app.Property(frame, new ShapeNode(name + "Shape")).Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode(name + "Box", new Vector3(2, 2, 2))));
+            return frame;
+        }
     }
 
     [Collection("Runtime")]
@@ -162,9 +175,7 @@ namespace Jalnetia.Tests.Core
             TransformNode behind = null;
             InputScene.Run(app =>
             {
-                behind = app.Child(app.Scene.Root, new TransformNode("Behind"));
-                behind.Transform = new Transform(new Vector3(0, 0, -5));
-                app.Property(behind, new ShapeNode("BehindShape")).Geometry.Value = RenderTestApp.Ref(app.Add(new BoxNode("BehindBox", new Vector3(2, 2, 2))));
+                behind = InputScene.Box(app, "Behind", new Vector3(0, 0, -5));
                 click = app.Child(app.Scene.Root, new ClickSensorNode("Click"));
                 click.Targets.Add(RenderTestApp.Ref(behind));
                 click.Targets.Add(RenderTestApp.Ref(InputScene.Frame));
@@ -244,13 +255,16 @@ namespace Jalnetia.Tests.Core
             MouseOverSensorNode over = null;
             InputScene.Run(app =>
             {
-                over = app.Child(InputScene.Frame, new MouseOverSensorNode("Over"));
+                over = app.Child(app.Scene.Root, new MouseOverSensorNode("Over"));
                 over.Viewport.Value = RenderTestApp.Ref(InputScene.Viewport);
+                over.Targets.Add(RenderTestApp.Ref(InputScene.Box(app, "Behind", new Vector3(0, 0, -5))));
+                over.Targets.Add(RenderTestApp.Ref(InputScene.Frame));
             }, () =>
             {
                 List<MouseOverSensorNodeEventArgs> hovered = new List<MouseOverSensorNodeEventArgs>();
                 over.MouseOver += (sender, e) => hovered.Add(e);
 
+                // Of the two listed boxes in line, the one in front.
                 InputScene.Mouse(0, 330, 250);
                 Assert.Same(InputScene.Frame, hovered.Single().HoveredNode);
                 Assert.Equal(330, hovered[0].CursorXPosition);

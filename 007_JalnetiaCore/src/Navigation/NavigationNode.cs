@@ -2408,7 +2408,7 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
       myFrameCursorDiffX = 0;
       myFrameCursorDiffY = 0;
       myCursorDiffX = 0;
-      myCursorDiffX = 0;
+      myCursorDiffY = 0;
       myStartingCursorXPos = e.CursorXPosition;
       myStartingCursorYPos = e.CursorYPosition;
       myLastCursorXPos = e.CursorXPosition;
