@@ -5,5 +5,8 @@ namespace Jalnetia.Core
 	/// </summary>
 	public interface IReferenceObject
 	{
+		object GetPropertyValueByName(string name);
+
+		void SetPropertyByName(string propName, object value);
 	}
 }

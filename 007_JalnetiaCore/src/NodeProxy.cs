@@ -273,6 +273,22 @@ namespace Jalnetia.Core
 		}
 
 		/// <summary>
+		/// The value of the proxied node's property.
+		/// </summary>
+		public object GetPropertyValueByName(string name)
+		{
+			return Invoke("GetPropertyValueByName", name);
+		}
+
+		/// <summary>
+		/// Sets the proxied node's property.
+		/// </summary>
+		public void SetPropertyByName(string propName, object value)
+		{
+			Invoke("SetPropertyByName", propName, value);
+		}
+
+		/// <summary>
 		/// Scene of the proxy.
 		/// </summary>
 		Scene INodeProxy.Scene

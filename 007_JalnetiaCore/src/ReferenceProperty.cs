@@ -21,6 +21,11 @@ namespace Jalnetia.Core
 			Node.AddParent(Owner, Id, value);
 		}
 
+		public static explicit operator Node(ReferenceProperty property)
+		{
+			return (Node)property.Value;
+		}
+
 		void IReferenceProperty.Add(Reference r)
 		{
 			Value = r;

@@ -80,7 +80,7 @@ namespace Jalnetia.Core
 			Value = ((SimpleProperty<T>)source).Value;
 		}
 
-		public static explicit operator T(SimpleProperty<T> property)
+		public static implicit operator T(SimpleProperty<T> property)
 		{
 			return property.Value;
 		}

@@ -22,7 +22,7 @@ namespace Jalnetia.Core.Animation
         {
             // Animation nodes ask for no run state by default, so they are not started unless
             // something else requests it.
-            base.DesiredRunState = RunState.NoneState;
+            base.DesiredRunState = RunState.Stopped;
         }
 
         /// <summary>

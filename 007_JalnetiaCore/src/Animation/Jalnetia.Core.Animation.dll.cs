@@ -632,7 +632,7 @@ namespace Jalnetia.Core.Animation {
 			: base( name )
 		{
 			Init();
-			DesiredRunState = Jalnetia.RunStateSystem.RunState.Uninitialised;
+			DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 			remoteObject = new SequencerRemoteObject( this );
 		}
 
@@ -736,7 +736,7 @@ namespace Jalnetia.Core.Animation {
 				if( time > (double)Duration.Value )
 				{
 					this.UpdateTarget( (double)this.Duration.Value );
-					this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Uninitialised;
+					this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 					if( AnimationFinished != null )
 					{
 						AnimationFinished( this, new AnimationFinishedArgs() );
@@ -876,7 +876,7 @@ namespace Jalnetia.Core.Animation {
 		/// <param name="tick">Signal</param>
 		protected void OnTick( object sender, TickEventArgs tick )
 		{
-			if( CurrentRunState == Jalnetia.RunStateSystem.RunState.Running )
+			if( CurrentRunState == Jalnetia.RunStateSystem.RunState.Started )
 			{
 				// Time accumulates one frame duration per tick, so the playback rate follows the
 				// simulation timer's frame duration and not wall-clock time.
@@ -1051,13 +1051,13 @@ namespace Jalnetia.Core.Animation {
 		public void Trig()
 		{
 			// Toggles between running and uninitialised, so each trigger starts or stops playback.
-			if( this.DesiredRunState == Jalnetia.RunStateSystem.RunState.Running )
+			if( this.DesiredRunState == Jalnetia.RunStateSystem.RunState.Started )
 			{
-				this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Uninitialised;
+				this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 			}
 			else
 			{
-				this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Running;
+				this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Started;
 			}
 		}
 
@@ -1075,7 +1075,7 @@ namespace Jalnetia.Core.Animation {
 			{
 				if( this.Animation.Value.Target != null )
 				{
-					( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Running;
+					( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Started;
 					// Start values are captured only at playTime 0. Resuming after a pause keeps
 					// the values from before the animation moved the targets, because only OnStop
 					// clears playTime.
@@ -1108,12 +1108,12 @@ namespace Jalnetia.Core.Animation {
 			{
 				SimulationService.Instance.Tick -= OnTick;
 				subscribing = false;
-				( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Uninitialised;
+				( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 			}
 			else
 			{
-				this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Uninitialised;
-				( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Uninitialised;
+				this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
+				( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 			}
 			return true;
 		}
@@ -1126,7 +1126,7 @@ namespace Jalnetia.Core.Animation {
 		{
 			base.OnStop();
 			if( this.Animation.Value.Target != null )
-				( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Uninitialised;
+				( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 			if( isRootSequencer )
 			{
 				SimulationService.Instance.Tick -= OnTick;

@@ -338,7 +338,7 @@ namespace Jalnetia.Core.Animation
 		/// </summary>
 		private void Redraw()
 		{
-			Trace.WriteLine("Start drawing");
+			System.Diagnostics.Trace.WriteLine("Start drawing");
 			// Nothing is drawn until both the keyframe source and the animated object are set.
 			if(MotionKeyframeNode.Value.Target == null || TargetTransformNode.Value.Target == null)
 				return;
@@ -378,7 +378,7 @@ namespace Jalnetia.Core.Animation
 			{
 				SetSplineAsTarget();
 			}
-			Trace.WriteLine("End drawing");
+			System.Diagnostics.Trace.WriteLine("End drawing");
 		}
 		
 		/// <summary>

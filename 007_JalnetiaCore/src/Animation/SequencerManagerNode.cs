@@ -287,7 +287,7 @@ namespace Jalnetia.Core.Animation
             // then does the tick handler unsubscribe and build the bar.
             if (mySceneViewingNode != null)
             {
-                if (mySceneViewingNode.CurrentRunState == Jalnetia.RunStateSystem.RunState.Running)
+                if (mySceneViewingNode.CurrentRunState == Jalnetia.RunStateSystem.RunState.Started)
                 {
                     //Once the SceneViewingNode holding the trigger bar container is up and running,
                     //We can stop checking and apply our own trigger bar.
@@ -336,7 +336,7 @@ namespace Jalnetia.Core.Animation
         // OnStart
         //
         /// <summary>
-        /// This function is called when the state of the node changes to "RunState.Running".
+        /// This function is called when the state of the node changes to "RunState.Started".
         /// It sets up its own tick event so that it can create the trigger bar as soon as its
         /// scene viewing node has been created.
         /// </summary>

@@ -9,7 +9,7 @@ namespace Jalnetia.Core.Animation
     /// <summary>
     /// Animation node for animating a 3d vector.
     /// </summary>
-    [Jalnetia.Node]
+    [Node]
     public class VectorKeyframeNode : AnimationNode
     {
         #region Members
@@ -54,19 +54,19 @@ namespace Jalnetia.Core.Animation
 
         #region Properties
 
-        [Jalnetia.Property]
+        [Property]
         public SimpleListProperty<VectorKeyframe> KeyframeList
         {
             get { return keyframeList; }
         }
 
-        [Jalnetia.Property]
+        [Property]
         public SimpleProperty<bool> KeyframesHasChanged
         {
             get { return keyframesHasChanged; }
         }
 
-        [Jalnetia.Property]
+        [Property]
         public SimpleProperty<bool> Linear
         {
             get { return linear; }
