@@ -80,7 +80,7 @@ namespace Jalnetia.Tests.Core
         static extern int JalnetiaOSGRenderer_PostKeyEvent(IntPtr host, int character, int repeat);
 
         /// <summary>Starts a runtime with a RenderTestApp whose scene build fills, and runs test.</summary>
-        static void Run(Action<RenderTestApp> build, Action<RenderTestApp> test)
+        internal static void Run(Action<RenderTestApp> build, Action<RenderTestApp> test)
         {
             RenderTestApp.Build = build;
             Runtime runtime = Runtime.Create();
@@ -99,7 +99,7 @@ namespace Jalnetia.Tests.Core
         }
 
         /// <summary>Changes the scene on the simulation thread, where the program changes it.</summary>
-        static void Change(Action change)
+        internal static void Change(Action change)
         {
             SimulationService.Instance.Invoke(change);
         }
@@ -121,19 +121,19 @@ namespace Jalnetia.Tests.Core
         }
 
         /// <summary>The renderer's node lines by node id.</summary>
-        static Dictionary<uint, string> Renderer()
+        internal static Dictionary<uint, string> Renderer()
         {
             return RendererLines().Where(l => char.IsDigit(l[0])).ToDictionary(l => uint.Parse(l.Split(' ')[0]), l => l);
         }
 
-        static string Line(Dictionary<uint, string> tree, Node node)
+        internal static string Line(Dictionary<uint, string> tree, Node node)
         {
             Assert.True(tree.ContainsKey(node.Handle.ID), node.GetType().Name + " missing from the renderer");
             return tree[node.Handle.ID];
         }
 
         /// <summary>The bracketed list after "name=" in a renderer line.</summary>
-        static string Field(string line, string name)
+        internal static string Field(string line, string name)
         {
             return Regex.Match(line, Regex.Escape(name) + @"=\[([^\]]*)\]").Groups[1].Value;
         }
