@@ -14,7 +14,6 @@ using Microsoft.CSharp;
 using System.Text;
 using Jalnetia.Reflection;
 using System.Text.RegularExpressions;
-using Jalnetia.Exceptions;
 using log4net;
 using System.Globalization;
 using System.Configuration;
@@ -62,12 +61,8 @@ namespace Jalnetia.Dom
             {
                 "Jalnetia.dll",
                 "Jalnetia.Core.dll",
-                "Jalnetia.Input.dll",
                 "Jalnetia.Math.dll",
                 "Jalnetia.Graphics.dll",
-                "Jalnetia.VisualFx.dll",
-                "Jalnetia.Deployment.dll",
-                "Jalnetia.Configuration.dll",
             };
 
             s_defaultAssemblyReferences = new ReadOnlyCollection<string>(defaultAssemblyReferences);
@@ -443,9 +438,7 @@ namespace Jalnetia.Dom
             compilerParams.ReferencedAssemblies.Add("Jalnetia.dll");
             compilerParams.ReferencedAssemblies.Add("Jalnetia.Core.dll");
             compilerParams.ReferencedAssemblies.Add("Jalnetia.Math.dll");
-            compilerParams.ReferencedAssemblies.Add("Jalnetia.Input.dll");
             compilerParams.ReferencedAssemblies.Add("Jalnetia.Graphics.dll");
-            compilerParams.ReferencedAssemblies.Add("Jalnetia.Timing.dll");
 
             foreach (string assemblyRef in m_assemblyReferences)
             {
@@ -1803,9 +1796,8 @@ namespace Jalnetia.Dom
             
             if (cnd.CodeBlock != null && cnd.CodeBlock.Code.Length != 0)
             {
-                // An empty language is treated as C#. The comparison ignores case under the
-                // current culture.
-                if (cnd.CodeBlock.Language.Length != 0 &&
+                // An empty language, CodeBlock's default "csharp" and "C#" in any case are C#.
+                if (cnd.CodeBlock.Language.Length != 0 && cnd.CodeBlock.Language != "csharp" &&
                     !(cnd.CodeBlock.Language.Equals("C#", StringComparison.CurrentCultureIgnoreCase)))
                 {
                     throw new NotSupportedException(Resources.OnlyCSharpSupported);
@@ -1940,7 +1932,7 @@ namespace Jalnetia.Dom
 
             if (ad.CodeBlock != null && ad.CodeBlock.Code != "")
             {
-                if (ad.CodeBlock.Language != "" &&
+                if (ad.CodeBlock.Language != "" && ad.CodeBlock.Language != "csharp" &&
                     !(ad.CodeBlock.Language.Equals("C#", StringComparison.CurrentCultureIgnoreCase)))
                 {
                     throw new NotSupportedException(Resources.OnlyCSharpSupported);

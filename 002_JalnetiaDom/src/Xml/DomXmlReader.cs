@@ -204,7 +204,7 @@ namespace Jalnetia.Dom.Xml
                         // The Using list is only known after the Head element has been read, so
                         // type names that depend on a Using namespace resolve only in the body of
                         // the document.
-                        TypeResolver resolver = new TypeResolver(TypeResolver.AsmLoadContext.Default, this.m_assemblyReferences, m_assemblySearchPaths, m_usingList);
+                        Jalnetia.Reflection.TypeResolver resolver = new Jalnetia.Reflection.TypeResolver(Jalnetia.Reflection.TypeResolver.AsmLoadContext.Execution, this.m_assemblyReferences, m_assemblySearchPaths, m_usingList);
                         t = resolver.Resolve(type);
                     }
                     catch (TypeResolveException e)
@@ -1461,7 +1461,7 @@ namespace Jalnetia.Dom.Xml
               pt.Access = attr;
             attr = this.reader.GetAttribute("value");
 
-            object value = ValueObjectFromString(typeAttr, attr); 
+            object value = attr != null ? ValueObjectFromString(typeAttr, attr) : null;
             pt.DefaultValue = value;
 
             if (this.reader.IsEmptyElement)
@@ -2083,7 +2083,7 @@ namespace Jalnetia.Dom.Xml
             System.IO.Stream xsdstream = typeof(DomXmlReader).Assembly.GetManifestResourceStream("Jalnetia.Dom.daliml.xsd");
             XmlReader xsdreader = XmlReader.Create(xsdstream);
             
-            string schema = "http://www.obdatec.com/schemas/Jalnetia/0.1/daliml.xsd";
+            string schema = "http://www.vendor.example/schemas/Jalnetia/0.1/daliml.xsd";
             // The schema is registered under the namespace that readRoot checks, so documents in
             // another namespace are rejected there.
             s.Add(schema, xsdreader);

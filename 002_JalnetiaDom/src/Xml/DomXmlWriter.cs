@@ -140,7 +140,8 @@ namespace Jalnetia.Dom.Xml
 
             writer.WriteAttributeString("type", ptd.Type);
 
-            writeValueAsAttribute("value", null, null, ptd.DefaultValue);
+            if (ptd.DefaultValue != null)
+                writeValueAsAttribute("value", null, null, ptd.DefaultValue);
 
             if (ptd.GetBridge != null || ptd.GetCode != null)
             {
@@ -568,7 +569,7 @@ namespace Jalnetia.Dom.Xml
                 WriteTransform(v as Jalnetia.Math.Transform);
                 writer.WriteEndElement();
             }
-            else if (v is ColorRGB)
+            else if (v.GetType() == typeof(ColorRGB))
             {
                 writer.WriteStartElement("ColorRGBValue");
                 writer.WriteAttributeString("red", (v as ColorRGB).Red.ToString(CultureInfo.InvariantCulture.NumberFormat));
@@ -658,12 +659,12 @@ namespace Jalnetia.Dom.Xml
             string typeName = ni.GetTypeName();
             if (typeName.StartsWith("Jalnetia.Core.Visuals."))
             {
-                typeName = typeName.Substring(18);
+                typeName = typeName.Substring("Jalnetia.Core.Visuals.".Length);
             }
 
             if (typeName.StartsWith("Jalnetia.Core."))
             {
-                typeName = typeName.Substring(10);
+                typeName = typeName.Substring("Jalnetia.Core.".Length);
             }
 
             if (typeName.EndsWith("Node"))
@@ -1039,7 +1040,9 @@ namespace Jalnetia.Dom.Xml
             {
                 writer.WriteAttributeString("inherit", t.Inherit);
             }
+            writeInterfaceImpl(t.InterfaceDef);
             writeScenegraph(t.SceneGraph); 
+            writeCodeBlock(t.CodeBlock);
             writer.WriteEndElement();
         }
 
