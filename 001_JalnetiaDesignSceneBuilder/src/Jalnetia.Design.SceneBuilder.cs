@@ -4,7 +4,9 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using Jalnetia.Core;
+using Jalnetia.Core.Animation;
 using Jalnetia.Core.Visuals;
 using Jalnetia.Dom;
 using Quat=Jalnetia.Math.Rotation;
@@ -12,6 +14,7 @@ using Mat4=Jalnetia.Math.Matrix4;
 using Vec3=Jalnetia.Math.Vector3;
 using Jalnetia.Math;
 using Jalnetia.Graphics;
+using Jalnetia.RunStateSystem;
 
 namespace Jalnetia.Design.SceneBuilder
 {
@@ -1105,20 +1108,28 @@ namespace Jalnetia.Design.SceneBuilder
 		{
 		}
 
+		/// <summary>
+		/// Custom fields are kept as the object's metadata, the value written invariantly in the
+		/// form its type parses back (a vector as "x y z", a flag as "True" or "False").
+		/// </summary>
 		public void SetCustomField(SceneHierarchy obj, string fieldName, Vector3 fieldValue)
 		{
+			SetMetaData(obj, fieldName, fieldValue.ToString(null, CultureInfo.InvariantCulture));
 		}
 
 		public void SetCustomField(SceneHierarchy obj, string fieldName, bool fieldValue)
 		{
+			SetMetaData(obj, fieldName, fieldValue.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public void SetCustomField(SceneHierarchy obj, string fieldName, string fieldValue)
 		{
+			SetMetaData(obj, fieldName, fieldValue);
 		}
 
 		public void SetCustomField(SceneHierarchy obj, string fieldName, int fieldValue)
 		{
+			SetMetaData(obj, fieldName, fieldValue.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public void CreateCustomNode(string clsidString, SceneHierarchy nodePath)
@@ -1161,6 +1172,47 @@ namespace Jalnetia.Design.SceneBuilder
 
 		public void CreateObjectTransformAnimation(SceneTransformAnimation anim, SceneHierarchy obj, bool ActiveFromStart)
 		{
+			NodeInstance objectNode = FindNodeInstance(obj);
+			if (objectNode == null)
+			{
+				throw new System.ArgumentException("Object node not found with that path.");
+			}
+
+			// Each key's transform is mapped as the object's own is (CreateDummyObject) and split
+			// into a translation and a rotation track, which a motion node joins into a transform.
+			NodeInstance translation = new NodeInstance(typeof(VectorKeyframeNode).FullName, anim.Name+"_Translation");
+			NodeInstance rotation = new NodeInstance(typeof(RotationKeyframeNode).FullName, anim.Name+"_Rotation");
+			for (int i = 0; i < anim.GetTransformKeyCount(); i++)
+			{
+				SceneTransformKey key = anim.GetTransformKey(i);
+				Transform keyTransform = CoordinateMapper.ToJalnetiaTransform(key.Transform.Transform);
+				translation.AddSimpleValue("KeyframeList", new VectorKeyframe(key.Time, keyTransform.Translation));
+				rotation.AddSimpleValue("KeyframeList", new QuaternionKeyframe(key.Time, keyTransform.Rotation.GetQuaternion()));
+			}
+			NodeInstance motion = new NodeInstance(typeof(MotionKeyframeNode).FullName, anim.Name+"_Motion");
+			motion.SetSimpleValue("Translation", ReferenceInstance.CreateScene(translation));
+			motion.SetSimpleValue("Rotation", ReferenceInstance.CreateScene(rotation));
+
+			// A sequencer plays the motion onto the object's transform with the keys as they are.
+			// The loop types match the repeat modes in order (OFF Single, CYCLIC Loop, SWING
+			// PingPong); played once, it ends at the last key and holds it, a loop never ends.
+			NodeInstance sequencer = new NodeInstance(typeof(SequencerNode).FullName, anim.Name);
+			sequencer.SetSimpleValue("Animation", ReferenceInstance.CreateScene(motion));
+			sequencer.AddSimpleValue("Targets", new ReferenceInstance(objectNode));
+			sequencer.SetSimpleValue("TargetProperty", "Transform");
+			sequencer.SetSimpleValue("Relative", false);
+			sequencer.SetSimpleValue("ResetsOnFinished", false);
+			sequencer.SetSimpleValue("RepeatMode", (AnimationRepeatMode)anim.LoopMode);
+			sequencer.SetSimpleValue("Duration", anim.LoopMode == SceneTransformAnimation.LoopType.OFF ? anim.GetTransformKey(anim.GetTransformKeyCount()-1).Time : double.PositiveInfinity);
+			if (ActiveFromStart)
+			{
+				sequencer.SetSimpleValue("DesiredRunState", RunState.Started);
+			}
+			scenegraph.AddNode(translation);
+			scenegraph.AddNode(rotation);
+			scenegraph.AddNode(motion);
+			scenegraph.AddNode(sequencer);
+			scenegraph.SetAsRootChild(sequencer, true);
 		}
 
 		public void CreateEOZHeader()

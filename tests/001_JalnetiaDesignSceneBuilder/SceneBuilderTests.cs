@@ -1,7 +1,12 @@
 using System;
 using System.IO;
+using System.Collections.Concurrent;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using ICSharpCode.SharpZipLib.Zip;
+using Jalnetia.Core;
+using Jalnetia.Core.Animation;
 using Jalnetia.Core.Visuals;
 using Jalnetia.Design.SceneBuilder;
 using Jalnetia.Dom;
@@ -12,6 +17,7 @@ using Xunit;
 
 namespace Jalnetia.Tests.SceneBuilder
 {
+	[Collection("Runtime")]
 	public class SceneBuilderTests : IDisposable
 	{
 		readonly string folder = Path.Combine(Path.GetTempPath(), "SceneBuilderTests" + Guid.NewGuid().ToString("N"));
@@ -227,6 +233,64 @@ namespace Jalnetia.Tests.SceneBuilder
 			builder.SetMetaData(At("Lamp"), "Author", "Bo");
 
 			Assert.Equal(new[] { "Note=old", "Author=Bo" }, Node("/Scene/Lamp").Meta.CustomMeta.Select(meta => meta.Name + "=" + meta.Data));
+		}
+
+		[Fact]
+		public void CustomFieldsAreMetadataOfTheObjectThatASavedSceneKeeps()
+		{
+			builder.CreateDummyObject("Lamp", At(""), Place(new Transform()), Place(new Transform()), false);
+			builder.SetCustomField(At("Lamp"), "Glow", new Vector3(0.5, 1, -2));
+			builder.SetCustomField(At("Lamp"), "Lit", true);
+			builder.SetCustomField(At("Lamp"), "Maker", "Ann");
+			builder.SetCustomField(At("Lamp"), "Bulbs", 3);
+			builder.PersistToFile(Path.Combine(folder, "Fields.vis"), null, null);
+
+			using (JalnetiaDomSceneBuilder next = new JalnetiaDomSceneBuilder())
+			{
+				next.InitFromFile(Path.Combine(folder, "Fields.vis"));
+				CustomMetaCollection fields = Node(((TypeWithInnerSceneDefinition)next.RootDefinition).SceneGraph, "/Scene/Lamp").Meta.CustomMeta;
+				Assert.Equal(new[] { "Glow", "Lit", "Maker", "Bulbs" }, fields.Select(field => field.Name));
+				Assert.Equal(new Vector3(0.5, 1, -2), Vector3.Parse(fields[0].Data, CultureInfo.InvariantCulture));
+				Assert.True(bool.Parse(fields[1].Data));
+				Assert.Equal("Ann", fields[2].Data);
+				Assert.Equal(3, int.Parse(fields[3].Data, CultureInfo.InvariantCulture));
+			}
+		}
+
+		[Fact]
+		public void TransformAnimationOfASavedSceneMovesTheObjectInTheRuntime()
+		{
+			builder.CreateDummyObject("Box", At(""), Place(new Transform()), Place(new Transform()), false);
+			SceneTransformAnimation swing = new SceneTransformAnimation();
+			swing.Name = "Swing";
+			swing.LoopMode = SceneTransformAnimation.LoopType.SWING;
+			swing.AddTransformKey(new SceneTransformKey(0, Place(new Transform())));
+			// The tool's quarter turn about Z is the engine's the other way round.
+			swing.AddTransformKey(new SceneTransformKey(0.2, Place(new Transform(new Vector3(10, 0, 0), new Rotation(new Vector3(0, 0, 1), -System.Math.PI / 2)))));
+			builder.CreateObjectTransformAnimation(swing, At("Box"), true);
+			builder.PersistToFile(Path.Combine(folder, "Swinging.daliml"), null, null);
+			string assembly = Path.Combine(folder, "Swinging.dll");
+			new Compiler().CompileFromXmlFile(Path.Combine(folder, "Swinging", "main.daliml"), assembly);
+
+			var steps = new BlockingCollection<Tuple<double, Transform>>();
+			using (Runtime runtime = Runtime.Create())
+			{
+				runtime.Start();
+				runtime.ApplicationManager.LoadApplicationFrom(new Uri(assembly));
+				Scene scene = (Scene)typeof(Application).GetProperty("InnerScene", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runtime.ApplicationManager.Application);
+				TransformNode box = (TransformNode)scene.FindNodeByPath("Scene/Box");
+				((SequencerNode)scene.FindNodeByPath("Swing")).AnimationProgress += (sender, e) => steps.Add(Tuple.Create(e.CurrentTime, box.Transform));
+				Tuple<double, Transform> step;
+				// Past one swing out and back, each step stands where the swing puts it.
+				do
+				{
+					Assert.True(steps.TryTake(out step, 5000));
+					double at = System.Math.Floor(step.Item1 / 0.2) % 2 == 0 ? step.Item1 % 0.2 / 0.2 : 1 - step.Item1 % 0.2 / 0.2;
+					Assert.Equal(10 * at, step.Item2.Translation.X, 1e-9);
+					Assert.Equal(at * System.Math.PI / 2, step.Item2.Rotation.Angle * step.Item2.Rotation.Axis.Z, 1e-9);
+				}
+				while (step.Item1 < 0.5);
+			}
 		}
 
 		[Fact]
