@@ -15,9 +15,9 @@ namespace Jalnetia.Tests.Core
 {
     /// <summary>
     /// A running RenderTestApp in a 640x480 window: a 2x2x2 box in Frame at the origin, seen from
-    /// Eye at (0, 0, 10) through the default viewport, with a keyboard, a mouse and a 3D mouse
-    /// connected. Input is posted as the windowing system and the devices post it, and each post
-    /// waits until the simulation has handled it.
+    /// Eye at (0, 0, 10) through the default viewport, with a 3D mouse connected beside the
+    /// keyboard and the mouse. Input is posted as the windowing system and the devices post it,
+    /// and each post waits until the simulation has handled it.
     /// </summary>
     public static class InputScene
     {
@@ -36,8 +36,6 @@ namespace Jalnetia.Tests.Core
 
         public static void Run(Action<RenderTestApp> build, Action test)
         {
-            DIInputSystem.Connect("keyboard");
-            DIInputSystem.Connect("mouse");
             SpaceMouseInputSystem.Connect("spacemouse");
             RenderTestApp.Build = app =>
             {
@@ -67,8 +65,6 @@ namespace Jalnetia.Tests.Core
             finally
             {
                 runtime.Dispose();
-                DIInputSystem.Disconnect("keyboard");
-                DIInputSystem.Disconnect("mouse");
                 SpaceMouseInputSystem.Disconnect("spacemouse");
             }
         }

@@ -1,5 +1,8 @@
-// Stand-in for the DirectInput keyboard, mouse and joystick: see InputSystem. It reports no device
-// unless one is connected.
+// Stand-in for the DirectInput keyboard, mouse and joystick: see InputSystem. A desktop has a
+// keyboard and a mouse, so those two are connected from the start; a joystick is reported only
+// once one is connected.
+using Jalnetia.Timing;
+
 namespace Jalnetia.Input
 {
     /// <summary>
@@ -7,5 +10,15 @@ namespace Jalnetia.Input
     /// </summary>
     public class DIInputSystem : InputSystem<DIInputSystem>
     {
+        static DIInputSystem()
+        {
+            Connect("keyboard");
+            Connect("mouse");
+        }
+
+        public static new DIInputSystem Create(Timer aTimer)
+        {
+            return InputSystem<DIInputSystem>.Create(aTimer);
+        }
     }
 }
