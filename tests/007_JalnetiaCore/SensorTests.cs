@@ -16,8 +16,9 @@ namespace Jalnetia.Tests.Core
     /// <summary>
     /// A running RenderTestApp in a 640x480 window: a 2x2x2 box in Frame at the origin, seen from
     /// Eye at (0, 0, 10) through the default viewport, with a 3D mouse connected beside the
-    /// keyboard and the mouse. Input is posted as the windowing system and the devices post it,
-    /// and each post waits until the simulation has handled it.
+    /// keyboard and the mouse. Input is posted as the windowing system and the devices post it
+    /// (window input between two steps, as the window manager clears what it has read at the end
+    /// of a step), and each post waits until the simulation has handled it.
     /// </summary>
     public static class InputScene
     {
@@ -59,7 +60,8 @@ namespace Jalnetia.Tests.Core
                 runtime.ApplicationManager.Start();
                 WindowManagerService.Instance.MainWindow.SetSize(640, 480);
                 RenderService.Instance.RenderSynchrounously();
-                SimulationService.Instance.Tick += new EventHandler<TickEventArgs>((sender, e) => Interlocked.Increment(ref s_steps));
+                // Counted last in each step, after the services and nodes have handled their input.
+                SimulationService.Instance.Tick += new PriorityEventHandler(new EventHandler<TickEventArgs>((sender, e) => Interlocked.Increment(ref s_steps)), int.MaxValue);
                 test();
             }
             finally
@@ -76,13 +78,13 @@ namespace Jalnetia.Tests.Core
         /// </summary>
         public static void Mouse(int kind, int x, int y, bool press = false, int state = 0)
         {
-            Assert.Equal(1, JalnetiaOSGRenderer_PostMouseEvent(s_hostWindow, kind, x, y, press ? 1 : 0, state));
+            Assert.Equal(1, Sim(() => JalnetiaOSGRenderer_PostMouseEvent(s_hostWindow, kind, x, y, press ? 1 : 0, state)));
             Steps();
         }
 
         public static void Character(char character, int repeat)
         {
-            Assert.Equal(1, JalnetiaOSGRenderer_PostKeyEvent(s_hostWindow, character, repeat));
+            Assert.Equal(1, Sim(() => JalnetiaOSGRenderer_PostKeyEvent(s_hostWindow, character, repeat)));
             Steps();
         }
 
