@@ -55,26 +55,35 @@ namespace Jalnetia.Tests.Core
             return node;
         }
 
+        /// <summary>A quarter turn about y, from none at 0 to all of it at end.</summary>
+        static RotationKeyframeNode Turns(double end)
+        {
+            RotationKeyframeNode node = new RotationKeyframeNode();
+            node.KeyframeList.Add(new QuaternionKeyframe(0, new Rotation().GetQuaternion()));
+            node.KeyframeList.Add(new QuaternionKeyframe(end, new Rotation(new Vector3(0, 1, 0), System.Math.PI / 2).GetQuaternion()));
+            return node;
+        }
+
         [Theory]
         [InlineData(AnimationRepeatMode.Single)]
         [InlineData(AnimationRepeatMode.Loop)]
         [InlineData(AnimationRepeatMode.PingPong)]
         public void DoubleKeyframesDriveAPropertyInEachRepeatMode(AnimationRepeatMode mode)
         {
-            Run(app => { }, app =>
+            RotationNode spinner = null;
+            SequencerNode sequencer = null;
+            Run(app =>
             {
-                RotationNode spinner = app.Add(new RotationNode());
+                spinner = app.Add(new RotationNode());
                 DoubleKeyframeNode keys = new DoubleKeyframeNode();
                 keys.KeyframeList.Add(new DoubleKeyframe(0, 0));
                 keys.KeyframeList.Add(new DoubleKeyframe(0.2, 10));
-                SequencerNode sequencer = null;
-                Change(() =>
-                {
-                    sequencer = Sequencer(app, keys, spinner, "Speed", 0.5);
-                    sequencer.RepeatMode.Value = mode;
-                    sequencer.Relative.Value = false;
-                });
-
+                sequencer = Sequencer(app, keys, spinner, "Speed", 0.5);
+                sequencer.RepeatMode.Value = mode;
+                sequencer.Relative.Value = false;
+            },
+            app =>
+            {
                 // Two keys make the TCB curve a straight line: 10 at 0.2 s is 50 per second.
                 var steps = Play(sequencer, () => spinner.Speed);
                 foreach (var step in steps)
@@ -87,13 +96,16 @@ namespace Jalnetia.Tests.Core
         [Fact]
         public void VectorKeyframesMoveAPropertyFromWhereItStood()
         {
-            Run(app => { }, app =>
+            RotationNode spinner = null;
+            SequencerNode sequencer = null;
+            Run(app =>
             {
-                RotationNode spinner = app.Add(new RotationNode());
+                spinner = app.Add(new RotationNode());
                 spinner.Axis = new Vector3(1, 0, 0);
-                SequencerNode sequencer = null;
-                Change(() => sequencer = Sequencer(app, Vectors(new VectorKeyframe(0, Vector3.Zero), new VectorKeyframe(0.2, new Vector3(0, 10, -10))), spinner, "Axis", 0.3));
-
+                sequencer = Sequencer(app, Vectors(new VectorKeyframe(0, Vector3.Zero), new VectorKeyframe(0.2, new Vector3(0, 10, -10))), spinner, "Axis", 0.3);
+            },
+            app =>
+            {
                 foreach (var step in Play(sequencer, () => spinner.Axis))
                 {
                     double along = 50 * AnimationTime(AnimationRepeatMode.Single, step.Item1);
@@ -109,32 +121,138 @@ namespace Jalnetia.Tests.Core
         [Fact]
         public void MotionKeyframesMoveAndTurnAFrameAndLeaveItAtTheEnd()
         {
-            Run(app => { }, app =>
+            TransformNode frame = null;
+            SequencerNode sequencer = null;
+            Run(app =>
             {
-                TransformNode frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
-                RotationKeyframeNode turns = app.Add(new RotationKeyframeNode());
-                turns.KeyframeList.Add(new QuaternionKeyframe(0, new Rotation().GetQuaternion()));
-                turns.KeyframeList.Add(new QuaternionKeyframe(0.2, new Rotation(new Vector3(0, 1, 0), System.Math.PI / 2).GetQuaternion()));
+                frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
                 MotionKeyframeNode motion = new MotionKeyframeNode();
                 motion.Translation.Value = Reference.Create(app.Add(Vectors(new VectorKeyframe(0, Vector3.Zero), new VectorKeyframe(0.2, new Vector3(10, 0, 0)))), ReferenceType.Scene);
-                motion.Rotation.Value = Reference.Create(turns, ReferenceType.Scene);
-                SequencerNode sequencer = null;
-                Change(() =>
-                {
-                    sequencer = Sequencer(app, motion, frame, "Transform", 0.3);
-                    sequencer.ResetsOnFinished.Value = false;
-                });
-
+                motion.Rotation.Value = Reference.Create(app.Add(Turns(0.2)), ReferenceType.Scene);
+                sequencer = Sequencer(app, motion, frame, "Transform", 0.3);
+                sequencer.ResetsOnFinished.Value = false;
+            },
+            app =>
+            {
                 foreach (var step in Play(sequencer, () => frame.Transform))
                 {
                     double at = AnimationTime(AnimationRepeatMode.Single, step.Item1) / 0.2;
-                    Assert.Equal(10 * at, step.Item2.Translation.X, 6);
+                    Assert.Equal(10 * at, step.Item2.Translation.X, 1e-6);
                     Quaternion turned = step.Item2.Rotation.GetQuaternion();
-                    Assert.Equal(System.Math.Cos(at * System.Math.PI / 4), turned.S, 6);
-                    Assert.Equal(System.Math.Sin(at * System.Math.PI / 4), turned.V.Y, 6);
+                    Assert.Equal(System.Math.Cos(at * System.Math.PI / 4), turned.S, 1e-6);
+                    Assert.Equal(System.Math.Sin(at * System.Math.PI / 4), turned.V.Y, 1e-6);
                 }
-                Assert.Equal(10, frame.Transform.Translation.X, 6);
-                Assert.Equal(System.Math.PI / 2, frame.Transform.Rotation.Angle, 6);
+                Assert.Equal(10, frame.Transform.Translation.X, 1e-6);
+                Assert.Equal(System.Math.PI / 2, frame.Transform.Rotation.Angle, 1e-6);
+            });
+        }
+
+        [Fact]
+        public void SequencerPausesResumesWhereItStoodAndStopsBackToTheStart()
+        {
+            RotationNode spinner = null;
+            SequencerNode sequencer = null;
+            Run(app =>
+            {
+                spinner = app.Add(new RotationNode());
+                spinner.Speed = 3;
+                DoubleKeyframeNode keys = new DoubleKeyframeNode();
+                keys.KeyframeList.Add(new DoubleKeyframe(0, 0));
+                keys.KeyframeList.Add(new DoubleKeyframe(1, 10));
+                sequencer = Sequencer(app, keys, spinner, "Speed", 1);
+            },
+            app =>
+            {
+                var times = new List<double>();
+                int finished = 0;
+                Func<int> count = () => { lock (times) { return times.Count; } };
+                sequencer.AnimationProgress += (s, e) => { lock (times) { times.Add(e.CurrentTime); } };
+                sequencer.AnimationFinished += (s, e) => finished++;
+
+                Change(sequencer.Trig);
+                Assert.True(SpinWait.SpinUntil(() => count() >= 3, 5000));
+                Change(() => sequencer.DesiredRunState = RunState.Paused);
+                int paused = count();
+                double pausedAt = sequencer.Time;
+                // Relative by default: the keyed value is added to the value the target had.
+                Assert.Equal(3 + 10 * pausedAt, spinner.Speed, 9);
+                Thread.Sleep(100);
+                Assert.Equal(paused, count());
+                Assert.Equal(pausedAt, sequencer.Time);
+
+                Change(sequencer.Trig);
+                Assert.True(SpinWait.SpinUntil(() => count() > paused, 5000));
+                lock (times)
+                {
+                    Assert.InRange(times[paused] - pausedAt, 0.0, 0.05);
+                }
+                Change(sequencer.Trig);
+                Assert.Equal(RunState.Stopped, sequencer.CurrentRunState);
+                Assert.Equal(0, sequencer.Time);
+                Assert.Equal(3, spinner.Speed);
+                Assert.Equal(0, finished);
+            });
+        }
+
+        [Fact]
+        public void MotionSplineDrawsThePathAndKeysAndFollowsKeyframeChanges()
+        {
+            TransformNode box = null;
+            VectorKeyframeNode moves = null;
+            RotationKeyframeNode turns = null;
+            MotionKeyframeNode motion = null;
+            MotionKeyframeSplineNode spline = null;
+            Run(app =>
+            {
+                GroupNode document = app.Child(app.Scene.Root, new GroupNode("Document"));
+                box = app.Child(document, new TransformNode("Box"));
+                box.Transform = new Transform(new Vector3(5, 0, 0));
+                app.Child(box, new GroupNode("Shape"));
+                moves = app.Add(Vectors(new VectorKeyframe(0, Vector3.Zero), new VectorKeyframe(0.1, new Vector3(3, 0, 0))));
+                turns = app.Add(Turns(0.1));
+                motion = app.Add(new MotionKeyframeNode());
+                motion.Translation.Value = Reference.Create(moves);
+                motion.Rotation.Value = Reference.Create(turns);
+                spline = app.Child(app.Scene.Root, new MotionKeyframeSplineNode());
+            },
+            app =>
+            {
+                Change(() =>
+                {
+                    spline.MotionKeyframeNode.Value = Reference.Create(motion);
+                    spline.TargetTransformNode.Value = Reference.Create(box);
+                });
+                // The keyframe lists were filled before, so the first tick draws again and clears
+                // their change flags. The path is sampled every 0.03 s from the first key, to the
+                // last key.
+                Assert.True(SpinWait.SpinUntil(() => !moves.KeyframesHasChanged.Value && !turns.KeyframesHasChanged.Value, 5000));
+                var tree = Renderer();
+                string path = Field(tree.Values.Single(l => l.Contains(" Coordinates ")), "values");
+                Assert.Equal(new[] { 0, 0.9, 1.8, 2.7, 3 }, path.Split(' ').Where((v, i) => i % 3 == 0).Select(v => System.Math.Round(double.Parse(v), 5)));
+                List<Handle> keys = null;
+                Change(() => keys = spline.KeyframeHandles.ToList());
+                Assert.Equal(2, keys.Count);
+                Assert.StartsWith("2.22044605e-16 0 1 3 0 1 0 0 -1 0", Field(tree[keys[1].ID], "matrix"));
+                TransformNode manipulator = (TransformNode)spline.ManipulatorTargetNode.Value.Target;
+                Assert.Equal(Vector3.Zero, manipulator.Transform.Translation);
+
+                // A changed keyframe list is drawn again on the next tick.
+                Change(() =>
+                {
+                    moves.KeyframeList.Add(new VectorKeyframe(0.2, new Vector3(3, 3, 0)));
+                    turns.KeyframeList.Add(new QuaternionKeyframe(0.2, new Rotation().GetQuaternion()));
+                });
+                Assert.True(SpinWait.SpinUntil(() => { Change(() => keys = spline.KeyframeHandles.ToList()); return keys.Count == 3; }, 5000));
+                Assert.EndsWith(" 3 3 0", Field(Renderer().Values.Single(l => l.Contains(" Coordinates ")), "values"));
+
+                // In keyframe mode the manipulator stands on the selected key.
+                Change(() =>
+                {
+                    spline.TargetMode.Value = TargetMode.KeyFrame;
+                    spline.SelectedKeyIndex.Value = 2;
+                });
+                Assert.Equal(new Vector3(3, 3, 0), manipulator.Transform.Translation);
+                Assert.Equal(keys[2], spline.SelectedKeyHandle.Value);
             });
         }
     }
