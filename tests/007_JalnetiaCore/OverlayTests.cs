@@ -25,6 +25,12 @@ namespace Jalnetia.Tests.Core
             return sequencer;
         }
 
+        /// <summary>The numbers the renderer holds for an overlay: position, depth, size, flags, then its own.</summary>
+        static double[] Settings(Dictionary<uint, string> tree, Node node)
+        {
+            return Field(Line(tree, node), "settings").Split(' ').Select(double.Parse).ToArray();
+        }
+
         static List<string> ButtonTexts(TriggerBarNode bar)
         {
             return InputScene.Sim(() => bar.Children.Select(r => r.Target).OfType<ButtonNode>().Select(b => b.Text.Value).Where(t => t != "").ToList());
@@ -106,6 +112,120 @@ namespace Jalnetia.Tests.Core
 
                 InputScene.Sim(() => pose.GuiName = "Door");
                 Assert.Equal(1, renamed);
+            });
+        }
+
+        [Fact]
+        public void TheScreenOrdersItsOverlaysWhichTheRendererPlacesAndUpdates()
+        {
+            ScreenNode screen = null;
+            TextlabelNode label = null;
+            ButtonNode button = null;
+            StatisticsLabelNode statistics = null;
+            AxisWidgetNode axis = null;
+            // Overlays come into a running scene, as the program makes them: a button attaches
+            // its label when it starts.
+            InputScene.Run(app => { }, () =>
+            {
+                InputScene.Sim(() =>
+                {
+                    RenderTestApp app = RenderTestApp.Current;
+                    screen = app.Child(app.Scene.Root, new ScreenNode("Screen"));
+                    screen.Size.Value = new Vector2(1, 1);
+                    label = app.Child(screen, new TextlabelNode("Label"));
+                    label.Text.Value = "Hello";
+                    label.Position.Value = new Vector2(0.25, 0.5);
+                    PanelNode panel = app.Child(screen, new PanelNode("Panel"));
+                    button = app.Child(panel, new ButtonNode("Button"));
+                    button.Position.Value = new Vector2(0.5, 0.5);
+                    statistics = app.Child(screen, new StatisticsLabelNode("Statistics"));
+                    statistics.OverlayPosition.Value = StatisticsOverlayPosition.TopLeftCorner;
+                    axis = app.Child(screen, new AxisWidgetNode("Axis"));
+                    axis.CameraTransform = InputScene.Eye;
+                });
+                // Each tick the screen numbers its overlays' depth: -100 itself, one more a level.
+                InputScene.Steps();
+                var tree = Renderer();
+                Assert.StartsWith("0 0 0 1 1 1 1", Field(Line(tree, screen), "settings"));
+                Assert.StartsWith("0.25 0.5 -99 ", Field(Line(tree, label), "settings"));
+                Assert.Contains(" textLength=5", Line(tree, label));
+                Assert.StartsWith("0.5 0.5 -98 ", Field(Line(tree, button), "settings"));
+                double[] placed = Settings(tree, statistics);
+                Assert.Equal(0.02, placed[0], 6);
+                Assert.Equal(0.98, placed[1], 6);
+                Assert.Equal((int)TextAlignment.TopLeft, placed.Last());
+                Assert.EndsWith(" 0 0 0 1", Field(Line(tree, axis), "settings"));
+
+                // The axis widget shows the camera's turn inverted.
+                InputScene.Sim(() =>
+                {
+                    InputScene.Eye.Transform = new Transform(new Vector3(0, 0, 10), new Rotation(new Vector3(0, 1, 0), System.Math.PI / 2));
+                    label.Text.Value = "Hi";
+                });
+                InputScene.Steps();
+                tree = Renderer();
+                double[] turned = Settings(tree, axis).Skip(9).ToArray();
+                Assert.Equal(-System.Math.Sqrt(0.5), turned[1], 6);
+                Assert.Equal(System.Math.Sqrt(0.5), turned[3], 6);
+                Assert.Contains(" textLength=2", Line(tree, label));
+            });
+        }
+
+        [Fact]
+        public void TriggerBarExpandsOnHoverTriggersOnClickFadesOnLeaveAndStaysOpenPinned()
+        {
+            TriggerBarNode bar = null;
+            SequencerNode open = null;
+            InputScene.Run(app => { }, () =>
+            {
+                InputScene.Sim(() =>
+                {
+                    RenderTestApp app = RenderTestApp.Current;
+                    ScreenNode screen = app.Child(app.Scene.Root, new ScreenNode("Screen"));
+                    TriggerBarContainerNode container = app.Child(screen, new TriggerBarContainerNode("Container"));
+                    bar = app.Child(container, new TriggerBarNode("Bar"));
+                    open = Triggable(app, app.Scene.Root, "Open", 1);
+                    bar.Triggables.Add(Reference.Create(open));
+                    bar.Triggables.Add(Reference.Create(Triggable(app, app.Scene.Root, "Close", 2)));
+                });
+                // The container stacks its one bar at its foot; the bar starts collapsed to its
+                // 64 by 50 icon.
+                Func<TriggerBarState> state = () => InputScene.Sim(() => bar.State.Value);
+                Func<ButtonNode> first = () => InputScene.Sim(() => bar.Children.Select(r => r.Target).OfType<ButtonNode>().Single(b => b.Text.Value == "Open"));
+                Assert.Equal(TriggerBarState.Collapsed, state());
+                Assert.StartsWith("8 0 ", Field(Line(Renderer(), bar), "settings"));
+                Assert.Equal(new Vector2(64, 50), bar.Size.Value);
+
+                InputScene.Mouse(0, 30, 20);
+                Assert.Equal(TriggerBarState.Expanded, state());
+                Assert.Equal(new Vector2(992, 50), bar.Size.Value);
+                Assert.StartsWith("72 8 ", Field(Line(Renderer(), first()), "settings"));
+                Assert.True(first().Visible.Value);
+
+                int started = 0;
+                open.Started += (sender, e) => started++;
+                InputScene.Mouse(1, 100, 20, true, 1);
+                InputScene.Mouse(1, 100, 20);
+                InputScene.Until(() => Volatile.Read(ref started) == 1);
+
+                // Leaving the icon fades the bar shut after FadeTime.
+                InputScene.Mouse(0, 30, 20);
+                InputScene.Mouse(0, 500, 400);
+                Assert.Equal(TriggerBarState.Collapsing, state());
+                InputScene.Until(() => state() == TriggerBarState.Collapsed);
+                Assert.False(first().Visible.Value);
+
+                // A click on the icon pins the bar open until the next click.
+                InputScene.Mouse(0, 30, 20);
+                InputScene.Mouse(1, 30, 20, true, 1);
+                InputScene.Mouse(1, 30, 20);
+                InputScene.Mouse(0, 500, 400);
+                Thread.Sleep(400);
+                Assert.Equal(TriggerBarState.Pinned, state());
+                InputScene.Mouse(0, 30, 20);
+                InputScene.Mouse(1, 30, 20, true, 1);
+                InputScene.Mouse(1, 30, 20);
+                Assert.Equal(TriggerBarState.Collapsed, state());
             });
         }
     }
