@@ -195,6 +195,80 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
+        public void RecordingNodeSamplesAMovingFrameWhichPlaysBackFromItsKeys()
+        {
+            TransformNode frame = null;
+            SequencerNode mover = null;
+            RecordingNode recorder = null;
+            Run(app =>
+            {
+                frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
+                MotionKeyframeNode motion = new MotionKeyframeNode();
+                motion.Translation.Value = Reference.Create(app.Add(Vectors(new VectorKeyframe(0, Vector3.Zero), new VectorKeyframe(1, new Vector3(10, 0, 0)))), ReferenceType.Scene);
+                motion.Rotation.Value = Reference.Create(app.Add(Turns(1)), ReferenceType.Scene);
+                mover = Sequencer(app, motion, frame, "Transform", 1);
+                mover.ResetsOnFinished.Value = false;
+                recorder = app.Child(app.Scene.Root, new RecordingNode());
+                recorder.TargetNode.Value = Reference.Create(frame);
+            },
+            app =>
+            {
+                // The recording starts on the tick the motion does: a sample every 0.4 s, each
+                // within a frame (at most 0.033 s) of where the motion had the frame.
+                Change(() => recorder.DesiredRunState = RunState.Started);
+                Play(mover, () => 0);
+                Change(() => recorder.DesiredRunState = RunState.Stopped);
+                List<VectorKeyframe> places = recorder.TranslationKeys.ToList();
+                List<QuaternionKeyframe> turns = recorder.RotationKeys.ToList();
+                Assert.InRange(places.Count, 2, 3);
+                Assert.Equal(places.Count, turns.Count);
+                Assert.InRange(places[1].Time - places[0].Time, 0.4, 0.45);
+                Assert.InRange(places[0].Value.X - 10 * places[0].Time, -0.34, 0.34);
+
+                TransformNode copy = null;
+                SequencerNode player = null;
+                Change(() =>
+                {
+                    copy = app.Child(app.Scene.Root, new TransformNode("Copy"));
+                    MotionKeyframeNode replay = new MotionKeyframeNode();
+                    replay.Translation.Value = Reference.Create(app.Add(Vectors(places.ToArray())), ReferenceType.Scene);
+                    RotationKeyframeNode turning = app.Add(new RotationKeyframeNode());
+                    turning.KeyframeList.AddRange(turns);
+                    replay.Rotation.Value = Reference.Create(turning, ReferenceType.Scene);
+                    player = Sequencer(app, replay, copy, "Transform", places.Last().Time);
+                    player.ResetsOnFinished.Value = false;
+                    player.Relative.Value = false;
+                });
+                Play(player, () => 0);
+                Assert.Equal(places.Last().Value.X, copy.Transform.Translation.X, 6);
+                Assert.Equal(1, System.Math.Abs(copy.Transform.Rotation.GetQuaternion().Dot(turns.Last().Value)), 6);
+            });
+        }
+
+        [Fact]
+        public void ARecordingStartedAgainAfterAStopIsANewTakeFromItsFirstSample()
+        {
+            RecordingNode recorder = null;
+            Run(app =>
+            {
+                recorder = app.Child(app.Scene.Root, new RecordingNode());
+                recorder.TargetNode.Value = Reference.Create(app.Child(app.Scene.Root, new TransformNode("Frame")));
+            },
+            app =>
+            {
+                Func<int> samples = () => { int count = 0; Change(() => count = recorder.TranslationKeys.Count); return count; };
+                Change(() => recorder.DesiredRunState = RunState.Started);
+                Assert.True(SpinWait.SpinUntil(() => samples() == 2, 5000));
+                Change(() => recorder.DesiredRunState = RunState.Stopped);
+                Change(() => recorder.DesiredRunState = RunState.Started);
+                Assert.True(SpinWait.SpinUntil(() => samples() == 1, 5000));
+                Change(() => recorder.DesiredRunState = RunState.Stopped);
+                Assert.InRange(recorder.TranslationKeys[0].Time, 0.4, 0.45);
+                Assert.Single(recorder.RotationKeys);
+            });
+        }
+
+        [Fact]
         public void MotionSplineDrawsThePathAndKeysAndFollowsKeyframeChanges()
         {
             TransformNode box = null;

@@ -123,7 +123,9 @@ namespace Jalnetia.Core.Animation
             if (restart)
             {
                 recordingTime = 0;
+                lastSampleTime = 0;
                 translationKeys.Clear();
+                rotationKeys.Clear();
                 oldTranslationKeys.Clear();
                 oldRotationKeys.Clear();
 
