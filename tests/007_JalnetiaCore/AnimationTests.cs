@@ -64,6 +64,20 @@ namespace Jalnetia.Tests.Core
             return node;
         }
 
+        /// <summary>
+        /// A sequencer that moves frame 10 along x and turns it a quarter about y in end seconds,
+        /// and leaves it there.
+        /// </summary>
+        static SequencerNode Mover(RenderTestApp app, TransformNode frame, double end, double duration)
+        {
+            MotionKeyframeNode motion = new MotionKeyframeNode();
+            motion.Translation.Value = Reference.Create(app.Add(Vectors(new VectorKeyframe(0, Vector3.Zero), new VectorKeyframe(end, new Vector3(10, 0, 0)))), ReferenceType.Scene);
+            motion.Rotation.Value = Reference.Create(app.Add(Turns(end)), ReferenceType.Scene);
+            SequencerNode sequencer = Sequencer(app, motion, frame, "Transform", duration);
+            sequencer.ResetsOnFinished.Value = false;
+            return sequencer;
+        }
+
         [Theory]
         [InlineData(AnimationRepeatMode.Single)]
         [InlineData(AnimationRepeatMode.Loop)]
@@ -126,11 +140,7 @@ namespace Jalnetia.Tests.Core
             Run(app =>
             {
                 frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
-                MotionKeyframeNode motion = new MotionKeyframeNode();
-                motion.Translation.Value = Reference.Create(app.Add(Vectors(new VectorKeyframe(0, Vector3.Zero), new VectorKeyframe(0.2, new Vector3(10, 0, 0)))), ReferenceType.Scene);
-                motion.Rotation.Value = Reference.Create(app.Add(Turns(0.2)), ReferenceType.Scene);
-                sequencer = Sequencer(app, motion, frame, "Transform", 0.3);
-                sequencer.ResetsOnFinished.Value = false;
+                sequencer = Mover(app, frame, 0.2, 0.3);
             },
             app =>
             {
@@ -203,11 +213,7 @@ namespace Jalnetia.Tests.Core
             Run(app =>
             {
                 frame = app.Child(app.Scene.Root, new TransformNode("Frame"));
-                MotionKeyframeNode motion = new MotionKeyframeNode();
-                motion.Translation.Value = Reference.Create(app.Add(Vectors(new VectorKeyframe(0, Vector3.Zero), new VectorKeyframe(1, new Vector3(10, 0, 0)))), ReferenceType.Scene);
-                motion.Rotation.Value = Reference.Create(app.Add(Turns(1)), ReferenceType.Scene);
-                mover = Sequencer(app, motion, frame, "Transform", 1);
-                mover.ResetsOnFinished.Value = false;
+                mover = Mover(app, frame, 1, 1);
                 recorder = app.Child(app.Scene.Root, new RecordingNode());
                 recorder.TargetNode.Value = Reference.Create(frame);
             },
