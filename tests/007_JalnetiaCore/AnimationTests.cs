@@ -64,6 +64,15 @@ namespace Jalnetia.Tests.Core
             return node;
         }
 
+        /// <summary>A sequencer that plays the spinner's speed from 0 to 10 in end seconds.</summary>
+        static SequencerNode Spinning(RenderTestApp app, RotationNode spinner, double end, double duration)
+        {
+            DoubleKeyframeNode keys = new DoubleKeyframeNode();
+            keys.KeyframeList.Add(new DoubleKeyframe(0, 0));
+            keys.KeyframeList.Add(new DoubleKeyframe(end, 10));
+            return Sequencer(app, keys, spinner, "Speed", duration);
+        }
+
         /// <summary>
         /// A sequencer that moves frame 10 along x and turns it a quarter about y in end seconds,
         /// and leaves it there.
@@ -89,10 +98,7 @@ namespace Jalnetia.Tests.Core
             Run(app =>
             {
                 spinner = app.Add(new RotationNode());
-                DoubleKeyframeNode keys = new DoubleKeyframeNode();
-                keys.KeyframeList.Add(new DoubleKeyframe(0, 0));
-                keys.KeyframeList.Add(new DoubleKeyframe(0.2, 10));
-                sequencer = Sequencer(app, keys, spinner, "Speed", 0.5);
+                sequencer = Spinning(app, spinner, 0.2, 0.5);
                 sequencer.RepeatMode.Value = mode;
                 sequencer.Relative.Value = false;
             },
@@ -166,10 +172,7 @@ namespace Jalnetia.Tests.Core
             {
                 spinner = app.Add(new RotationNode());
                 spinner.Speed = 3;
-                DoubleKeyframeNode keys = new DoubleKeyframeNode();
-                keys.KeyframeList.Add(new DoubleKeyframe(0, 0));
-                keys.KeyframeList.Add(new DoubleKeyframe(1, 10));
-                sequencer = Sequencer(app, keys, spinner, "Speed", 1);
+                sequencer = Spinning(app, spinner, 1, 1);
             },
             app =>
             {
@@ -272,6 +275,51 @@ namespace Jalnetia.Tests.Core
                 Assert.InRange(recorder.TranslationKeys[0].Time, 0.4, 0.45);
                 Assert.Single(recorder.RotationKeys);
             });
+        }
+
+        [Fact]
+        public void SequencerPlaysBackwardFromItsDurationAndRefusesANegativeSpeed()
+        {
+            RotationNode spinner = null;
+            SequencerNode sequencer = null;
+            Run(app =>
+            {
+                spinner = app.Add(new RotationNode());
+                sequencer = Spinning(app, spinner, 0.2, 0.2);
+                sequencer.PlayForward.Value = false;
+                sequencer.Relative.Value = false;
+                sequencer.ResetsOnFinished.Value = false;
+            },
+            app =>
+            {
+                foreach (var step in Play(sequencer, () => spinner.Speed))
+                    Assert.Equal(50 * (0.2 - step.Item1), step.Item2, 9);
+                Assert.Equal(0, spinner.Speed, 9);
+
+                Change(() => sequencer.Scale.Value = -1);
+                Exception refused = Record.Exception(() => Change(() => sequencer.UpdateTarget(0.1)));
+                Assert.IsType<ArgumentOutOfRangeException>(refused.GetBaseException());
+            });
+        }
+
+        [Fact]
+        public void KeyframesRoundTripThroughTheirTextAndRefuseMalformedText()
+        {
+            IFormatProvider invariant = System.Globalization.CultureInfo.InvariantCulture;
+            DoubleKeyframe number = DoubleKeyframe.Parse(new DoubleKeyframe(0.5, 2.25, 0.1, -0.2, 0.3).ToString(null, invariant), invariant);
+            Assert.Equal(new[] { 0.5, 2.25, 0.1, -0.2, 0.3 }, new[] { number.Time, number.Value, number.Tension, number.Continuity, number.Bias });
+            VectorKeyframe place = VectorKeyframe.Parse(new VectorKeyframe(1, new Vector3(1, -2, 3.5), 0, 0.5, 0).ToString(null, invariant), invariant);
+            Assert.Equal(new Vector3(1, -2, 3.5), place.Value);
+            Assert.Equal(0.5, place.Continuity);
+            QuaternionKeyframe turn = QuaternionKeyframe.Parse(new QuaternionKeyframe(2, new Quaternion(0.5, 0.5, 0.5, 0.5), 0, 0, -1).ToString(null, invariant), invariant);
+            Assert.Equal(new[] { 0.5, 0.5, 0.5, 0.5, -1 }, new[] { turn.Value.S, turn.Value.V.X, turn.Value.V.Y, turn.Value.V.Z, turn.Bias });
+            // Without the third part the tension, continuity and bias are zero.
+            Assert.Equal(0, DoubleKeyframe.Parse("1;2", invariant).Tension);
+
+            Assert.Throws<ArgumentNullException>(() => DoubleKeyframe.Parse(null, invariant));
+            Assert.NotNull(Assert.Throws<Exception>(() => DoubleKeyframe.Parse("1", invariant)).InnerException);
+            Assert.NotNull(Assert.Throws<Exception>(() => VectorKeyframe.Parse("1;2 3", invariant)).InnerException);
+            Assert.NotNull(Assert.Throws<Exception>(() => QuaternionKeyframe.Parse("1;x 0 0 0", invariant)).InnerException);
         }
 
         [Fact]

@@ -228,5 +228,35 @@ namespace Jalnetia.Tests.Core
                 Assert.Equal(TriggerBarState.Collapsed, state());
             });
         }
+
+        [Fact]
+        public void TriggerBarsRefuseWhatTheyCannotShow()
+        {
+            InputScene.Run(app => { }, () =>
+            {
+                TriggerBarContainerNode container = null;
+                TriggerBarNode bar = null;
+                SequencerNode first = null;
+                InputScene.Sim(() =>
+                {
+                    RenderTestApp app = RenderTestApp.Current;
+                    container = app.Child(app.Scene.Root, new TriggerBarContainerNode("Container"));
+                    bar = app.Child(container, new TriggerBarNode("Bar"));
+                    bar.MaxNumButtons.Value = 1;
+                    first = Triggable(app, app.Scene.Root, "First", 1);
+                });
+                Func<Action, Exception> refused = change => Record.Exception(() => InputScene.Sim(change)).GetBaseException();
+
+                // A node that is not triggable, and more triggables than buttons, are refused.
+                Assert.IsType<InvalidOperationException>(refused(() => bar.Triggables.Add(Reference.Create(container))));
+                InputScene.Sim(() => bar.Triggables.Clear());
+                InputScene.Sim(() => bar.Triggables.Add(Reference.Create(first)));
+                Assert.Equal(new[] { "First" }, ButtonTexts(bar));
+                Assert.IsType<InvalidOperationException>(refused(() => bar.Triggables.Add(Reference.Create(Triggable(RenderTestApp.Current, RenderTestApp.Current.Scene.Root, "Second", 2)))));
+                Assert.Equal(new[] { "First" }, ButtonTexts(bar));
+                // A container lines its bars up at the foot of the screen only.
+                Assert.IsType<NotSupportedException>(refused(() => container.ContainerPosition.Value = TriggerBarContainerPosition.Top));
+            });
+        }
     }
 }
