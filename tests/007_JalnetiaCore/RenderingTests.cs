@@ -74,10 +74,10 @@ namespace Jalnetia.Tests.Core
 
         // The renderer stand-in's input: what the windowing system would post to the host window.
         [DllImport("JalnetiaOSGRenderer.dll")]
-        static extern int JalnetiaOSGRenderer_PostMouseEvent(IntPtr host, int kind, int x, int y, int positiveFlank, int state);
+        internal static extern int JalnetiaOSGRenderer_PostMouseEvent(IntPtr host, int kind, int x, int y, int positiveFlank, int state);
 
         [DllImport("JalnetiaOSGRenderer.dll")]
-        static extern int JalnetiaOSGRenderer_PostKeyEvent(IntPtr host, int character, int repeat);
+        internal static extern int JalnetiaOSGRenderer_PostKeyEvent(IntPtr host, int character, int repeat);
 
         /// <summary>Starts a runtime with a RenderTestApp whose scene build fills, and runs test.</summary>
         internal static void Run(Action<RenderTestApp> build, Action<RenderTestApp> test)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Jalnetia.Core;
 using Jalnetia.Core.Rendering;
@@ -24,12 +23,6 @@ namespace Jalnetia.Tests.Core
     {
         static IntPtr s_hostWindow = new IntPtr(4800);
         static int s_steps;
-
-        [DllImport("JalnetiaOSGRenderer.dll")]
-        static extern int JalnetiaOSGRenderer_PostMouseEvent(IntPtr host, int kind, int x, int y, int positiveFlank, int state);
-
-        [DllImport("JalnetiaOSGRenderer.dll")]
-        static extern int JalnetiaOSGRenderer_PostKeyEvent(IntPtr host, int character, int repeat);
 
         public static TransformNode Frame;
         public static TransformNode Eye;
@@ -78,13 +71,13 @@ namespace Jalnetia.Tests.Core
         /// </summary>
         public static void Mouse(int kind, int x, int y, bool press = false, int state = 0)
         {
-            Assert.Equal(1, Sim(() => JalnetiaOSGRenderer_PostMouseEvent(s_hostWindow, kind, x, y, press ? 1 : 0, state)));
+            Assert.Equal(1, Sim(() => RenderingTests.JalnetiaOSGRenderer_PostMouseEvent(s_hostWindow, kind, x, y, press ? 1 : 0, state)));
             Steps();
         }
 
         public static void Character(char character, int repeat)
         {
-            Assert.Equal(1, Sim(() => JalnetiaOSGRenderer_PostKeyEvent(s_hostWindow, character, repeat)));
+            Assert.Equal(1, Sim(() => RenderingTests.JalnetiaOSGRenderer_PostKeyEvent(s_hostWindow, character, repeat)));
             Steps();
         }
 
