@@ -373,13 +373,22 @@ namespace Jalnetia.Tests.Core
                 Assert.True(SpinWait.SpinUntil(() => { Change(() => keys = spline.KeyframeHandles.ToList()); return keys.Count == 3; }, 5000));
                 Assert.EndsWith(" 3 3 0", Field(Renderer().Values.Single(l => l.Contains(" Coordinates ")), "values"));
 
-                // In keyframe mode the manipulator stands on the selected key.
+                // In keyframe mode the manipulator stands on the selected key and carries the key
+                // box, also when the keyframe list changes in the step that switched the mode.
                 Change(() =>
                 {
                     spline.TargetMode.Value = TargetMode.KeyFrame;
                     spline.SelectedKeyIndex.Value = 2;
+                    moves.KeyframeList.RemoveAt(2);
+                    moves.KeyframeList.Add(new VectorKeyframe(0.2, new Vector3(3, 4, 0)));
                 });
-                Assert.Equal(new Vector3(3, 3, 0), manipulator.Transform.Translation);
+                Assert.True(SpinWait.SpinUntil(() => !moves.KeyframesHasChanged.Value, 5000));
+                // The step that drew again has synced; the renderer is read as that sync left it.
+                Change(() => keys = spline.KeyframeHandles.ToList());
+                tree = Renderer(false);
+                Assert.Contains(tree.Values.Single(l => l.Contains(" AutoTransform ")).Split(' ')[0], Field(Line(tree, manipulator), "children").Split(' '));
+                Assert.EndsWith(" 3 4 0", Field(tree.Values.Single(l => l.Contains(" Coordinates ")), "values"));
+                Assert.Equal(new Vector3(3, 4, 0), manipulator.Transform.Translation);
                 Assert.Equal(keys[2], spline.SelectedKeyHandle.Value);
             });
         }

@@ -104,10 +104,11 @@ namespace Jalnetia.Tests.Core
             SimulationService.Instance.Invoke(change);
         }
 
-        /// <summary>What the renderer holds after a synchronous frame: a line per node, then per window.</summary>
-        static string[] RendererLines()
+        /// <summary>What the renderer holds after a synchronous frame, or as it stands without one: a line per node, then per window.</summary>
+        static string[] RendererLines(bool render = true)
         {
-            RenderService.Instance.RenderSynchrounously();
+            if (render)
+                RenderService.Instance.RenderSynchrounously();
             string file = Path.GetTempFileName();
             try
             {
@@ -121,9 +122,9 @@ namespace Jalnetia.Tests.Core
         }
 
         /// <summary>The renderer's node lines by node id.</summary>
-        internal static Dictionary<uint, string> Renderer()
+        internal static Dictionary<uint, string> Renderer(bool render = true)
         {
-            return RendererLines().Where(l => char.IsDigit(l[0])).ToDictionary(l => uint.Parse(l.Split(' ')[0]), l => l);
+            return RendererLines(render).Where(l => char.IsDigit(l[0])).ToDictionary(l => uint.Parse(l.Split(' ')[0]), l => l);
         }
 
         internal static string Line(Dictionary<uint, string> tree, Node node)

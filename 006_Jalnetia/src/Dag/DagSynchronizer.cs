@@ -117,7 +117,8 @@ namespace Jalnetia.Dag
 				}
 		
 				// Unmatched children of a node about to be deleted are detached and queued too.
-				// This lets a child still awaiting a create be moved instead of recreated.
+				// This lets a child still awaiting a create be moved instead of recreated; a moved
+				// child is matched to the create's left node at once, so no later parent deletes it.
 				for (int index = 0; index < m_pendingDeleteList.Count; index ++)
 				{
 					DagDeleteSpecification r = m_pendingDeleteList[index] as DagDeleteSpecification;
@@ -131,9 +132,9 @@ namespace Jalnetia.Dag
 							foreach (DagNode child in copyChildren.Keys)
 							{
 								DagNode delchild;
-								if(!objdict.ContainsValue(child))
+								if(!objdict.ContainsValue(child) && !AddDelayedDelete(child, r.Node, fieldName, objdict, out delchild))
 								{
-									AddDelayedDelete(child, r.Node, fieldName, objdict, out delchild);
+									CompareSyncTreeStructures(delchild, child, objdict);
 								}
 							}
 						}
