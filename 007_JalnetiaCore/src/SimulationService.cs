@@ -85,6 +85,12 @@ namespace Jalnetia.Core
 			// Blocks until the loop thread has built its DelegateQueue, so Invoke is usable as
 			// soon as Create returns.
 			CreateThread();
+			// OnStart and OnStop run before the run state changes. Once it reads Started the loop is
+			// woken again, so it steps at once instead of after its 10 s idle wait; once it reads
+			// Stopped the caller waits out a step in progress, which could otherwise still ask the
+			// service manager for a service while a dispose holds its lock and joins this thread.
+			this.Started += delegate { threadStartEvent.Set(); };
+			this.Stopped += delegate { if (InvokeRequired) Invoke(new ThreadStart(delegate { })); };
 		}
 
 		private void Uninitialize()

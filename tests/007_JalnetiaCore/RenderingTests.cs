@@ -479,6 +479,7 @@ namespace Jalnetia.Tests.Core
                 }));
                 for (int i = 0; i < 100 && keys.Count == 0; i++)
                     Thread.Sleep(50);
+                Change(() => { }); // the step that raised the events has ended
                 Assert.Single(moved);
                 Assert.True(moved[0].ShiftButtonState && !moved[0].LeftMouseButtonState);
                 Assert.Equal(10, windows.CursorXPosition);
