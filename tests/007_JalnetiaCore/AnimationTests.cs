@@ -265,7 +265,7 @@ namespace Jalnetia.Tests.Core
             },
             app =>
             {
-                Func<int> samples = () => { int count = 0; Change(() => count = recorder.TranslationKeys.Count); return count; };
+                Func<int> samples = () => InputScene.Sim(() => recorder.TranslationKeys.Count);
                 Change(() => recorder.DesiredRunState = RunState.Started);
                 Assert.True(SpinWait.SpinUntil(() => samples() == 2, 5000));
                 Change(() => recorder.DesiredRunState = RunState.Stopped);
@@ -357,8 +357,7 @@ namespace Jalnetia.Tests.Core
                 var tree = Renderer();
                 string path = Field(tree.Values.Single(l => l.Contains(" Coordinates ")), "values");
                 Assert.Equal(new[] { 0, 0.9, 1.8, 2.7, 3 }, path.Split(' ').Where((v, i) => i % 3 == 0).Select(v => System.Math.Round(double.Parse(v), 5)));
-                List<Handle> keys = null;
-                Change(() => keys = spline.KeyframeHandles.ToList());
+                List<Handle> keys = InputScene.Sim(() => spline.KeyframeHandles.ToList());
                 Assert.Equal(2, keys.Count);
                 Assert.StartsWith("2.22044605e-16 0 1 3 0 1 0 0 -1 0", Field(tree[keys[1].ID], "matrix"));
                 TransformNode manipulator = (TransformNode)spline.ManipulatorTargetNode.Value.Target;
@@ -370,7 +369,7 @@ namespace Jalnetia.Tests.Core
                     moves.KeyframeList.Add(new VectorKeyframe(0.2, new Vector3(3, 3, 0)));
                     turns.KeyframeList.Add(new QuaternionKeyframe(0.2, new Rotation().GetQuaternion()));
                 });
-                Assert.True(SpinWait.SpinUntil(() => { Change(() => keys = spline.KeyframeHandles.ToList()); return keys.Count == 3; }, 5000));
+                Assert.True(SpinWait.SpinUntil(() => { keys = InputScene.Sim(() => spline.KeyframeHandles.ToList()); return keys.Count == 3; }, 5000));
                 Assert.EndsWith(" 3 3 0", Field(Renderer().Values.Single(l => l.Contains(" Coordinates ")), "values"));
 
                 // In keyframe mode the manipulator stands on the selected key and carries the key
@@ -384,7 +383,7 @@ namespace Jalnetia.Tests.Core
                 });
                 Assert.True(SpinWait.SpinUntil(() => !moves.KeyframesHasChanged.Value, 5000));
                 // The step that drew again has synced; the renderer is read as that sync left it.
-                Change(() => keys = spline.KeyframeHandles.ToList());
+                keys = InputScene.Sim(() => spline.KeyframeHandles.ToList());
                 tree = Renderer(false);
                 Assert.Contains(tree.Values.Single(l => l.Contains(" AutoTransform ")).Split(' ')[0], Field(Line(tree, manipulator), "children").Split(' '));
                 Assert.EndsWith(" 3 4 0", Field(tree.Values.Single(l => l.Contains(" Coordinates ")), "values"));

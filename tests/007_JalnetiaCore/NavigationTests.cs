@@ -7,6 +7,7 @@ using Jalnetia.Core.Navigation;
 using Jalnetia.Input;
 using Jalnetia.Math;
 using Xunit;
+using static Jalnetia.Tests.Core.RenderingTests;
 
 namespace Jalnetia.Tests.Core
 {
@@ -55,7 +56,7 @@ namespace Jalnetia.Tests.Core
         {
             Run(app => { }, () =>
             {
-                InputScene.Sim(() => s_nav.Mode.Value = Mode.WorldNavigation);
+                Change(() => s_nav.Mode.Value = Mode.WorldNavigation);
                 Assert.Equal(Mode.WorldNavigation, s_cycled.Single());
 
                 // The left button held above where it was pressed walks forward, and to its left
@@ -210,7 +211,7 @@ namespace Jalnetia.Tests.Core
             {
                 // The target orientation starts as the zero quaternion, which is no orientation.
                 Assert.False(InputScene.Sim(() => s_nav.StartAutoTransition(true)));
-                InputScene.Sim(() =>
+                Change(() =>
                 {
                     s_nav.TargetPosition.Value = new Vector3(1, 2, 3);
                     s_nav.TargetOrientation.Value = new Quaternion(1, 0, 0, 0);
@@ -220,7 +221,7 @@ namespace Jalnetia.Tests.Core
                 InputScene.Steps();
                 Assert.Equal(new Vector3(0, 0, 10), Place);
 
-                InputScene.Sim(() => s_nav.SmoothAutoTransition.Value = false);
+                Change(() => s_nav.SmoothAutoTransition.Value = false);
                 Assert.True(InputScene.Sim(() => s_nav.StartAutoTransition(true)));
                 Assert.Equal(new Vector3(1, 2, 3), Place);
                 Assert.Equal(1, Volatile.Read(ref s_navigated));
@@ -233,7 +234,7 @@ namespace Jalnetia.Tests.Core
             Run(app => s_nav.WorldNavigationAvailable.Value = false, () =>
             {
                 Assert.False(InputScene.Sim(() => s_nav.Swap(true)));
-                InputScene.Sim(() => s_nav.Mode.Value = Mode.WorldNavigation);
+                Change(() => s_nav.Mode.Value = Mode.WorldNavigation);
                 InputScene.Keyboard.PressKey(KeyConstant.t, AcceleratorKeys.Ctrl);
                 InputScene.Steps();
                 Assert.Equal(Mode.ObjectNavigation, s_nav.Mode.Value);
@@ -246,7 +247,7 @@ namespace Jalnetia.Tests.Core
         {
             Run(app => { }, () =>
             {
-                InputScene.Sim(() => s_nav.Mode.Value = Mode.WorldNavigation);
+                Change(() => s_nav.Mode.Value = Mode.WorldNavigation);
                 InputScene.Mouse(1, 320, 240, true, 1);
                 InputScene.Mouse(0, 320, 200, false, 1);
                 InputScene.Steps(3);

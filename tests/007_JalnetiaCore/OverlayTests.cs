@@ -69,16 +69,16 @@ namespace Jalnetia.Tests.Core
 
                 int finished = 0;
                 close.AnimationFinished += (sender, e) => finished++;
-                InputScene.Sim(() => bar.Trig(2));
+                Change(() => bar.Trig(2));
                 InputScene.Until(() => Volatile.Read(ref finished) == 1);
 
                 // A sequencer added later joins the bar when the manager is synced, here through
                 // its remote object.
-                InputScene.Sim(() => Triggable(RenderTestApp.Current, manager, "Later", 3));
+                Change(() => Triggable(RenderTestApp.Current, manager, "Later", 3));
                 ((ISequencerManager)manager.RemoteObject).SyncTrigBar();
                 Assert.Equal(new[] { "Open", "Close", "Later" }, ButtonTexts(bar));
 
-                InputScene.Sim(() => manager.TriggerBarVisible.Value = false);
+                Change(() => manager.TriggerBarVisible.Value = false);
                 Assert.Equal(1, InputScene.Sim(() => container.Children.Count));
             });
         }
@@ -106,11 +106,11 @@ namespace Jalnetia.Tests.Core
                 TriggerBarNode bar = (TriggerBarNode)navigation.TriggerBarContainer.Children[0].Target;
                 Assert.Equal(new[] { "View 3" }, ButtonTexts(bar));
 
-                InputScene.Sim(() => bar.Trig(3));
+                Change(() => bar.Trig(3));
                 Assert.Equal(new[] { 3 }, slots);
                 InputScene.Until(() => (InputScene.Eye.Transform.Translation - pose.Transform.Translation).Length() < 1e-6);
 
-                InputScene.Sim(() => pose.GuiName = "Door");
+                Change(() => pose.GuiName = "Door");
                 Assert.Equal(1, renamed);
             });
         }
@@ -127,7 +127,7 @@ namespace Jalnetia.Tests.Core
             // its label when it starts.
             InputScene.Run(app => { }, () =>
             {
-                InputScene.Sim(() =>
+                Change(() =>
                 {
                     RenderTestApp app = RenderTestApp.Current;
                     screen = app.Child(app.Scene.Root, new ScreenNode("Screen"));
@@ -157,7 +157,7 @@ namespace Jalnetia.Tests.Core
                 Assert.EndsWith(" 0 0 0 1", Field(Line(tree, axis), "settings"));
 
                 // The axis widget shows the camera's turn inverted.
-                InputScene.Sim(() =>
+                Change(() =>
                 {
                     InputScene.Eye.Transform = new Transform(new Vector3(0, 0, 10), new Rotation(new Vector3(0, 1, 0), System.Math.PI / 2));
                     label.Text.Value = "Hi";
@@ -178,7 +178,7 @@ namespace Jalnetia.Tests.Core
             SequencerNode open = null;
             InputScene.Run(app => { }, () =>
             {
-                InputScene.Sim(() =>
+                Change(() =>
                 {
                     RenderTestApp app = RenderTestApp.Current;
                     ScreenNode screen = app.Child(app.Scene.Root, new ScreenNode("Screen"));
@@ -237,7 +237,7 @@ namespace Jalnetia.Tests.Core
                 TriggerBarContainerNode container = null;
                 TriggerBarNode bar = null;
                 SequencerNode first = null;
-                InputScene.Sim(() =>
+                Change(() =>
                 {
                     RenderTestApp app = RenderTestApp.Current;
                     container = app.Child(app.Scene.Root, new TriggerBarContainerNode("Container"));
@@ -245,12 +245,12 @@ namespace Jalnetia.Tests.Core
                     bar.MaxNumButtons.Value = 1;
                     first = Triggable(app, app.Scene.Root, "First", 1);
                 });
-                Func<Action, Exception> refused = change => Record.Exception(() => InputScene.Sim(change)).GetBaseException();
+                Func<Action, Exception> refused = change => Record.Exception(() => Change(change)).GetBaseException();
 
                 // A node that is not triggable, and more triggables than buttons, are refused.
                 Assert.IsType<InvalidOperationException>(refused(() => bar.Triggables.Add(Reference.Create(container))));
-                InputScene.Sim(() => bar.Triggables.Clear());
-                InputScene.Sim(() => bar.Triggables.Add(Reference.Create(first)));
+                Change(() => bar.Triggables.Clear());
+                Change(() => bar.Triggables.Add(Reference.Create(first)));
                 Assert.Equal(new[] { "First" }, ButtonTexts(bar));
                 Assert.IsType<InvalidOperationException>(refused(() => bar.Triggables.Add(Reference.Create(Triggable(RenderTestApp.Current, RenderTestApp.Current.Scene.Root, "Second", 2)))));
                 Assert.Equal(new[] { "First" }, ButtonTexts(bar));

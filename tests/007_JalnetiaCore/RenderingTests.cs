@@ -82,11 +82,16 @@ namespace Jalnetia.Tests.Core
         /// <summary>Starts a runtime with a RenderTestApp whose scene build fills, and runs test.</summary>
         internal static void Run(Action<RenderTestApp> build, Action<RenderTestApp> test)
         {
+            Run(build, test, HostWindow);
+        }
+
+        internal static void Run(Action<RenderTestApp> build, Action<RenderTestApp> test, IntPtr host)
+        {
             RenderTestApp.Build = build;
             Runtime runtime = Runtime.Create();
             try
             {
-                WindowManagerService.Instance.HostWindowHandle = HostWindow;
+                WindowManagerService.Instance.HostWindowHandle = host;
                 runtime.Start();
                 runtime.ApplicationManager.LoadApplication(typeof(RenderTestApp));
                 runtime.ApplicationManager.Start();

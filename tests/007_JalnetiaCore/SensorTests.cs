@@ -31,35 +31,31 @@ namespace Jalnetia.Tests.Core
         public static void Run(Action<RenderTestApp> build, Action test)
         {
             SpaceMouseInputSystem.Connect("spacemouse");
-            RenderTestApp.Build = app =>
-            {
-                Frame = Box(app, "Frame", Vector3.Zero);
-                Eye = app.Child(app.Scene.Root, new TransformNode("Eye"));
-                Eye.Transform = new Transform(new Vector3(0, 0, 10));
-                app.Property(Eye, new CameraNode("Camera"));
-                Viewport = app.Child(app.Scene.Root, new ViewportNode("Viewport"));
-                Viewport.Id = "__DefaultViewport__";
-                Viewport.Camera.Value = RenderTestApp.Ref(Eye);
-                build(app);
-            };
-            Runtime runtime = Runtime.Create();
+            // A host window of its own, which no window of an earlier runtime shares.
+            s_hostWindow += 1;
             try
             {
-                // A host window of its own, which no window of an earlier runtime shares.
-                s_hostWindow += 1;
-                WindowManagerService.Instance.HostWindowHandle = s_hostWindow;
-                runtime.Start();
-                runtime.ApplicationManager.LoadApplication(typeof(RenderTestApp));
-                runtime.ApplicationManager.Start();
-                WindowManagerService.Instance.MainWindow.SetSize(640, 480);
-                RenderService.Instance.RenderSynchrounously();
-                // Counted last in each step, after the services and nodes have handled their input.
-                SimulationService.Instance.Tick += new PriorityEventHandler(new EventHandler<TickEventArgs>((sender, e) => Interlocked.Increment(ref s_steps)), int.MaxValue);
-                test();
+                RenderingTests.Run(app =>
+                {
+                    Frame = Box(app, "Frame", Vector3.Zero);
+                    Eye = app.Child(app.Scene.Root, new TransformNode("Eye"));
+                    Eye.Transform = new Transform(new Vector3(0, 0, 10));
+                    app.Property(Eye, new CameraNode("Camera"));
+                    Viewport = app.Child(app.Scene.Root, new ViewportNode("Viewport"));
+                    Viewport.Id = "__DefaultViewport__";
+                    Viewport.Camera.Value = RenderTestApp.Ref(Eye);
+                    build(app);
+                }, app =>
+                {
+                    WindowManagerService.Instance.MainWindow.SetSize(640, 480);
+                    RenderService.Instance.RenderSynchrounously();
+                    // Counted last in each step, after the services and nodes have handled their input.
+                    SimulationService.Instance.Tick += new PriorityEventHandler(new EventHandler<TickEventArgs>((sender, e) => Interlocked.Increment(ref s_steps)), int.MaxValue);
+                    test();
+                }, s_hostWindow);
             }
             finally
             {
-                runtime.Dispose();
                 SpaceMouseInputSystem.Disconnect("spacemouse");
             }
         }
@@ -112,11 +108,6 @@ namespace Jalnetia.Tests.Core
         public static T Sim<T>(Func<T> call)
         {
             return (T)SimulationService.Instance.Invoke(call);
-        }
-
-        public static void Sim(Action call)
-        {
-            SimulationService.Instance.Invoke(call);
         }
 
         /// <summary>A 2x2x2 box shape in a transform at the given place.</summary>
