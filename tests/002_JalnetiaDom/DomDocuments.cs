@@ -36,5 +36,16 @@ namespace Jalnetia.Tests.Dom
 			return DomXmlReader.Read(new MemoryStream(Encoding.UTF8.GetBytes(xml)),
 				Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths);
 		}
+
+		public static SceneGraphInstance SceneOf(Document doc)
+		{
+			return ((TypeWithInnerSceneDefinition)doc.TypeDefinitions[0]).SceneGraph;
+		}
+
+		/// <summary>Reads an application whose scene holds the given nodes.</summary>
+		public static Document ReadScene(string nodes)
+		{
+			return Read(Head + "<Application name='A'><Interface/><Scene>" + nodes + "</Scene></Application></Jalnetia>");
+		}
 	}
 }

@@ -13,21 +13,20 @@ namespace Jalnetia.Tests.Dom
 	{
 		static NodeInstance ReadNode(string node)
 		{
-			Document doc = DomDocuments.Read(DomDocuments.Head + "<Application name='A'><Interface/><Scene>" + node + "</Scene></Application></Jalnetia>");
-			return ((ApplicationDefinition)doc.TypeDefinitions[0]).SceneGraph.Nodes[0];
+			return DomDocuments.SceneOf(DomDocuments.ReadScene(node)).Nodes[0];
 		}
 
 		[Fact]
 		public void ValuesOfOtherTypesGoThroughValueElementsByTheirTypeAndUnparsableOnesAreReadErrors()
 		{
-			Document doc = DomDocuments.Read(DomDocuments.Head + "<Application name='A'><Interface/><Scene><Node type='Shape'>" +
+			Document doc = DomDocuments.ReadScene("<Node type='Shape'>" +
 				"<Property name='Cull'><Value type='CullMode'>CULL_BACK</Value></Property>" +
-				"<Property name='Count'><Value type='int'>4</Value></Property></Node></Scene></Application></Jalnetia>");
-			((ApplicationDefinition)doc.TypeDefinitions[0]).SceneGraph.Nodes[0].SetSimpleValue("Corner", new Vector4F(1, 2, 3, 4));
+				"<Property name='Count'><Value type='int'>4</Value></Property></Node>");
+			DomDocuments.SceneOf(doc).Nodes[0].SetSimpleValue("Corner", new Vector4F(1, 2, 3, 4));
 			MemoryStream written = new MemoryStream();
 			DomXmlWriter.Write(written, doc);
 
-			NodeInstance node = ((ApplicationDefinition)DomDocuments.Read(Encoding.UTF8.GetString(written.ToArray())).TypeDefinitions[0]).SceneGraph.Nodes[0];
+			NodeInstance node = DomDocuments.SceneOf(DomDocuments.Read(Encoding.UTF8.GetString(written.ToArray()))).Nodes[0];
 			Assert.Equal(CullMode.CULL_BACK, node.GetSimpleValue("Cull"));
 			Assert.Equal(4, node.GetSimpleValue("Count"));
 			Assert.Equal(new Vector4F(1, 2, 3, 4), node.GetSimpleValue("Corner"));

@@ -60,7 +60,7 @@ namespace Jalnetia.Tests.Dom
 			Document doc = DomDocuments.Read(DomDocuments.Sample);
 
 			AssertSample(doc);
-			SceneGraphInstance sg = ((ApplicationDefinition)doc.TypeDefinitions[0]).SceneGraph;
+			SceneGraphInstance sg = DomDocuments.SceneOf(doc);
 			Assert.IsType<RouteNodeInstance>(sg.Nodes[4]);
 			Assert.Equal(5, sg.GetNodeInstanceById("camera").SourceData.BlockStart.Line);
 			Assert.Equal(11, sg.GetNodeInstanceById("target").SourceData.BlockStart.Line);
@@ -94,7 +94,7 @@ namespace Jalnetia.Tests.Dom
 		public void EveryValueKindTheWriterWritesReadsBackAsItWas()
 		{
 			Document doc = DomDocuments.Read(DomDocuments.Sample);
-			NodeInstance target = ((ApplicationDefinition)doc.TypeDefinitions[0]).SceneGraph.GetNodeInstanceById("target");
+			NodeInstance target = DomDocuments.SceneOf(doc).GetNodeInstanceById("target");
 			object[] values =
 			{
 				"text", 1.5f, 2.5, new Vector2(1, 2), new Vector4(1, 2, 3, 4), new Rotation(new Vector3(0, 1, 0), 0.5),

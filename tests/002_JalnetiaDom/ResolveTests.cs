@@ -14,20 +14,10 @@ namespace Jalnetia.Tests.Dom
 {
 	public class ResolveTests
 	{
-		static SceneGraphInstance SceneOf(Document doc)
-		{
-			return ((TypeWithInnerSceneDefinition)doc.TypeDefinitions[0]).SceneGraph;
-		}
-
-		static Document ReadScene(string nodes)
-		{
-			return DomDocuments.Read(DomDocuments.Head + "<Application name='A'><Interface/><Scene>" + nodes + "</Scene></Application></Jalnetia>");
-		}
-
 		[Fact]
 		public void NodePathsResolveToTheirNodesAndUnknownPathsAreReported()
 		{
-			SceneGraphInstance sg = SceneOf(DomDocuments.Read(DomDocuments.Sample));
+			SceneGraphInstance sg = DomDocuments.SceneOf(DomDocuments.Read(DomDocuments.Sample));
 			NodeInstance source = sg.GetNodeInstanceById("source");
 			NodeInstance route = sg.Nodes[4];
 
@@ -48,8 +38,8 @@ namespace Jalnetia.Tests.Dom
 		[Fact]
 		public void NodeTypesAndPropertiesResolveAgainstCoreNodesAndUnknownTypesAreReported()
 		{
-			Document doc = ReadScene("<Node type='TextBlock' name='Text'/><Camera/><Group/><Node type='Nothing'/>");
-			SceneGraphInstance sg = SceneOf(doc);
+			Document doc = DomDocuments.ReadScene("<Node type='TextBlock' name='Text'/><Camera/><Group/><Node type='Nothing'/>");
+			SceneGraphInstance sg = DomDocuments.SceneOf(doc);
 
 			TypeResolveResults results = TypeResolver.ResolveAndReplaceTypes(doc, sg, Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths);
 
@@ -73,7 +63,7 @@ namespace Jalnetia.Tests.Dom
 		[Fact]
 		public void WriterReferencesASharedNodeByItsShorterPathAndTheReaderResolvesItBack()
 		{
-			Document doc = ReadScene("<Group name='A'><Group name='B'><Group name='X'/><Group name='Y'><ReferenceValue type='scene' target='/A/B/X'/></Group></Group></Group>");
+			Document doc = DomDocuments.ReadScene("<Group name='A'><Group name='B'><Group name='X'/><Group name='Y'><ReferenceValue type='scene' target='/A/B/X'/></Group></Group></Group>");
 			doc.ResolveAndReplace(Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths);
 			MemoryStream stream = new MemoryStream();
 			DomXmlWriter.Write(stream, doc);
@@ -83,7 +73,7 @@ namespace Jalnetia.Tests.Dom
 			Document again = DomDocuments.Read(written);
 			ResolveAndReplaceResults results = again.ResolveAndReplace(Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths);
 			Assert.Equal(1, results.NodePathResolveResult.ResolvedPathsCount);
-			SceneGraphInstance sg = SceneOf(again);
+			SceneGraphInstance sg = DomDocuments.SceneOf(again);
 			Assert.True(sg.Nodes[3].TryGetTargetInstanceOfProperty("Children", out NodeInstance shared));
 			Assert.Same(sg.Nodes[2], shared);
 		}
@@ -91,11 +81,11 @@ namespace Jalnetia.Tests.Dom
 		[Fact]
 		public void WorldMatrixMultipliesTheLocalTransformsAlongThePath()
 		{
-			Document doc = ReadScene(
+			Document doc = DomDocuments.ReadScene(
 				"<Transform name='Move'><Property name='Transform'><TransformValue><Translation x='1' y='0' z='0'/></TransformValue></Property>" +
 				"<Transform name='Grow'><Property name='Transform'><TransformValue><Scale x='2' y='2' z='2'/></TransformValue></Property>" +
 				"<Group name='Leaf'/></Transform></Transform>");
-			SceneGraphInstance sg = SceneOf(doc);
+			SceneGraphInstance sg = DomDocuments.SceneOf(doc);
 			NodeInstance leaf = sg.Nodes[2];
 
 			Matrix4 world = Transformations.ComputeWorldMatrix(doc, sg, sg.FindAllAbolutePathsToNode(leaf).Single());
