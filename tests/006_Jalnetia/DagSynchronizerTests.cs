@@ -10,13 +10,16 @@ namespace Jalnetia.Tests.Base
 		class N : DagNode, IComparable
 		{
 			public readonly string Name;
-			public N(string name, params N[] children)
+			public N(string name, params N[] children) : this(name, "c", children) { }
+			public N(string name, string field, params N[] children)
 			{
 				Name = name;
 				foreach (N c in children)
-					AddChild("c", c);
+					AddChild(field, c);
 			}
 			public int CompareTo(object o) { return string.CompareOrdinal(Name, ((N)o).Name); }
+			public override bool Equals(object o) { return o is N && ((N)o).Name == Name; }
+			public override int GetHashCode() { return Name.GetHashCode(); }
 			public override DagNode CreateRight() { return new N(Name); }
 		}
 
@@ -33,6 +36,20 @@ namespace Jalnetia.Tests.Base
 			foreach (N n in node.GetChildrenList("c").Keys)
 				names.Add(n.Name);
 			return string.Join(",", names);
+		}
+
+		static string Text(DagNode node)
+		{
+			var fields = new List<string>();
+			foreach (string field in node.GetChildrenFields().Keys)
+			{
+				var names = new List<string>();
+				foreach (DagNode c in node.GetChildrenList(field).Keys)
+					names.Add(Text(c));
+				if (names.Count > 0)
+					fields.Add(field + ":[" + string.Join(" ", names) + "]");
+			}
+			return ((N)node).Name + (fields.Count > 0 ? "{" + string.Join(",", fields) + "}" : "");
 		}
 
 		static int[] Counts(ISynchronizerDiagnostics d)
@@ -59,6 +76,33 @@ namespace Jalnetia.Tests.Base
 
 			Assert.Equal("b,c", Names(sync.Right));
 			Assert.Equal(new[] { 1, 1, 1, 1, 4 }, Counts(sync.Edit));
+		}
+
+		[Fact]
+		public void MovedNodesKeepTheirSubtreesAndEachDroppedNodeIsDeletedOnce()
+		{
+			// X moves under its former child Y and gains a field it never had.
+			var sync = new Sync();
+			sync.Synchronize(new N("R", "a", new N("A"), new N("X", "b", new N("Y"))));
+			sync.Synchronize(new N("R", "a", new N("Y", "a", new N("X", "a", new N("A")))));
+			Assert.Equal("R{a:[Y{a:[X{a:[A]}]}]}", Text(sync.Right));
+
+			// B comes back while A's children are detached; D, queued after it, still loses F.
+			sync = new Sync();
+			sync.Synchronize(new N("R", new N("B", new N("A", new N("C"))), new N("D", new N("F"))));
+			Counts(sync.Edit);
+			sync.Synchronize(new N("R", new N("A", new N("B"))));
+			Assert.Equal("R{c:[A{c:[B]}]}", Text(sync.Right));
+			Assert.Equal(new[] { 0, 3, 2, 5, 3 }, Counts(sync.Edit));
+
+			// A, shared by R and a deleted E, stays under R.
+			sync = new Sync();
+			var a = new N("A");
+			sync.Synchronize(new N("R", a, new N("B", new N("E", a))));
+			Counts(sync.Edit);
+			sync.Synchronize(new N("R", new N("A"), new N("E")));
+			Assert.Equal("R{c:[A E]}", Text(sync.Right));
+			Assert.Equal(new[] { 0, 1, 1, 3, 3 }, Counts(sync.Edit));
 		}
 	}
 }

@@ -119,10 +119,12 @@ namespace Jalnetia.Dag
 				// Unmatched children of a node about to be deleted are detached and queued too.
 				// This lets a child still awaiting a create be moved instead of recreated; a moved
 				// child is matched to the create's left node at once, so no later parent deletes it.
-				for (int index = 0; index < m_pendingDeleteList.Count; index ++)
+				// That match can bring back nodes of this list and give them new fields, so the walk
+				// goes on from the current node's place and over a copy of its field names.
+				for (int index = 0; index < m_pendingDeleteList.Count;)
 				{
 					DagDeleteSpecification r = m_pendingDeleteList[index] as DagDeleteSpecification;
-					foreach (string fieldName in r.Node.GetChildrenFields().Keys)
+					foreach (string fieldName in new ArrayList(r.Node.GetChildrenFields().Keys))
 					{
 						SortedList children = r.Node.GetChildrenList(fieldName);
 						if (children != null)
@@ -139,15 +141,18 @@ namespace Jalnetia.Dag
 							}
 						}
 					}
+					index = m_pendingDeleteList.IndexOf(r) + 1;
 				}
 
 				// Deletes run before creates in each round, so a node that is reinserted has
-				// already been removed from its old place.
+				// already been removed from its old place. A node matched since it was queued (a
+				// shared node kept under another parent) stays.
 				while (m_pendingDeleteList.Count > 0)
 				{
 					DagDeleteSpecification r = m_pendingDeleteList[0] as DagDeleteSpecification;
 					m_pendingDeleteList.RemoveAt(0);
-					r.Apply();
+					if (!objdict.ContainsValue(r.Node))
+						r.Apply();
 				}
 				{
 					while (m_pendingCreateList.Count > 0)
