@@ -445,6 +445,19 @@ namespace Jalnetia.Design.SceneBuilder
 			}
 		}
 
+		// The shape node that CreateObject made under the object at the given path, or null.
+		protected NodeInstance FindShapeNode(SceneHierarchy obj)
+		{
+			NodeInstance objectNode = FindNodeInstance(obj);
+			if (objectNode == null)
+			{
+				return null;
+			}
+			SceneHierarchy shape = new SceneHierarchy(obj);
+			shape.Push(objectNode.Name+"Shape");
+			return FindNodeInstance(shape);
+		}
+
 		protected NodeInstance GetNodeInstance(SceneHierarchy location , string nodeTypeName)
 		{
 			// See if we can find it
@@ -629,7 +642,7 @@ namespace Jalnetia.Design.SceneBuilder
 		/// </param>
 		public void SetObjectMaterial(SceneResourceLocator matName, SceneHierarchy obj)
 		{
-			NodeInstance objectNode = FindNodeInstance(obj);
+			NodeInstance objectNode = FindShapeNode(obj);
 			if (objectNode == null)
 			{
 				throw new System.ArgumentException("Object node not found with that path.");
@@ -669,7 +682,7 @@ namespace Jalnetia.Design.SceneBuilder
 		/// </param>
 		public void SetObjectGeometry(SceneResourceLocator geometry, SceneHierarchy obj)
 		{
-			NodeInstance objectNode = FindNodeInstance(obj);
+			NodeInstance objectNode = FindShapeNode(obj);
 			if (objectNode == null)
 			{
 				throw new System.ArgumentException("Object node not found with that path.");
@@ -988,7 +1001,7 @@ namespace Jalnetia.Design.SceneBuilder
 					className = typeof(DirectionalLightNode).FullName;
 				break;
 				case SceneLight.LightType.LIGHTTYPE_AMBIENT:
-					className = typeof(LightNode).FullName;
+					className = typeof(LightModelNode).FullName;
 				break;
 				case SceneLight.LightType.LIGHTTYPE_SPOT:
 					className = typeof(SpotLightNode).FullName;

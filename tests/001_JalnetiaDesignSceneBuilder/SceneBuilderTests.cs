@@ -92,6 +92,17 @@ namespace Jalnetia.Tests.SceneBuilder
 			builder.CreateObject("Box", "BoxMesh", "Red", At(""), Place(new Transform()), Place(new Transform()), false);
 		}
 
+		// Saves the scene, compiles it with the Dom compiler and loads it into the started runtime.
+		Scene Run(Runtime runtime, string name)
+		{
+			builder.PersistToFile(Path.Combine(folder, name + ".daliml"), null, null);
+			string assembly = Path.Combine(folder, name + ".dll");
+			new Compiler().CompileFromXmlFile(Path.Combine(folder, name, "main.daliml"), assembly);
+			runtime.Start();
+			runtime.ApplicationManager.LoadApplicationFrom(new Uri(assembly));
+			return (Scene)typeof(Application).GetProperty("InnerScene", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runtime.ApplicationManager.Application);
+		}
+
 		static Document Read(Stream scene)
 		{
 			return DomXmlReader.Read(scene, Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths);
@@ -172,15 +183,42 @@ namespace Jalnetia.Tests.SceneBuilder
 		public void LightIsPlacedWithItsKindColourAndSpotRange()
 		{
 			builder.CreateLight(new SceneLight("Spot", SceneLight.LightType.LIGHTTYPE_SPOT, new SpotLightParam(0.3f, 0.5f, 40f), new ColorRGB(1, 0.5f, 0), true), At(""), Place(new Transform()), Place(new Transform()));
-			builder.CreateLight(new SceneLight("Fill", SceneLight.LightType.LIGHTTYPE_AMBIENT, null, new ColorRGB(0.2f, 0.2f, 0.2f), true), At(""), Place(new Transform()), Place(new Transform()));
 
 			NodeInstance spot = Target(Node("/Scene/Spot"), "Properties");
 			Assert.Equal(typeof(SpotLightNode).FullName, spot.GetTypeName());
 			Assert.Equal(0.5f, ((ColorRGB)spot.GetSimpleValue("DiffuseColor")).Green);
 			Assert.Equal(40f, spot.GetSimpleValue("LinearAttenuation"));
-			NodeInstance fill = Target(Node("/Scene/Fill"), "Properties");
-			Assert.Equal(typeof(LightNode).FullName, fill.GetTypeName());
-			Assert.Equal(0.2f, ((ColorRGB)fill.GetSimpleValue("AmbientColor")).Red);
+		}
+
+		[Fact]
+		public void AmbientLightOfASavedSceneLightsTheRunningScene()
+		{
+			builder.CreateLight(new SceneLight("Sky", SceneLight.LightType.LIGHTTYPE_AMBIENT, null, new ColorRGB(0.2f, 0.3f, 0.4f), true), At(""), Place(new Transform()), Place(new Transform()));
+
+			using (Runtime runtime = Runtime.Create())
+			{
+				TransformNode sky = (TransformNode)Run(runtime, "Lit").FindNodeByPath("Scene/Sky");
+				Assert.Equal(0.3f, ((LightModelNode)sky.Properties[0].Target).AmbientColor.Green);
+			}
+		}
+
+		[Fact]
+		public void MaterialAndGeometrySetOnAnObjectsPathReachItsShapeInTheRunningScene()
+		{
+			builder.CreateMaterial(Material("Red"));
+			builder.CreateMaterial(Material("Blue"));
+			builder.CreateGeometryFromFile("BoxMesh", File("box.eog", 4, 5));
+			builder.CreateGeometryFromFile("Dome", File("dome.eog", 6));
+			builder.CreateObject("Box", "BoxMesh", "Red", At("Room"), Place(new Transform()), Place(new Transform()), false);
+			builder.SetObjectMaterial("Blue", At("Room/Box"));
+			builder.SetObjectGeometry("Dome", At("Room/Box"));
+
+			using (Runtime runtime = Runtime.Create())
+			{
+				ShapeNode shape = (ShapeNode)Run(runtime, "Repainted").FindNodeByPath("Scene/Room/Box/BoxShape");
+				Assert.Equal("Blue", ((Node)shape.Material).Name);
+				Assert.Equal("Dome", ((Node)shape.Geometry).Name);
+			}
 		}
 
 		[Fact]
@@ -268,16 +306,11 @@ namespace Jalnetia.Tests.SceneBuilder
 			// The tool's quarter turn about Z is the engine's the other way round.
 			swing.AddTransformKey(new SceneTransformKey(0.2, Place(new Transform(new Vector3(10, 0, 0), new Rotation(new Vector3(0, 0, 1), -System.Math.PI / 2)))));
 			builder.CreateObjectTransformAnimation(swing, At("Box"), true);
-			builder.PersistToFile(Path.Combine(folder, "Swinging.daliml"), null, null);
-			string assembly = Path.Combine(folder, "Swinging.dll");
-			new Compiler().CompileFromXmlFile(Path.Combine(folder, "Swinging", "main.daliml"), assembly);
 
 			var steps = new BlockingCollection<Tuple<double, Transform>>();
 			using (Runtime runtime = Runtime.Create())
 			{
-				runtime.Start();
-				runtime.ApplicationManager.LoadApplicationFrom(new Uri(assembly));
-				Scene scene = (Scene)typeof(Application).GetProperty("InnerScene", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runtime.ApplicationManager.Application);
+				Scene scene = Run(runtime, "Swinging");
 				TransformNode box = (TransformNode)scene.FindNodeByPath("Scene/Box");
 				((SequencerNode)scene.FindNodeByPath("Swing")).AnimationProgress += (sender, e) => steps.Add(Tuple.Create(e.CurrentTime, box.Transform));
 				Tuple<double, Transform> step;
@@ -397,7 +430,7 @@ namespace Jalnetia.Tests.SceneBuilder
 			multi.AddSubMaterial("Missing");
 
 			Assert.Throws<ArgumentException>(() => builder.CreateObject("Box", "", "Missing", At(""), Place(new Transform()), Place(new Transform()), false));
-			Assert.Throws<ArgumentException>(() => builder.SetObjectGeometry("Missing", At("Box/BoxShape")));
+			Assert.Throws<ArgumentException>(() => builder.SetObjectGeometry("Missing", At("Box")));
 			Assert.Throws<InvalidOperationException>(() => builder.CreateMaterial(textured));
 			Assert.Throws<InvalidOperationException>(() => builder.CreateMaterial(multi));
 			Assert.Throws<ArgumentException>(() => builder.QueryMaterial("Missing"));
