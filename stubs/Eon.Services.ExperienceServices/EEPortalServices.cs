@@ -1,10 +1,13 @@
 // Stand-in for EEPortalServices, the experience portal's sign-in and creator service client,
 // which can't be had. It calls no server and answers in this process: a user name signs in
-// with the password it first signed in with, and contents are those kept by the
+// with the password it first signed in with, the category tree is the portal's data in
+// categories.xml beside this assembly, and contents are those kept by the
 // EEPortalUploadServices stand-in. It tells nothing of a licence or a paid account. Holds only
 // the members NordeRia's MainWindowViewModel calls.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 using Eon.Services.ExperienceServices.CreatorServices;
 
 namespace Eon.Services.ExperienceServices
@@ -16,13 +19,15 @@ namespace Eon.Services.ExperienceServices
 
         /// <summary>
         /// Signs the user in; the user's ID is the order of its first sign-in, from 1. Throws
-        /// when the user name is empty or the password is not the one of the first sign-in.
-        /// The login information is not looked at.
+        /// when the user name or the password is empty or the password is not the one of the
+        /// first sign-in. The login information is not looked at.
         /// </summary>
         public static UserData ValidateUser(string username, string password, EonUserLoginInformation loginInformation)
         {
             if (string.IsNullOrEmpty(username))
                 throw new ArgumentException("No user name", "username");
+            if (string.IsNullOrEmpty(password))
+                throw new ArgumentException("No password", "password");
 
             lock (userNames)
             {
@@ -39,12 +44,17 @@ namespace Eon.Services.ExperienceServices
         }
 
         /// <summary>
-        /// The stand-in is given no category tree, so the list is empty; NordeRia then reads its
-        /// cached list.
+        /// The portal's whole category tree, top categories (ParentID 0) and their children, read
+        /// from categories.xml beside this assembly (an ArrayOfEonCategory, as XmlSerializer
+        /// writes an EonCategoryCollection). Throws when that file is missing or unreadable, as a
+        /// failed call to the portal would.
         /// </summary>
         public static EonCategoryCollection GetCategoryList()
         {
-            return new EonCategoryCollection();
+            string path = Path.Combine(Path.GetDirectoryName(typeof(EEPortalServices).Assembly.Location), "categories.xml");
+
+            using (FileStream file = File.OpenRead(path))
+                return (EonCategoryCollection)new XmlSerializer(typeof(EonCategoryCollection)).Deserialize(file);
         }
 
         /// <summary>
