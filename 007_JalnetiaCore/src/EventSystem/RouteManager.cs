@@ -223,7 +223,7 @@ namespace Jalnetia.Core.EventSystem
 				// If the target is not a Node, node is null and the GetType call throws.
 				Node node = m_route.TargetObject as Node;
 				// TargetField names a public method that takes no argument or the event's
-				// arguments, or a node property that takes the value a RouteEvent carries.
+				// arguments, or a node property that takes the value a RouteEvent carries, if it carries one.
 				MethodInfo mi=node.GetType().GetMethod(m_route.TargetField,new Type[0]);
 
 				if(mi!=null)
@@ -240,7 +240,7 @@ namespace Jalnetia.Core.EventSystem
 					return;
 				}
 
-				if(e is RouteEvent && node.GetPropertyInfoByName(m_route.TargetField,true)!=null)
+				if(e is RouteEvent && ((RouteEvent)e).Value!=null && node.GetPropertyInfoByName(m_route.TargetField,true)!=null)
 				{
 					node.SetPropertyByName(m_route.TargetField,((RouteEvent)e).Value);
 					return;
