@@ -72,10 +72,12 @@ namespace Jalnetia.Tests.Dom
 			string invalid = DomDocuments.Head + "<Application name='A'><Interface/>\n<Scene><Box><Bogus/></Box></Scene></Application></Jalnetia>";
 			XmlReadException e = Assert.Throws<XmlReadException>(() => DomDocuments.Read(invalid));
 			Assert.Equal(4, Assert.IsType<XmlSchemaValidationException>(e.InnerException).LineNumber);
+			Assert.Contains(e.InnerException.Message, e.Message);
 
 			string broken = DomDocuments.Head + "<Application name='A'><Interface/>\n\n<Scene></Application></Jalnetia>";
 			DomException d = Assert.Throws<XmlReadException>(() => DomDocuments.Read(broken));
 			Assert.Equal(5, Assert.IsType<XmlException>(d.InnerException).LineNumber);
+			Assert.Contains(d.InnerException.Message, d.Message);
 		}
 
 		[Fact]

@@ -2101,11 +2101,11 @@ namespace Jalnetia.Dom.Xml
             }
             catch(System.Xml.Schema.XmlSchemaValidationException e)
             {
-                throw new XmlReadException(Properties.Resources.XmlReadError, e);
+                throw new XmlReadException(String.Format(Properties.Resources.XmlReadError, e.Message), e);
             }
             catch(System.Xml.XmlException e)
             {
-                throw new XmlReadException(Properties.Resources.XmlReadError, e);
+                throw new XmlReadException(String.Format(Properties.Resources.XmlReadError, e.Message), e);
             }
             catch(DomException)
             {
