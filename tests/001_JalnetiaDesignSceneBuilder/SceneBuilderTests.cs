@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using ICSharpCode.SharpZipLib.Zip;
 using Jalnetia.Core;
 using Jalnetia.Core.Animation;
@@ -13,6 +12,7 @@ using Jalnetia.Dom;
 using Jalnetia.Dom.Xml;
 using Jalnetia.Graphics;
 using Jalnetia.Math;
+using Jalnetia.Tests.Dom;
 using Xunit;
 
 namespace Jalnetia.Tests.SceneBuilder
@@ -100,7 +100,7 @@ namespace Jalnetia.Tests.SceneBuilder
 			new Compiler().CompileFromXmlFile(Path.Combine(folder, name, "main.daliml"), assembly);
 			runtime.Start();
 			runtime.ApplicationManager.LoadApplicationFrom(new Uri(assembly));
-			return (Scene)typeof(Application).GetProperty("InnerScene", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runtime.ApplicationManager.Application);
+			return DomDocuments.SceneOf(runtime.ApplicationManager.Application);
 		}
 
 		static Document Read(Stream scene)

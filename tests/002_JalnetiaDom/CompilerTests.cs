@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Jalnetia.Core;
 using Jalnetia.Core.Visuals;
 using Jalnetia.Dom;
@@ -25,11 +24,6 @@ namespace Jalnetia.Tests.Dom
 			Directory.Delete(m_dir, true);
 		}
 
-		static Scene SceneOf(Application application)
-		{
-			return (Scene)typeof(Application).GetProperty("InnerScene", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(application);
-		}
-
 		CompileResult Compile(string xml, string name)
 		{
 			return new Compiler().CompileFromDom(DomDocuments.Read(xml), Path.Combine(m_dir, name + ".dll"), m_dir);
@@ -47,7 +41,7 @@ namespace Jalnetia.Tests.Dom
 			{
 				runtime.Start();
 				runtime.ApplicationManager.LoadApplicationFrom(new Uri(assemblyFile), "Sample.SampleApplication");
-				Scene scene = SceneOf(runtime.ApplicationManager.Application);
+				Scene scene = DomDocuments.SceneOf(runtime.ApplicationManager.Application);
 
 				Assert.Equal(new[] { "Camera", "Stage", "Target", "Route" }, scene.RootChildrenNodes.Select(n => n.Name));
 				Assert.IsType<CameraNode>(scene.FindNodeById("camera"));

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Text;
 using Jalnetia.Dom;
 using Jalnetia.Dom.Xml;
@@ -40,6 +41,12 @@ namespace Jalnetia.Tests.Dom
 		public static SceneGraphInstance SceneOf(Document doc)
 		{
 			return ((TypeWithInnerSceneDefinition)doc.TypeDefinitions[0]).SceneGraph;
+		}
+
+		/// <summary>The scene of a loaded application.</summary>
+		public static Jalnetia.Core.Scene SceneOf(Jalnetia.Core.Application application)
+		{
+			return (Jalnetia.Core.Scene)typeof(Jalnetia.Core.Application).GetProperty("InnerScene", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(application);
 		}
 
 		/// <summary>Reads an application whose scene holds the given nodes.</summary>

@@ -30,14 +30,6 @@ namespace Jalnetia.Tests.Base
 			public DagNode Right { get { return InternalDagRoot; } }
 		}
 
-		static string Names(DagNode node)
-		{
-			var names = new List<string>();
-			foreach (N n in node.GetChildrenList("c").Keys)
-				names.Add(n.Name);
-			return string.Join(",", names);
-		}
-
 		static string Text(DagNode node)
 		{
 			var fields = new List<string>();
@@ -66,7 +58,7 @@ namespace Jalnetia.Tests.Base
 			var shared = new N("s");
 			sync.Synchronize(new N("r", new N("a", shared), new N("b", shared)));
 
-			Assert.Equal("a,b", Names(sync.Right));
+			Assert.Equal("r{c:[a{c:[s]} b{c:[s]}]}", Text(sync.Right));
 			DagNode rightA = (DagNode)sync.Right.GetChildrenList("c").GetKey(0);
 			DagNode rightB = (DagNode)sync.Right.GetChildrenList("c").GetKey(1);
 			Assert.Same(rightA.GetChildrenList("c").GetKey(0), rightB.GetChildrenList("c").GetKey(0));
@@ -74,7 +66,7 @@ namespace Jalnetia.Tests.Base
 
 			sync.Synchronize(new N("r", new N("b", new N("s")), new N("c")));
 
-			Assert.Equal("b,c", Names(sync.Right));
+			Assert.Equal("r{c:[b{c:[s]} c]}", Text(sync.Right));
 			Assert.Equal(new[] { 1, 1, 1, 1, 4 }, Counts(sync.Edit));
 		}
 
