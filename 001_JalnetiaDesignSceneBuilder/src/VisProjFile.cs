@@ -47,14 +47,20 @@ namespace Jalnetia.Design.SceneBuilder
     /// <returns>A newly created VisProjFile object</returns>
     public static VisProjFile Duplicate(VisProjFile sourceFile, string targetFileName)
     {
-      // Close deletes the extracted folder without flushing it. Unflushed edits to the source are
-      // lost, and reopening extracts the archive again from disk into a new temp folder.
+      // Close deletes the extracted folder without flushing it. Unflushed edits to an existing
+      // source archive are lost, and reopening extracts the archive again from disk into a new
+      // temp folder. A source never written to disk is flushed first.
       bool alreadyClosed = sourceFile.archiveClosed;
 
+      if (!alreadyClosed && !File.Exists(sourceFile.FilePath)) sourceFile.Flush();
       if (!alreadyClosed) sourceFile.Close();
       // Overwrites any existing target file.
       File.Copy(sourceFile.FilePath, targetFileName, true);
-      if (!alreadyClosed) sourceFile.EnsureArchiveIsOpened();
+      if (!alreadyClosed)
+      {
+        sourceFile.EnsureArchiveIsOpened();
+        if (sourceFile.mainSceneFile != "") sourceFile.mainSceneFile = sourceFile.GetMainSceneFile();
+      }
 
       return new VisProjFile(targetFileName);
     }
