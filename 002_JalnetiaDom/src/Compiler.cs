@@ -2191,6 +2191,7 @@ namespace Jalnetia.Dom
             // parameters, so every file added to it, including the copied resources, is removed in
             // the finally block below.
             m_tempFiles = new TempFileCollection(".", false);
+            m_resourceFiles.Clear();
 
             // Only CompilerException, InternalCompilerException, NotImplementedException and
             // NotSupportedException are turned into a CompileResult. Any other exception reaches
