@@ -39,7 +39,7 @@ namespace Jalnetia.Dom {
             // trailing dots and doubled dots fail. Null throws inside Regex.IsMatch.
             System.Text.RegularExpressions.Regex validator =
                 new System.Text.RegularExpressions.Regex(
-                    @"^([_a-zA-Z][_a-zA-Z0-9]*)+(\.[_a-zA-Z][_a-zA-Z0-9]*)*$");
+                    @"^([_a-zA-Z][_a-zA-Z0-9]*)(\.[_a-zA-Z][_a-zA-Z0-9]*)*$");
             bool isValid = validator.IsMatch(name);
             return isValid;
         }
