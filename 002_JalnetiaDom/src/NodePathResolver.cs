@@ -443,8 +443,10 @@ namespace Jalnetia.Dom
 				    case Jalnetia.Core.NodePathPart.PartType.AnyParent:
 				        {
 				            // Takes the first in-edge's source. A node with no in-edges, such as
-				            // the root, has no parent to step to here.
+				            // the root, has no parent, so the path is not found.
 				            QuickGraph.Collections.EdgeCollection edges = g.InEdges(currentNode);
+				            if (edges.Count == 0)
+				                throw new Jalnetia.Core.NodeNotFoundNodePathException("No parent found");
 				            DomEdge edge = (DomEdge)edges[0];
 				            DomVertex source = (DomVertex)edge.Source;
 				            currentNode = source;
@@ -602,6 +604,7 @@ namespace Jalnetia.Dom
 		    {
 		        unresolved = 0;		        
 		        resolved = 0;		        
+		        unresolvedPaths.Clear();
 		        foreach(DomVertex dv in g.Vertices)
 		        {
 		            NodeInstance ni = dv.DomNodeInstance;
@@ -636,8 +639,8 @@ namespace Jalnetia.Dom
 							    {
 							        ri.TargetInstance = referenced.DomNodeInstance;
 								    // The new edge lets later paths navigate through this
-								    // reference. Each already-resolved reference is resolved again
-								    // on every later pass.
+								    // reference. Setting TargetInstance makes it an Instance
+								    // reference, so later passes skip it.
 								    g.AddEdge( dv, referenced );
 								    totalResolved++;
 								    resolved++;

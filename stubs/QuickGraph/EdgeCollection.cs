@@ -21,6 +21,14 @@ namespace QuickGraph.Collections
             }
         }
 
+        public int Count
+        {
+            get
+            {
+                return m_edges.Count;
+            }
+        }
+
         internal void Add(IEdge edge)
         {
             m_edges.Add(edge);
