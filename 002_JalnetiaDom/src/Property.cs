@@ -90,11 +90,13 @@ namespace Jalnetia.Dom
 		}
 		
 		/// <summary>
-		/// True whenever a value object exists, which the constructors always create.
+		/// True whenever a value object exists and the declared type is not a single-value kind.
 		/// </summary>
 		public bool IsListValue()
 		{
-			return m_value != null;
+			return m_propValueType != PropertyType.SimpleValue &&
+			       m_propValueType != PropertyType.ReferenceValue &&
+			       m_value != null;
 		}
 		
 		public bool IsReferenceValue()
