@@ -452,8 +452,11 @@ namespace Jalnetia.Dom
 			c.m_target = this.m_target;
 			c.m_targetId = this.m_targetId;
 			c.m_targetInstance = this.m_targetInstance;
-			// The clone shares the same type collection, so adding a type to one shows in both.
-			c.m_type = this.m_type;
+			// The clone gets its own copy of the type collection.
+			foreach (string t in this.m_type)
+			{
+				c.m_type.Add(t);
+			}
 			
 			return c;
 		}
