@@ -751,7 +751,7 @@ namespace Jalnetia.Dom.Xml
 
             if (targetpath == null)
             {
-                return NodePathGenerator.ComputeRelativePath(parentpath, targetpath).ToString();
+                throw new XmlWriteException("No path can be created to node " + ni.ToString());
             }
 
 
