@@ -82,7 +82,7 @@ namespace Jalnetia.Math
 		{
 			get
 			{
-				return m_zero;
+				return new Quaternion(m_zero);
 			}
 		}
 
