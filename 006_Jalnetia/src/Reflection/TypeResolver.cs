@@ -121,7 +121,7 @@ namespace Jalnetia.Reflection
             }
 
             // First, check if we've already resolved this type..
-            if (m_typeCache.ContainsKey(typeName))
+            if (m_typeCache.ContainsKey(typeName) && m_typeCache[typeName].Assembly == this.FindAssembly(assemblyFileName))
             {
                 return m_typeCache[typeName];
             }
