@@ -123,13 +123,18 @@ namespace Jalnetia
 
         protected object WaitForEndInvoke(IAsyncResult asyncResult)
         {
-            object o = dispatcher.EndInvoke(asyncResult);
-            // Stopping the pump lets the thread that started it continue and collect the result.
-            m_messagePump.Stop();
-            return o;
+            try
+            {
+                return dispatcher.EndInvoke(asyncResult);
+            }
+            finally
+            {
+                // Stopping the pump lets the thread that started it continue and collect the result.
+                m_messagePump.Stop();
+            }
         }
 
-        public virtual object Invoke(Delegate method, params object[] args)
+        public override object Invoke(Delegate method, params object[] args)
         {
             if (m_messagePump == null)
             {
@@ -145,7 +150,7 @@ namespace Jalnetia
             }
         }
 
-        public virtual object EndInvoke(IAsyncResult result)
+        public override object EndInvoke(IAsyncResult result)
         {
             if (m_messagePump == null)
             {
