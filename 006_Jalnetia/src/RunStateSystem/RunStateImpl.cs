@@ -163,10 +163,10 @@ namespace Jalnetia.RunStateSystem
             }
             if (OnStart())
             {
+                RunState old = host.CurrentRunState;
                 SetCurrentRunState(RunState.Started);
-                // Sends the already-updated current state as fromState, so fromState and toState
-                // are equal.
-                RaisePostStateChangeEvents(new RunStateEventArgs(host.CurrentRunState, RunState.Started));
+                // Sends the state held before the update as fromState.
+                RaisePostStateChangeEvents(new RunStateEventArgs(old, RunState.Started));
             }
         }
 
@@ -178,8 +178,9 @@ namespace Jalnetia.RunStateSystem
             }
             if (OnStop())
             {
+                RunState old = host.CurrentRunState;
                 SetCurrentRunState(RunState.Stopped);
-                RaisePostStateChangeEvents(new RunStateEventArgs(host.CurrentRunState, RunState.Stopped));
+                RaisePostStateChangeEvents(new RunStateEventArgs(old, RunState.Stopped));
             }
         }
 
@@ -191,8 +192,9 @@ namespace Jalnetia.RunStateSystem
             }
             if (OnPause())
             {
+                RunState old = host.CurrentRunState;
                 SetCurrentRunState(RunState.Paused);
-                RaisePostStateChangeEvents(new RunStateEventArgs(host.CurrentRunState, RunState.Paused));
+                RaisePostStateChangeEvents(new RunStateEventArgs(old, RunState.Paused));
             }
         }
 
