@@ -234,7 +234,7 @@ namespace Jalnetia
 
         public static string GetElementValue(XmlNode node)
         {
-            return node.Value;
+            return node.InnerText;
         }
 
         public static void SetElementValue(XmlNode node, string value)
