@@ -171,10 +171,12 @@ namespace Jalnetia.Core.Animation
             DoubleKeyframe newKey =
                             new DoubleKeyframe(destinationTime, keyframe.Value, keyframe.Tension,
                                                 keyframe.Continuity, keyframe.Bias);
-            // Removing first may rebase the remaining times to 0 when the moved key was the first,
-            // and destinationTime is then applied to the shifted list.
-            list = RemoveKeyframe(list, currentTime);
+            // The key is removed without rebasing and inserted at destinationTime; when the moved
+            // key was the first, the whole list is rebased afterwards so relative timing is kept.
+            list.Remove(currentTime);
             list = SetKeyframe(list, newKey);
+            if (index == 0)
+                list = UpdateList(list);
             return list;
         }
 
