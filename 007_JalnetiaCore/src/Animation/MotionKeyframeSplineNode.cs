@@ -364,10 +364,14 @@ namespace Jalnetia.Core.Animation
 			DrawKeys();
 			
 			// The selection is clamped to the last key common to both lists; with no keys it
-			// becomes -1.
+			// becomes -1, and it goes back to the first key once keys are added again.
 			if(selectedKeyIndex.Value >= System.Math.Min(vectorKeyframes.Count, rotationKeyframes.Count))
 			{
 				selectedKeyIndex.Value = System.Math.Min(vectorKeyframes.Count, rotationKeyframes.Count)-1;
+			}
+			else if(selectedKeyIndex.Value < 0 && System.Math.Min(vectorKeyframes.Count, rotationKeyframes.Count) > 0)
+			{
+				selectedKeyIndex.Value = 0;
 			}
 			
 			if(targetMode == Animation.TargetMode.KeyFrame)
@@ -389,7 +393,9 @@ namespace Jalnetia.Core.Animation
 			this.splineCoordinatesNode.Points.Clear();
 			this.splineGeometryNode.CoordinateIndexes.Clear();
 			
-			// The path needs at least one translation key; with none, indexing here throws.
+			// The path needs at least one translation key; with none, nothing is drawn.
+			if(vectorKeyframes.Count == 0)
+				return;
 			double maxTime = vectorKeyframes.Values[vectorKeyframes.Count-1].Time;//Time for last keyframe
 			Vector3 origin = vectorKeyframes.Values[0].Value;//Setting first keyframe as origo
 			// Points are sampled every splineUpdateInterval (0.03) from time 0; a last key at 0.1
@@ -565,7 +571,9 @@ namespace Jalnetia.Core.Animation
 			{
 				splineShapeTransform.Properties.Add(splineShapeTransformVisibility);
 			}
-			// This expects at least one key representation; with none, indexing throws.
+			// This needs at least one key representation; with none, there is nothing to place.
+			if( keyframeTransforms.Count == 0 )
+				return;
 			if( keyframeTransforms[selectedKeyIndex].Properties.Contains( selectedKeyframeTransformVisiblity ) )
 			{
 				keyframeTransforms[selectedKeyIndex].Properties.Remove(selectedKeyframeTransformVisiblity);
