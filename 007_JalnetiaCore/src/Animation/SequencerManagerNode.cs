@@ -359,6 +359,7 @@ namespace Jalnetia.Core.Animation
         //------------------------------------------------------
         protected override bool OnStop()
         {
+            SimulationService.Instance.Tick -= new EventHandler<TickEventArgs>(OnTick);
             Decompose();
             return base.OnStop();
         }
