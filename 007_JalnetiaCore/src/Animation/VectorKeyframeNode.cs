@@ -315,10 +315,13 @@ namespace Jalnetia.Core.Animation
             VectorKeyframe updatedKeyframe = new VectorKeyframe(destinationTime, keyframe.Value, keyframe.Tension, keyframe.Continuity, keyframe.Bias);
 
             // Removal runs before insertion so that a move onto the keyframe's own time is not
-            // rejected as a duplicate; removing the first frame may rebase the remaining times
-            // before the new one is added.
-            list = RemoveKeyframe(list, currentTime);
+            // rejected as a duplicate; moving the first frame rebases the times after the new
+            // one is added.
+            int oldIndex = list.IndexOfKey(currentTime);
+            list.Remove(currentTime);
             list = SetKeyframe(list, updatedKeyframe);
+            if (oldIndex == 0)
+                list = UpdateList(list);
 
             return list;
         }
