@@ -55,8 +55,12 @@ namespace Jalnetia.Core {
         /// </summary>
         public static bool operator ==( Handle id1, Handle id2 ) 
         {
-          // A null operand throws a NullReferenceException. Comparing a handle with null through
-          // == does not return false.
+          // A null operand equals only another null operand. Comparing a handle with null through
+          // == returns false.
+          if( object.ReferenceEquals( id1, null ) || object.ReferenceEquals( id2, null ) )
+          {
+            return object.ReferenceEquals( id1, id2 );
+          }
           return id1.m_id == id2.m_id;
         }
 
@@ -65,7 +69,7 @@ namespace Jalnetia.Core {
         /// </summary>
         public static bool operator !=( Handle id1, Handle id2 ) 
         {
-          return id1.m_id != id2.m_id;
+          return !( id1 == id2 );
         }
 
         /// <summary>
