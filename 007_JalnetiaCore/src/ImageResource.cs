@@ -87,9 +87,10 @@ namespace Jalnetia.Core
 			}
 			m_sourceFormat = SourceFormat.Image;
 			m_width = image.Size.Width;
-			// Only the size is kept; the pixels of the image are not stored, so MemoryFile stays
+			// The image itself is kept as the resource data; MemoryFile stays
 			// null.
 			m_height = image.Size.Height;
+			m_data = image;
 		}
 		
 		/// <summary>
