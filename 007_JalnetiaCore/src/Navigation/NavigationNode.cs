@@ -1908,24 +1908,23 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   protected override void Dispose(bool disposing) {
     if (!this.disposed) {
       if (disposing) {
-        myOrbitPointCursorVisibility.Dispose();
-        myBnTexture.Dispose();
-        myOrbitPointCursorMesh.Dispose();
-        myOrbitPointCursorShape.Dispose();
-        myIbnTexture.Dispose();
-        myBnMdMaterial.Dispose();
-        myTbTexture.Dispose();
-        myIbnpMaterial.Dispose();
-        myIbnpTexture.Dispose();
-        myContainer.Dispose();
-        myOrbitPointCursorVisibility.Dispose();
-        myTrigBar.Dispose();
-        myBnMdTexture.Dispose();
-        myTbMaterial.Dispose();
-        myBnMaterial.Dispose();
-        myOrbitPointCursorTransform.Dispose();
-        myOrbitPointCursorMaterial.Dispose();
-        myIbnMaterial.Dispose();
+        if (myOrbitPointCursorVisibility != null) myOrbitPointCursorVisibility.Dispose();
+        if (myBnTexture != null) myBnTexture.Dispose();
+        if (myOrbitPointCursorMesh != null) myOrbitPointCursorMesh.Dispose();
+        if (myOrbitPointCursorShape != null) myOrbitPointCursorShape.Dispose();
+        if (myIbnTexture != null) myIbnTexture.Dispose();
+        if (myBnMdMaterial != null) myBnMdMaterial.Dispose();
+        if (myTbTexture != null) myTbTexture.Dispose();
+        if (myIbnpMaterial != null) myIbnpMaterial.Dispose();
+        if (myIbnpTexture != null) myIbnpTexture.Dispose();
+        if (myContainer != null) myContainer.Dispose();
+        if (myTrigBar != null) myTrigBar.Dispose();
+        if (myBnMdTexture != null) myBnMdTexture.Dispose();
+        if (myTbMaterial != null) myTbMaterial.Dispose();
+        if (myBnMaterial != null) myBnMaterial.Dispose();
+        if (myOrbitPointCursorTransform != null) myOrbitPointCursorTransform.Dispose();
+        if (myOrbitPointCursorMaterial != null) myOrbitPointCursorMaterial.Dispose();
+        if (myIbnMaterial != null) myIbnMaterial.Dispose();
       }
 
       this.disposed = true;
