@@ -229,9 +229,8 @@ namespace Jalnetia.Core {
             if ((m_partType == PartType.Root) || (m_partType == PartType.AnyParent))
                 return m_partType.GetHashCode();
 		
-            // A null value throws here for the value-carrying types, even though Equals accepts
-            // it.
-            return m_partType.GetHashCode() ^ m_value.GetHashCode();
+            // A null value hashes as zero for the value-carrying types, matching Equals.
+            return m_partType.GetHashCode() ^ (m_value == null ? 0 : m_value.GetHashCode());
         }
 	}
 }
