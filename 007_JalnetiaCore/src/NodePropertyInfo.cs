@@ -104,7 +104,7 @@ namespace Jalnetia.Core
         /// </summary>
         public object GetAttribute(Type attrType)
         {
-            object[] atts = Member.GetCustomAttributes(attrType, true);
+            object[] atts = Attribute.GetCustomAttributes(Member, attrType, true);
             if (atts.Length > 0)
             {
                 return atts[0];
