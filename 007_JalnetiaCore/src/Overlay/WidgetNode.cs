@@ -239,7 +239,8 @@ namespace Jalnetia.Core.Overlay
 																												e.CursorYPosition, 
 																												e.LeftMouseButtonState ) ) {
 				// Hovering a button tells the intersect service the cursor is over the overlay and
-				// pauses it; the matching restart happens only on the leave path, once per hover.
+				// pauses it; the matching restart happens on the leave path or on pause or stop,
+				// once per hover.
 				IntersectService.Instance.OverOverlay = true;
 				IntersectService.Instance.TryPause();
 				myHoveringFlag = true;
@@ -307,6 +308,11 @@ namespace Jalnetia.Core.Overlay
 			WindowManagerService.Instance.LeftButtonClickedEvent -= Instance_LeftButtonClickedEvent;
 			WindowManagerService.Instance.RightButtonClickedEvent -= Instance_RightButtonClickedEvent;
 			WindowManagerService.Instance.CursorMoveEvent -= Instance_CursorMoveEvent;
+			if ( myHoveringFlag ) {
+				IntersectService.Instance.OverOverlay = false;
+				IntersectService.Instance.TryStart();
+				myHoveringFlag = false;
+			}
 			return base.OnPause();
 		}
 		
@@ -315,6 +321,11 @@ namespace Jalnetia.Core.Overlay
 			WindowManagerService.Instance.LeftButtonClickedEvent -= Instance_LeftButtonClickedEvent;
 			WindowManagerService.Instance.RightButtonClickedEvent -= Instance_RightButtonClickedEvent;
 			WindowManagerService.Instance.CursorMoveEvent -= Instance_CursorMoveEvent;
+			if ( myHoveringFlag ) {
+				IntersectService.Instance.OverOverlay = false;
+				IntersectService.Instance.TryStart();
+				myHoveringFlag = false;
+			}
 			return base.OnStop();
 		}
 		/* END Action Overrides */
