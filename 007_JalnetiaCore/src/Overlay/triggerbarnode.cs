@@ -262,8 +262,8 @@ namespace Jalnetia.Core.Overlay
 
         /// <summary>
         /// Lays out the buttons left to right after the icon. Each slot is 912 / MaxNumButtons wide
-        /// on top of the running width. Example: with the default 9 buttons the slot is 912 / 9 =
-        /// 101 (integer division). The first button then starts at x = 8 + 64 = 72 and is 165 wide.
+        /// and starts where the previous one ends. Example: with the default 9 buttons the slot is 912 / 9 =
+        /// 101 (integer division). The first button then starts at x = 8 + 64 = 72 and is 101 wide.
         /// </summary>
         private void SyncGraphics()
         {
@@ -276,8 +276,8 @@ namespace Jalnetia.Core.Overlay
                 foreach ( KeyValuePair< Reference, ButtonNode > bt in myButtons )
                 {
                     bt.Value.Position.Value = new Vector2( 8 + buttonWidth, 8 );
-                    bt.Value.Size.Value = new Vector2( buttonMaxWidth + buttonWidth, 42 );
-                    buttonWidth = bt.Value.Size.Value.X;
+                    bt.Value.Size.Value = new Vector2( buttonMaxWidth, 42 );
+                    buttonWidth += buttonMaxWidth;
                 }
             }
         }
