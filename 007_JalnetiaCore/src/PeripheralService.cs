@@ -224,7 +224,11 @@ namespace Jalnetia.Core
 			get {
 				IInputSystem inputSystem = GetInputSystem("DIInputSystem");
 				if (inputSystem != null) {
-					return ((IJoystickDevice) inputSystem.GetDevices("joystick")[0]);
+					System.Collections.IList joysticks = inputSystem.GetDevices("joystick");
+					if (joysticks.Count == 0) {
+						return null;
+					}
+					return ((IJoystickDevice) joysticks[0]);
 				} else {
 					return null;
 				}
@@ -236,7 +240,11 @@ namespace Jalnetia.Core
 			get {
 				IInputSystem inputSystem = GetInputSystem("SpaceMouseInputSystem");
 				if (inputSystem != null) {
-					return ((ISpaceMouseDevice) inputSystem.GetDevices("spacemouse")[0]);
+					System.Collections.IList spaceMice = inputSystem.GetDevices("spacemouse");
+					if (spaceMice.Count == 0) {
+						return null;
+					}
+					return ((ISpaceMouseDevice) spaceMice[0]);
 				} else {
 					return null;
 				}
