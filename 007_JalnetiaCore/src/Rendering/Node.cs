@@ -451,13 +451,14 @@ namespace Jalnetia.Core.Rendering
                 //If this node is a visibility node and it's visible set to false, skip it
                 Jalnetia.Core.Node visNode;
                 // A hidden node returns null, and callers drop null children, so the whole branch
-                // below it is left out. The node stays in objdict, so any later reference to the
-                // same object in this build gets the Node already created, with no children.
+                // below it is left out. The node is recorded as null in objdict, so any later
+                // reference to the same object in this build is dropped as well.
                 if (node.TryGetExtendedPropertyByType(typeof(VisibilityNode), out visNode))
                 {
                     VisibilityNode vis = visNode as VisibilityNode;
                     if (!(bool)vis.Visible)
                     {
+                        objdict[root] = null;
                         return null;
                     }
                 }
