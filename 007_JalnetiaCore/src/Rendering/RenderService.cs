@@ -624,6 +624,7 @@ namespace Jalnetia.Core.Rendering
 							delegateQueue.ProcessQueue();
 						}
 						else if (eventList[handleSignalled] == m_renderSync) {
+							m_renderComplete.Reset();
 							OnPreRender(new EventArgs());
 
 							renderGraphSynchronizer.SynchronizerDiagnostics.ResetCounters();
@@ -767,8 +768,8 @@ namespace Jalnetia.Core.Rendering
 				m_renderSyncCompleted.WaitOne();
 
 				if (synchrounously) {
-					// m_renderComplete is an AutoResetEvent that is set on every rendered frame. A
-					// set left over from an earlier frame can satisfy this wait immediately.
+					// m_renderComplete is an AutoResetEvent that is set on every rendered frame. The
+					// render thread resets it when taking up this sync, so only this frame satisfies the wait.
 					m_renderComplete.WaitOne ();
 				}
 			}
