@@ -413,9 +413,11 @@ namespace Jalnetia.Core
 					}
 					else
 					{
-						// The new per-node entry starts from the type's default value, not from
-						// the configured default held under NoInstance.
-						CacheManagedProperty(instance, specificType, declaringType, propertyName, ValueType.GetDefaultValue(memberType));
+						// The new per-node entry starts from a copy of the default value held
+						// under NoInstance.
+						object nodeValue = ValueType.GetDefaultValue(memberType);
+						ValueType.Assign(nodeValue, PropertyCache[NoInstance][specificType][declaringType][propertyName].Value);
+						CacheManagedProperty(instance, specificType, declaringType, propertyName, nodeValue);
 						getValue = PropertyCache[instance][specificType][declaringType][propertyName].Value;
 					}
 				}
