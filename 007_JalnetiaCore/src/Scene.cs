@@ -444,15 +444,15 @@ namespace Jalnetia.Core
 
         public Reference CreateReference(IReferenceObject target, params ReferenceType[] refTypes)
         {
-            // Both branches call the Node overload without refTypes, so the refTypes given to this
-            // method are not passed on.
+            // Both branches call the Node overload and pass on the refTypes given to this
+            // method.
             if (target is NodeProxy)
             {
-                return CreateReference(((NodeProxy)target).GetNode());
+                return CreateReference(((NodeProxy)target).GetNode(), refTypes);
             }
             else if (target is Node)
             {
-                return CreateReference((Node)target);
+                return CreateReference((Node)target, refTypes);
             }
             else
             {
