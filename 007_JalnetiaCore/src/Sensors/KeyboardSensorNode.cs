@@ -175,6 +175,8 @@ namespace Jalnetia.Core.Sensors
 		public event EventHandler<KeyboardSensorNodeKeyEventArgs> KeyReleased;
 
 		public event EventHandler<KeyboardSensorNodeKeyEventArgs> KeyPressed;
+
+		private bool myIsStarted;
 		#endregion Members
 
 		#region Methods
@@ -192,10 +194,14 @@ namespace Jalnetia.Core.Sensors
 		}
 
 		/// <summary>
-		/// This adds handlers without removing any, and does not check whether the node is started.
+		/// This adds handlers without removing any, and only while the node is started.
 		/// </summary>
 		private void Instance_InputSystemsRecreated(object sender, EventArgs e)
 		{
+			if (!myIsStarted)
+			{
+				return;
+			}
 			PeripheralService.Instance.Keyboard.KeyboardPressEvent += new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardPressEvent);
 			PeripheralService.Instance.Keyboard.KeyboardReleaseEvent += new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardReleaseEvent);
 		}
@@ -206,6 +212,7 @@ namespace Jalnetia.Core.Sensors
 		/// </summary>
 		protected override bool OnStart()
 		{
+			myIsStarted = true;
 			PeripheralService.Instance.Keyboard.KeyboardPressEvent += new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardPressEvent);
 			PeripheralService.Instance.Keyboard.KeyboardReleaseEvent += new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardReleaseEvent);
 			WindowManagerService.Instance.KeyboardEvent += new EventHandler<KeyboardEventArgs>(myWindowManagerService_KeyboardEvent);
@@ -217,6 +224,7 @@ namespace Jalnetia.Core.Sensors
 			PeripheralService.Instance.Keyboard.KeyboardPressEvent -= new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardPressEvent);
 			PeripheralService.Instance.Keyboard.KeyboardReleaseEvent -= new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardReleaseEvent);
 			WindowManagerService.Instance.KeyboardEvent -= new EventHandler<KeyboardEventArgs>(myWindowManagerService_KeyboardEvent);
+			myIsStarted = false;
 			return base.OnPause();
 		}
 
@@ -225,6 +233,7 @@ namespace Jalnetia.Core.Sensors
 			PeripheralService.Instance.Keyboard.KeyboardPressEvent -= new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardPressEvent);
 			PeripheralService.Instance.Keyboard.KeyboardReleaseEvent -= new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardReleaseEvent);
 			WindowManagerService.Instance.KeyboardEvent -= new EventHandler<KeyboardEventArgs>(myWindowManagerService_KeyboardEvent);
+			myIsStarted = false;
 			return base.OnStop();
 		}
 
