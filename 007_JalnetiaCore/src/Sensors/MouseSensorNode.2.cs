@@ -57,29 +57,20 @@ namespace Jalnetia.Core.Sensors
         #endregion
 
         /// <summary>
-        /// Resets the cursor cache to the window origin and hooks the peripheral service's recreate
-        /// event. Until the first CursorMoveEvent arrives, keyboard button events and Moved events
-        /// report position 0,0.
+        /// Resets the cursor cache to the window origin. Until the first CursorMoveEvent arrives,
+        /// keyboard button events and Moved events report position 0,0.
         /// </summary>
         private void Init()
         {
             myCursorXPosCache = 0;
             myCursorYPosCache = 0;
-
-            // The recreate hook is only attached when a runtime instance exists, so a node built
-            // without a running runtime never hears about recreated input systems.
-            if ( Runtime.Instance != null )
-            {
-                PeripheralService.Instance.InputSystemsRecreated 
-                    += new EventHandler<EventArgs>( Instance_InputSystemsRecreated );
-            }
         }
 
         /// <summary>
         /// Runs after the peripheral service rebuilds its mouse and keyboard. It attaches the
         /// device handlers to the new Mouse and Keyboard objects, which do not carry the handlers
-        /// attached in OnStart. It only adds handlers and removes none, so every recreate adds one
-        /// more subscription per device event.
+        /// attached in OnStart. It is hooked from OnStart to OnPause or OnStop, so only a started
+        /// node hears a recreate.
         /// </summary>
         private void Instance_InputSystemsRecreated( object sender, EventArgs e )
         {
@@ -135,6 +126,9 @@ namespace Jalnetia.Core.Sensors
             PeripheralService.Instance.Keyboard.KeyboardReleaseEvent
                 += new EventHandler<MouseKeyboardEventData>( myKeyboardDevice_KeyboardReleaseEvent );
 
+            PeripheralService.Instance.InputSystemsRecreated
+                += new EventHandler<EventArgs>( Instance_InputSystemsRecreated );
+
             return base.OnStart();
         }
 
@@ -174,6 +168,9 @@ namespace Jalnetia.Core.Sensors
             PeripheralService.Instance.Keyboard.KeyboardReleaseEvent
                 -= new EventHandler<MouseKeyboardEventData>( myKeyboardDevice_KeyboardReleaseEvent );
 
+            PeripheralService.Instance.InputSystemsRecreated
+                -= new EventHandler<EventArgs>( Instance_InputSystemsRecreated );
+
             return base.OnPause();
         }
 
@@ -211,6 +208,9 @@ namespace Jalnetia.Core.Sensors
 
             PeripheralService.Instance.Keyboard.KeyboardReleaseEvent
                 -= new EventHandler<MouseKeyboardEventData>( myKeyboardDevice_KeyboardReleaseEvent );
+
+            PeripheralService.Instance.InputSystemsRecreated
+                -= new EventHandler<EventArgs>( Instance_InputSystemsRecreated );
 
             return base.OnStop();
         }
