@@ -48,11 +48,11 @@ namespace Jalnetia.Core
           // singleton pattern
           if (s_instance == null)
           {
-            s_instance = new ServiceManager();
+            ServiceManager instance = new ServiceManager();
             // Initialize runs inside the lock, before the instance is returned, so no caller sees
-            // it without a run-state implementation; if it throws, s_instance stays set but
-            // uninitialized.
-            s_instance.Initialize();
+            // it without a run-state implementation; if it throws, s_instance stays null.
+            instance.Initialize();
+            s_instance = instance;
           }
           return s_instance;
         }
@@ -111,7 +111,7 @@ namespace Jalnetia.Core
     #endregion
 
     /// <summary>
-    /// Throws when no Runtime exists, which leaves the half-built manager in s_instance.
+    /// Throws when no Runtime exists, so the half-built manager is never stored in s_instance.
     /// Registering the Runtime as a dependency makes its run state feed into this manager's
     /// combined state.
     /// </summary>
