@@ -220,7 +220,7 @@ namespace Jalnetia.Core.Visuals
 
             Uniform envMapUniform = new Uniform("reflectionMap", GLSLType.SamplerCube, m_environmentTexture.Value);
             SetUniform(envMapUniform);
-            Uniform diffuseTexUniform = new Uniform("diffuseTexture1", GLSLType.SamplerCube, m_diffuseTexture.Value);
+            Uniform diffuseTexUniform = new Uniform("diffuseTexture1", GLSLType.Sampler2D, m_diffuseTexture.Value);
             SetUniform(diffuseTexUniform);
             Uniform normalMapUniform = new Uniform("normalMap", GLSLType.SamplerCube, m_normalTexture.Value);
             SetUniform(normalMapUniform);
@@ -312,7 +312,7 @@ namespace Jalnetia.Core.Visuals
 
             if ("DiffuseTexture" == e.PropertyName)
             {
-                Uniform diffuseTexUniform = new Uniform("diffuseTexture1", GLSLType.SamplerCube, m_diffuseTexture.Value);
+                Uniform diffuseTexUniform = new Uniform("diffuseTexture1", GLSLType.Sampler2D, m_diffuseTexture.Value);
                 SetUniform(diffuseTexUniform);
             }
 
