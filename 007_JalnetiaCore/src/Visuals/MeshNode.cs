@@ -266,6 +266,7 @@ namespace Jalnetia.Core.Visuals
             if (m_createResourceJobId != null)
             {
                 ResourceService rs = ResourceService.Instance;
+                rs.CreateResourceCompleted -= CreateResourceCompletedHandler;
                 rs.CancelAsync(m_createResourceJobId);
                 m_createResourceJobId = null;
             }
@@ -282,6 +283,7 @@ namespace Jalnetia.Core.Visuals
             // is type names valid
             if (m_meshTypeRef == null || m_meshTypeRef.TypeName.Length == 0)
             {
+                CancelLoadResourceJob();
                 return;
             }
 
