@@ -135,6 +135,7 @@ namespace Jalnetia.Core.Visuals
             {
                 ResourceService.Instance.CancelAsync(m_createResourceJobId);
                 m_createResourceJobId = null;
+                ResourceService.Instance.CreateResourceCompleted -= CreateResourceCompletedHandler;
             }
 		}
 		
@@ -147,6 +148,7 @@ namespace Jalnetia.Core.Visuals
 			// failure event is raised.
 			if (m_imageTypeRef == null || m_imageTypeRef.TypeName.Length == 0)
 			{
+				CancelLoadResourceJob();
 				return;
 			}
             
