@@ -1451,10 +1451,10 @@ namespace Jalnetia.Core.Visuals
 				}
 				case "v":
 				{
-					// Single values keep m_size at 0, so they are written with their own ToString.
+					// Single values (not m_isArray) are written with their own ToString.
 					// An IFormattable value uses fp, so a float like 0.5 prints with the
 					// provider's decimal separator.
-					if (m_size <= 1)
+					if (!m_isArray)
 					{
 						if (m_value is IFormattable)
 						{
