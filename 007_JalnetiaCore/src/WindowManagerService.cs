@@ -599,13 +599,17 @@ namespace Jalnetia.Core
 
     public CursorShapes CursorShapePop()
     {
-      // Only an empty stack is caught here; popping the last entry leaves an empty stack, and the
-      // following Peek throws.
+      // Only an empty stack is caught here; popping the last entry falls back to Arrow as the base
+      // entry.
       if (cursorShapes.Count == 0)
       {
         throw new InvalidOperationException("Stack of cursor shape is empty. Mismatch levels of push/pop?");
       }
       cursorShapes.Pop();
+      if (cursorShapes.Count == 0)
+      {
+        cursorShapes.Push(CursorShapes.Arrow);
+      }
       // The shape restored and returned is the one now on top, not the one removed.
       CursorShapes newTop = cursorShapes.Peek();
       System.Diagnostics.Trace.WriteLine("CursorsShape pop: " + newTop.ToString());
