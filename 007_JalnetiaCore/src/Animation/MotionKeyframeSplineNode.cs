@@ -658,6 +658,13 @@ namespace Jalnetia.Core.Animation
 			return base.OnStart();
 		}
 		
+		protected override bool OnStop()
+		{
+			SimulationService.Instance.Tick -= OnTick;
+
+			return base.OnStop();
+		}
+		
 		/// <summary>
 		/// Keeps track of changes in the keyframes and updates the spline and keyframe visualizers.
 		/// </summary>
