@@ -168,18 +168,21 @@ namespace Jalnetia.Core.Animation {
 		/// </summary>
 		public void MoveKeyframe( double currentTime, double destinationTime )
 		{
-			// The indexer throws KeyNotFoundException when no keyframe exists at currentTime; the
-			// index is not used.
+			// The indexer throws KeyNotFoundException when no keyframe exists at currentTime.
 			int index = m_keyframes.IndexOfKey( currentTime );
 			QuaternionKeyframe load = m_keyframes[currentTime];
 
 			QuaternionKeyframe metadata = new QuaternionKeyframe( destinationTime, load.Value, load.Tension, load.Continuity, load.Bias );
 
-			// Removing the first keyframe re-bases the remaining times before the moved keyframe
-			// is inserted, so destinationTime is then measured against the new base. Example: keys
-			// 0, 1, 3; moving 0 to 2 leaves 1→0 and 3→2, and the new 2 replaces the shifted 3.
-			this.RemoveKeyframe( currentTime );
+			// The keyframe is removed without rebasing and inserted at destinationTime; when the
+			// moved keyframe was the first, the whole list is rebased afterwards. Example: keys
+			// 0, 1, 3; moving 0 to 2 gives 1, 2, 3, rebased to 0, 1, 2.
+			this.m_keyframes.Remove( currentTime );
 			this.SetKeyframe( metadata );
+			if( index == 0 )
+			{
+				UpdateList();
+			}
 		}
 
 		public static SortedList<double, QuaternionKeyframe> MoveKeyframe( SortedList<double, QuaternionKeyframe> list, double currentTime, double destinationTime )
@@ -189,8 +192,12 @@ namespace Jalnetia.Core.Animation {
 
 			QuaternionKeyframe metadata = new QuaternionKeyframe( destinationTime, load.Value, load.Tension, load.Continuity, load.Bias );
 
-			list = RemoveKeyframe( list, currentTime );
+			list.Remove( currentTime );
 			list = SetKeyframe( list, metadata );
+			if( index == 0 )
+			{
+				list = UpdateList( list );
+			}
 
 			return list;
 		}
