@@ -938,7 +938,7 @@ public abstract partial class Node : INode, IEventProducer, IRunState, IDisposab
         {
             throw new PropertyNotFoundNodeException(String.Format("No such property named {0}",propertyName));
         }
-        object[] attrs = npi.Member.GetCustomAttributes(true);
+        object[] attrs = Attribute.GetCustomAttributes(npi.Member, true);
         for (int i = 0; i < attrs.Length; i++)
         {
             if (attrs[i] is System.ComponentModel.DefaultValueAttribute)
@@ -989,7 +989,7 @@ public abstract partial class Node : INode, IEventProducer, IRunState, IDisposab
             throw new PropertyNotFoundNodeException(String.Format("No such property named {0}",propertyName));
         }
 
-        object[] attrs = npi.Member.GetCustomAttributes(true);
+        object[] attrs = Attribute.GetCustomAttributes(npi.Member, true);
         for (int i = 0; i < attrs.Length; i++)
         {
             if (attrs[i] is RangeInfoAttribute)
