@@ -87,6 +87,17 @@ namespace Jalnetia.Tests.Dom
 		}
 
 		[Fact]
+		public void OneCompilerCompilesADocumentWithAResourceTwice()
+		{
+			File.WriteAllText(Path.Combine(m_dir, "greeting.txt"), "Hello");
+			string xml = DomDocuments.Head + "<TextResource name='Greeting' file='greeting.txt'/><Application name='Twice'><Interface/><Scene/></Application></Jalnetia>";
+			Compiler compiler = new Compiler();
+
+			Assert.Equal(CompilerError.NoError, compiler.CompileFromDom(DomDocuments.Read(xml), Path.Combine(m_dir, "First.dll"), m_dir).ErrorCode);
+			Assert.Equal(CompilerError.NoError, compiler.CompileFromDom(DomDocuments.Read(xml), Path.Combine(m_dir, "Second.dll"), m_dir).ErrorCode);
+		}
+
+		[Fact]
 		public void InterfaceMembersCodeCompositeNodesAndResourcesOfAWrittenDocumentCompileIntoTheApplication()
 		{
 			File.WriteAllText(Path.Combine(m_dir, "greeting.txt"), "Hello");

@@ -42,6 +42,9 @@ namespace Jalnetia.Tests.Dom
 			Assert.Throws<InvalidNamespaceDomException>(() => DomDocuments.Read(DomDocuments.Head.Replace("name='Sample'", "name='1st'") + "</Jalnetia>"));
 			Assert.Throws<InvalidTypenameDomException>(() => DomDocuments.Read(DomDocuments.Head + "<Application name='a-b'><Interface/><Scene/></Application></Jalnetia>"));
 			Assert.Throws<XmlReadException>(() => DomDocuments.Read(DomDocuments.Head.Replace("www.vendor.example", "other.example") + "</Jalnetia>"));
+			System.Threading.Tasks.Task<bool> longName = System.Threading.Tasks.Task.Run(() => Document.IsValidNamespace("ApartmentLivingRoomWithFurniture-v2"));
+			Assert.True(longName.Wait(5000));
+			Assert.False(longName.Result);
 		}
 
 		[Fact]

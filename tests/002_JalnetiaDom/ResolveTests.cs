@@ -36,6 +36,17 @@ namespace Jalnetia.Tests.Dom
 		}
 
 		[Fact]
+		public void APathAboveTheRootIsReportedOnceAsUnresolved()
+		{
+			Document doc = DomDocuments.ReadScene("<Group name='A'><Group name='X'/><ReferenceValue type='scene' target='../..'/></Group><Group name='B'><ReferenceValue type='scene' target='/A/X'/></Group>");
+
+			NodePathResolverResult result = doc.ResolveAndReplace(Compiler.DefaultAssemblyReferences, Compiler.DefaultAssemblySearchPaths).NodePathResolveResult;
+
+			Assert.Equal(1, result.ResolvedPathsCount);
+			Assert.Equal(new[] { "../.." }, result.UnresolvedPaths.Cast<string>());
+		}
+
+		[Fact]
 		public void NodeTypesAndPropertiesResolveAgainstCoreNodesAndUnknownTypesAreReported()
 		{
 			Document doc = DomDocuments.ReadScene("<Node type='TextBlock' name='Text'/><Camera/><Group/><Node type='Nothing'/>");

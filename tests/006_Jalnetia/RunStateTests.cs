@@ -31,7 +31,7 @@ namespace Jalnetia.Tests.Base
 		{
 			RunStateBase root = Root(), child = Child(root);
 			var events = new List<string>();
-			child.RunStateChanged += (s, e) => events.Add("changed:" + e.toState);
+			child.RunStateChanged += (s, e) => events.Add("changed:" + e.fromState + ">" + e.toState);
 			child.Started += (s, e) => events.Add("started");
 			child.Paused += (s, e) => events.Add("paused");
 			child.Stopped += (s, e) => events.Add("stopped");
@@ -42,7 +42,7 @@ namespace Jalnetia.Tests.Base
 			Assert.Equal(RunState.Paused, child.CurrentRunState);
 			root.Stop();
 			Assert.Equal(RunState.Stopped, child.CurrentRunState);
-			Assert.Equal(new[] { "changed:Started", "started", "changed:Paused", "paused", "changed:Stopped", "stopped" }, events);
+			Assert.Equal(new[] { "changed:Stopped>Started", "started", "changed:Started>Paused", "paused", "changed:Paused>Stopped", "stopped" }, events);
 		}
 
 		[Fact]

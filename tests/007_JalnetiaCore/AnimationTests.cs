@@ -255,6 +255,15 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
+        public void MovingTheFirstKeyframeKeepsTheOtherKeysWhereTheyWere()
+        {
+            var keys = new SortedList<double, DoubleKeyframe> { { 0, new DoubleKeyframe(0, 1) }, { 2, new DoubleKeyframe(2, 2) }, { 5, new DoubleKeyframe(5, 3) } };
+            keys = DoubleKeyframeNode.MoveKeyframe(keys, 0, 3);
+            Assert.Equal(new double[] { 0, 1, 3 }, keys.Keys);
+            Assert.Equal(new double[] { 2, 1, 3 }, keys.Values.Select(k => k.Value));
+        }
+
+        [Fact]
         public void ARecordingStartedAgainAfterAStopIsANewTakeFromItsFirstSample()
         {
             RecordingNode recorder = null;
@@ -389,6 +398,43 @@ namespace Jalnetia.Tests.Core
                 Assert.EndsWith(" 3 4 0", Field(tree.Values.Single(l => l.Contains(" Coordinates ")), "values"));
                 Assert.Equal(new Vector3(3, 4, 0), manipulator.Transform.Translation);
                 Assert.Equal(keys[2], spline.SelectedKeyHandle.Value);
+            });
+        }
+
+        [Fact]
+        public void MotionSplineWithoutKeysDrawsNothingAndDrawsKeysAddedLater()
+        {
+            TransformNode box = null;
+            VectorKeyframeNode moves = null;
+            RotationKeyframeNode turns = null;
+            MotionKeyframeNode motion = null;
+            MotionKeyframeSplineNode spline = null;
+            Run(app =>
+            {
+                box = app.Child(app.Child(app.Scene.Root, new GroupNode("Document")), new TransformNode("Box"));
+                moves = app.Add(new VectorKeyframeNode());
+                turns = app.Add(new RotationKeyframeNode());
+                motion = app.Add(new MotionKeyframeNode());
+                motion.Translation.Value = Reference.Create(moves);
+                motion.Rotation.Value = Reference.Create(turns);
+                spline = app.Child(app.Scene.Root, new MotionKeyframeSplineNode());
+            },
+            app =>
+            {
+                // With no keys nothing is drawn.
+                Change(() =>
+                {
+                    spline.MotionKeyframeNode.Value = Reference.Create(motion);
+                    spline.TargetTransformNode.Value = Reference.Create(box);
+                });
+                Assert.Empty(InputScene.Sim(() => spline.KeyframeHandles.ToList()));
+                Change(() =>
+                {
+                    moves.KeyframeList.Add(new VectorKeyframe(0, Vector3.Zero));
+                    turns.KeyframeList.Add(new QuaternionKeyframe(0, new Rotation().GetQuaternion()));
+                });
+                Assert.True(SpinWait.SpinUntil(() => !moves.KeyframesHasChanged.Value && !turns.KeyframesHasChanged.Value, 5000));
+                Assert.Single(InputScene.Sim(() => spline.KeyframeHandles.ToList()));
             });
         }
     }

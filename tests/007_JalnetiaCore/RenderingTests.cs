@@ -503,6 +503,8 @@ namespace Jalnetia.Tests.Core
                 // A pop brings back the shape beneath, in the renderer too.
                 Assert.Equal(WindowManagerService.CursorShapes.Arrow, windows.CursorShapePop());
                 Assert.EndsWith(" cursor=Arrow", RendererLines().Single(l => l.StartsWith("window ")));
+                // Popping the base entry too leaves Arrow, not an empty stack.
+                Assert.Equal(WindowManagerService.CursorShapes.Arrow, windows.CursorShapePop());
                 Assert.Equal(HostWindow, RenderService.Instance.NativeRenderer.GetRenderWindowHandle(windows.MainWindow.WindowID));
             });
         }
