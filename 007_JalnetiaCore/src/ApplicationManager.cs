@@ -189,12 +189,12 @@ namespace Jalnetia.Core
 					// initialize only one manager.
 					if(s_instance==null)
 					{
-						s_instance = new ApplicationManager();
+						ApplicationManager instance = new ApplicationManager();
 						
 						// Initialize runs before the instance is returned. If it throws,
-						// s_instance still holds the half-built object and later calls return it
-						// without retrying Initialize.
-						s_instance.Initialize();
+						// s_instance stays null and a later call tries again.
+						instance.Initialize();
+						s_instance = instance;
 					}
 					
 					return s_instance;
