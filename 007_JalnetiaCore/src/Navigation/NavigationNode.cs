@@ -2629,6 +2629,9 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
   }
 
   private void Instance_InputSystemsRecreated(object sender, EventArgs e) {
+    if (CurrentRunState != Jalnetia.RunStateSystem.RunState.Started) {
+      return;
+    }
     PeripheralService.Instance.Keyboard.KeyboardPressEvent += Keyboard_KeyboardPressEvent;
     PeripheralService.Instance.Keyboard.KeyboardReleaseEvent += Keyboard_KeyboardReleaseEvent;
     PeripheralService.Instance.Mouse.MouseMoveEvent += Mouse_MouseMoveEvent;

@@ -156,6 +156,10 @@ namespace Jalnetia.Core.Sensors
         /// <param name="e">Arguments.</param>
         void Instance_InputSystemsRecreated(object sender, EventArgs e)
         {
+            if (CurrentRunState != Jalnetia.RunStateSystem.RunState.Started)
+            {
+                return;
+            }
             // Only the first device reported under "spacemouse" is subscribed; GetDevices must
             // return at least one entry or the indexer throws before the null check runs.
             SpaceMouseInputSystem isystem =
