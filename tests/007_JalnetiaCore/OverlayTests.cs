@@ -230,6 +230,30 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
+        public void AButtonStoppedUnderTheCursorGivesPickingBack()
+        {
+            ButtonNode button = null;
+            InputScene.Run(app => { }, () =>
+            {
+                Change(() =>
+                {
+                    RenderTestApp app = RenderTestApp.Current;
+                    button = app.Child(app.Child(app.Scene.Root, new ScreenNode("Screen")), new ButtonNode("Button"));
+                    button.AbsoluteXAxisCoordinates.Value = true;
+                    button.AbsoluteYAxisCoordinates.Value = true;
+                    button.Size.Value = new Vector2(64, 50);
+                });
+                // Hovering the button pauses picking; stopping it under the cursor gives picking back.
+                Renderer();
+                InputScene.Mouse(0, 30, 20);
+                Assert.Equal(RunState.Paused, IntersectService.Instance.CurrentRunState);
+                Change(() => button.Stop());
+                Assert.False(IntersectService.Instance.OverOverlay);
+                Assert.Equal(RunState.Started, IntersectService.Instance.CurrentRunState);
+            });
+        }
+
+        [Fact]
         public void TriggerBarsRefuseWhatTheyCannotShow()
         {
             InputScene.Run(app => { }, () =>

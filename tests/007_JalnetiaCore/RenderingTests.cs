@@ -145,6 +145,20 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
+        public void AHiddenNodeIsLeftOutUnderEachOfItsParents()
+        {
+            GroupNode hidden = null;
+            Run(app =>
+            {
+                GroupNode first = app.Child(app.Scene.Root, new GroupNode("First"));
+                GroupNode second = app.Child(app.Scene.Root, new GroupNode("Second"));
+                hidden = app.Child(first, new GroupNode("Hidden"));
+                second.AddChild(hidden);
+                app.Property(hidden, new VisibilityNode("Off")).Visible.Value = false;
+            }, app => Assert.False(Renderer().ContainsKey(hidden.Handle.ID)));
+        }
+
+        [Fact]
         public void SceneNodesAreCreatedChangedAndDeletedInTheRenderer()
         {
             TransformNode frame = null;

@@ -52,6 +52,17 @@ namespace Jalnetia.Tests.Core
 		}
 
 		[Fact]
+		public void AServiceManagerRefusedWithoutARuntimeIsBuiltForTheNextRuntime()
+		{
+			Assert.Throws<InvalidOperationException>(() => ServiceManager.Instance);
+			using (Runtime runtime = Runtime.Create())
+			{
+				runtime.Start();
+				Assert.Equal(RunState.Started, runtime.ServiceManager.CurrentRunState);
+			}
+		}
+
+		[Fact]
 		public void RuntimeSetupLogAppenderGetsTheLogUntilTheRuntimeIsDisposed()
 		{
 			MemoryAppender appender = new MemoryAppender();

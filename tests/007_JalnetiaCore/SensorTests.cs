@@ -286,6 +286,33 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
+        public void SensorNodesHearNoKeysWhileStoppedAndEachKeyOnceWhenStarted()
+        {
+            KeyboardSensorNode keyboard = null;
+            MouseSensorNode mouse = null;
+            InputScene.Run(app =>
+            {
+                keyboard = app.Child(app.Scene.Root, new KeyboardSensorNode("Keyboard"));
+                mouse = app.Child(app.Scene.Root, new MouseSensorNode("Mouse"));
+                mouse.DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
+            }, () =>
+            {
+                List<string> heard = new List<string>();
+                keyboard.KeyPressed += (sender, e) => heard.Add("key");
+                mouse.ButtonPressed += (sender, e) => heard.Add("button");
+                // A new top window recreates the input systems while both nodes are stopped.
+                InputScene.Sim(() => { keyboard.Stop(); WindowManagerService.Instance.TopWindowHandle = new IntPtr(5); return 0; });
+                InputScene.Keyboard.PressKey(KeyConstant.LeftMeta, AcceleratorKeys.None);
+                InputScene.Steps();
+                Assert.Empty(heard);
+                InputScene.Sim(() => { keyboard.Start(); mouse.Start(); return 0; });
+                InputScene.Keyboard.PressKey(KeyConstant.LeftMeta, AcceleratorKeys.None);
+                InputScene.Steps();
+                Assert.Equal(new[] { "button", "key" }, heard.OrderBy(h => h));
+            });
+        }
+
+        [Fact]
         public void SpaceMouseSensorNodeTurnsTheDevicesMovesAndButtonsIntoItsEvents()
         {
             SpaceMouseSensorNode sensor = null;
