@@ -145,6 +145,20 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
+        public void AHiddenNodeIsLeftOutUnderEachOfItsParents()
+        {
+            GroupNode hidden = null;
+            Run(app =>
+            {
+                GroupNode first = app.Child(app.Scene.Root, new GroupNode("First"));
+                GroupNode second = app.Child(app.Scene.Root, new GroupNode("Second"));
+                hidden = app.Child(first, new GroupNode("Hidden"));
+                second.AddChild(hidden);
+                app.Property(hidden, new VisibilityNode("Off")).Visible.Value = false;
+            }, app => Assert.False(Renderer().ContainsKey(hidden.Handle.ID)));
+        }
+
+        [Fact]
         public void SceneNodesAreCreatedChangedAndDeletedInTheRenderer()
         {
             TransformNode frame = null;
@@ -503,6 +517,8 @@ namespace Jalnetia.Tests.Core
                 // A pop brings back the shape beneath, in the renderer too.
                 Assert.Equal(WindowManagerService.CursorShapes.Arrow, windows.CursorShapePop());
                 Assert.EndsWith(" cursor=Arrow", RendererLines().Single(l => l.StartsWith("window ")));
+                // Popping the base entry too leaves Arrow, not an empty stack.
+                Assert.Equal(WindowManagerService.CursorShapes.Arrow, windows.CursorShapePop());
                 Assert.Equal(HostWindow, RenderService.Instance.NativeRenderer.GetRenderWindowHandle(windows.MainWindow.WindowID));
             });
         }
