@@ -84,7 +84,7 @@ namespace Jalnetia
         /// <seealso cref="Add(Delegate,int)"/>
         public PriorityEventHandler(Delegate method)
         {
-            Add(method, 0);
+            Add(method, EventPriority.Normal);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Jalnetia
         /// </summary>
         public static PriorityEventHandler operator +(PriorityEventHandler eh, Delegate d)
         {
-            eh.Add(d, 0);
+            eh.Add(d, EventPriority.Normal);
             return eh;
         }
 

@@ -1941,15 +1941,15 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
     myOrbitPoint = myLookAtPoint = RuntimeOnlyOrbitPoint.Value;
 
     SimulationService.Instance.Tick += new EventHandler<TickEventArgs>(this.Tick);
-    // Handlers are registered at priority 5000. OnPause and OnStop remove them by building equal
+    // Handlers are registered at EventPriority.BelowNormal. OnPause and OnStop remove them by building equal
     // handler objects.
-    WindowManagerService.Instance.CursorMoveEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_MoveEvent), 5000);
-    WindowManagerService.Instance.LeftButtonClickedEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.LeftButtonDownEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
-    WindowManagerService.Instance.MiddleButtonClickedEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.MiddleButtonDownEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
-    WindowManagerService.Instance.RightButtonClickedEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.RightButtonDownEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
+    WindowManagerService.Instance.CursorMoveEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_MoveEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.LeftButtonClickedEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.LeftButtonDownEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.MiddleButtonClickedEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.MiddleButtonDownEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.RightButtonClickedEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.RightButtonDownEvent += new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
     WindowManagerService.Instance.MainWindow.WindowSizeChanged += MainWindow_WindowSizeChanged;
     if (myNavigationTimer == null) {
       myNavigationTimer = new Timer(SimulationService.Instance.Clock);
@@ -2122,13 +2122,13 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
 
   protected override bool OnPause() {
     SimulationService.Instance.Tick -= new EventHandler<TickEventArgs>(this.Tick);
-    WindowManagerService.Instance.CursorMoveEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_MoveEvent), 5000);
-    WindowManagerService.Instance.LeftButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.LeftButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
-    WindowManagerService.Instance.MiddleButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.MiddleButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
-    WindowManagerService.Instance.RightButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.RightButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
+    WindowManagerService.Instance.CursorMoveEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_MoveEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.LeftButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.LeftButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.MiddleButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.MiddleButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.RightButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.RightButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
 
     WindowManagerService.Instance.MainWindow.WindowSizeChanged -= MainWindow_WindowSizeChanged;
 
@@ -2145,13 +2145,13 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
 
   protected override bool OnStop() {
     SimulationService.Instance.Tick -= new EventHandler<TickEventArgs>(this.Tick);
-    WindowManagerService.Instance.CursorMoveEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_MoveEvent), 5000);
-    WindowManagerService.Instance.LeftButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.LeftButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
-    WindowManagerService.Instance.MiddleButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.MiddleButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
-    WindowManagerService.Instance.RightButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), 5000);
-    WindowManagerService.Instance.RightButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), 5000);
+    WindowManagerService.Instance.CursorMoveEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_MoveEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.LeftButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.LeftButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.MiddleButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.MiddleButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.RightButtonClickedEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonReleasedEvent), EventPriority.BelowNormal);
+    WindowManagerService.Instance.RightButtonDownEvent -= new PriorityEventHandler(new EventHandler<MouseEventArgs>(this.WindowManagerService_ButtonDownEvent), EventPriority.BelowNormal);
 
     WindowManagerService.Instance.MainWindow.WindowSizeChanged -= MainWindow_WindowSizeChanged;
 

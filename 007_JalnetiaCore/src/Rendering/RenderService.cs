@@ -144,9 +144,9 @@ namespace Jalnetia.Core.Rendering
 			{
 				StartRenderThread ();
 			}
-			// Priority 10000 orders this handler relative to other Tick subscribers. Rendering
+			// EventPriority.Low orders this handler relative to other Tick subscribers. Rendering
 			// then runs on every simulation tick while running.
-			SimulationService.Instance.Tick += new PriorityEventHandler (new EventHandler<TickEventArgs> (Tick), 10000);
+			SimulationService.Instance.Tick += new PriorityEventHandler (new EventHandler<TickEventArgs> (Tick), EventPriority.Low);
 			return base.OnStart ();
 		}
 
