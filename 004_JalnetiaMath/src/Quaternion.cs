@@ -142,7 +142,7 @@ namespace Jalnetia.Math
 		/// <returns></returns>
 		public double Length()
 		{
-			return (double)System.Math.Sqrt((double)this.LengthSqr());
+			return System.Math.Sqrt(this.LengthSqr());
 		}
 
 		/// <summary>
@@ -507,15 +507,15 @@ namespace Jalnetia.Math
 			}
 			else
 			{
-				double angle = (double)System.Math.Acos(_cosine);
+				double angle = System.Math.Acos(_cosine);
 				// Each unit of spin adds a sweep of pi to the angle; spin 0 gives plain slerp.
 				double halfSpin = spin * System.Math.PI;
 				double angleSpin = angle + halfSpin;
-				sinv = (double)System.Math.Sin(angle);
+				sinv = System.Math.Sin(angle);
 				// With spin 0 the weights are sin((1-t)θ)/sinθ and sin(tθ)/sinθ. Example: θ = π/2,
 				// t = 0.5 gives 0.7071 for both.
-				interpParam1 = (double)System.Math.Sin(angle - alpha * angleSpin) / sinv;
-				alpha = (double)(System.Math.Sin(alpha * angleSpin) / sinv);
+				interpParam1 = System.Math.Sin(angle - alpha * angleSpin) / sinv;
+				alpha = System.Math.Sin(alpha * angleSpin) / sinv;
 			}
 			if (negated)
 			{
@@ -619,7 +619,7 @@ namespace Jalnetia.Math
 			if (trace > 0)
 			{
 				// |w| is greatest
-                s = (double)System.Math.Sqrt(trace + 1.0);
+                s = System.Math.Sqrt(trace + 1.0);
                 m_s = s / 2.0;
                 s = - 1.0 / (2.0 * s);
 				m_v = new Vector3((mat[1, 2] - mat[2, 1]) * s,
@@ -648,7 +648,7 @@ namespace Jalnetia.Math
 				int nextMod = (next + 1) % 3;
 				int nextNext = (nextMod + 1) % 3;
 
-				s = (double)System.Math.Sqrt(mat[next, next] - 
+				s = System.Math.Sqrt(mat[next, next] - 
 					(mat[nextMod, nextMod] + mat[nextNext, nextNext]) +
 					1.0);
 

@@ -157,8 +157,8 @@ namespace Jalnetia.Math
 
 			// Unlike the quaternion constructor, q is not normalized here. The result is a new
 			// Rotation; this instance is not used or changed.
-			angle = (double)System.Math.Acos(q.S)*2;
-			sinAng = (double)System.Math.Sin(angle/2);
+			angle = System.Math.Acos(q.S)*2;
+			sinAng = System.Math.Sin(angle/2);
 			
 			if( System.Math.Abs(sinAng) < 0.000000001 )
 			{
@@ -190,11 +190,11 @@ namespace Jalnetia.Math
 			
 			
 			// We first define a rotation in terms of an axis and angle.
-			double s = (double)System.Math.Cos(m_angle * 0.5f);
+			double s = System.Math.Cos(m_angle * 0.5f);
 			
 			// Dividing by m turns a non-unit axis into a unit quaternion. Example: axis (1,0,0),
 			// angle π gives s = 0 and v = (1,0,0), i.e. (0,1,0,0).
-			double scalar = (double)System.Math.Sin(m_angle * 0.5f) / m;
+			double scalar = System.Math.Sin(m_angle * 0.5f) / m;
 			
 			// If the division blows up, the identity quaternion is returned rather than NaN
 			// components.

@@ -273,7 +273,7 @@ namespace Jalnetia.Math
 		/// <returns>Length of vector.</returns>
 		public double Length()
 		{
-			return (double)System.Math.Sqrt(m_x * m_x + m_y * m_y);
+			return System.Math.Sqrt(m_x * m_x + m_y * m_y);
 		}
 
 		/// <summary>

@@ -228,8 +228,8 @@ namespace Jalnetia.Math
 		    vector2 = Vector3.CrossProduct(vector3, vector1);
 			// The scalings come after both cross products. Scaling vector1 earlier would feed the
 			// scaled value into vector2.
-			vector1 = Vector3.Multiply((((double) 2) * aQuat.S), vector1);
-			vector2 = Vector3.Multiply(((double) 2), vector2);
+			vector1 = Vector3.Multiply((2 * aQuat.S), vector1);
+			vector2 = Vector3.Multiply(2.0, vector2);
 			return ((aVector + vector1) + vector2);
 		}
 

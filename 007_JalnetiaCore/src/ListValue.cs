@@ -72,7 +72,7 @@ namespace Jalnetia.Core
     {
       if (ValueType.IsMutableValue(typeof(T))) 
       {
-        InsertMutableItem(index, (T)newItem);
+        InsertMutableItem(index, newItem);
       }
       else 
       {

@@ -278,13 +278,13 @@ namespace Jalnetia.Core
           // Handlers owned by a Node are posted through SimulationService, not called on the pool
           // thread. Any other handler runs synchronously on the worker, and an exception it throws
           // escapes the worker.
-          if ( ((Delegate)del).Target is Jalnetia.Core.Node )
+          if ( del.Target is Jalnetia.Core.Node )
           {
             SimulationService.Instance.BeginInvoke( del, new object[] { this, e } );
           }
           else
           {
-            ((Delegate)del).DynamicInvoke( new object[] { this, e } );
+            del.DynamicInvoke( new object[] { this, e } );
           }
         }
       }

@@ -1136,7 +1136,7 @@ namespace Jalnetia.Core
                     // Each parent branch yields its own path, so a node reachable through two
                     // parents returns two NodePaths. A cycle in SceneParents would recurse without
                     // end.
-                    result.AddRange(GetNodePathsRaw((Node)siE.Current, travelInfo));
+                    result.AddRange(GetNodePathsRaw(siE.Current, travelInfo));
                 }
             }
             // The node is popped so the shared CurrentPath is correct again for sibling branches.

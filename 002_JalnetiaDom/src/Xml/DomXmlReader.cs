@@ -303,7 +303,7 @@ namespace Jalnetia.Dom.Xml
                     break;
                 case "TypeReferenceValue":
                 {
-                    string typename = (String)reader.ReadElementContentAsString();
+                    string typename = reader.ReadElementContentAsString();
                     val = new TypeReference(typename);
                 }
                 break;
@@ -807,7 +807,7 @@ namespace Jalnetia.Dom.Xml
                     value = reader.ReadElementContentAsBoolean();
                     break;
                 case "FloatValue":
-                    value = (float)reader.ReadElementContentAsFloat();
+                    value = reader.ReadElementContentAsFloat();
                     break;
                 case "DoubleValue":
                     value = reader.ReadElementContentAsDouble();
@@ -859,7 +859,7 @@ namespace Jalnetia.Dom.Xml
                     break;
                 case "TypeReferenceValue":
                 {
-                    string typename = (String)reader.ReadElementContentAsString();
+                    string typename = reader.ReadElementContentAsString();
                     value = new TypeReference(typename);
                     break;
                 }

@@ -50,8 +50,8 @@ namespace Jalnetia.Core.Animation
 
             // Fraction of the span already passed, from 0 at the left key to 1 at the right key.
             // Keys at 2 and 6 with time 3 give 0.25, so value = 0.75*v0 + 0.25*v1.
-            double timeCoeff = ((double)(time - kfValues[index].Time) / (kfValues[index + 1].Time - kfValues[index].Time));
-            Double value = (Double)((double)kfValues[index].Value * (1.0 - timeCoeff) + (double)kfValues[index + 1].Value * timeCoeff);
+            double timeCoeff = (time - kfValues[index].Time) / (kfValues[index + 1].Time - kfValues[index].Time);
+            Double value = kfValues[index].Value * (1.0 - timeCoeff) + kfValues[index + 1].Value * timeCoeff;
 
             return value;
         }
@@ -79,10 +79,10 @@ namespace Jalnetia.Core.Animation
 
             // Two keys sharing a time cannot exist because SortedList keys are unique, so this
             // divisor is never zero.
-            double timeCoeff = ((double)(time - kfValues[index].Time) / (kfValues[index + 1].Time - kfValues[index].Time));
-            double newX = (Double)((double)kfValues[index].Value.X * (1.0 - timeCoeff) + (double)kfValues[index + 1].Value.X * timeCoeff);
-            double newY = (Double)((double)kfValues[index].Value.Y * (1.0 - timeCoeff) + (double)kfValues[index + 1].Value.Y * timeCoeff);
-            double newZ = (Double)((double)kfValues[index].Value.Z * (1.0 - timeCoeff) + (double)kfValues[index + 1].Value.Z * timeCoeff);
+            double timeCoeff = (time - kfValues[index].Time) / (kfValues[index + 1].Time - kfValues[index].Time);
+            double newX = kfValues[index].Value.X * (1.0 - timeCoeff) + kfValues[index + 1].Value.X * timeCoeff;
+            double newY = kfValues[index].Value.Y * (1.0 - timeCoeff) + kfValues[index + 1].Value.Y * timeCoeff;
+            double newZ = kfValues[index].Value.Z * (1.0 - timeCoeff) + kfValues[index + 1].Value.Z * timeCoeff;
             Jalnetia.Math.Vector3 value = new Jalnetia.Math.Vector3(newX, newY, newZ);
 
             return value;
@@ -300,7 +300,7 @@ namespace Jalnetia.Core.Animation
             if (index == -2)
                 return kfValues[kfValues.Count - 1].Value;
 
-            double timeCoeff = ((double)(time - kfValues[index].Time) / (kfValues[index + 1].Time - kfValues[index].Time));
+            double timeCoeff = (time - kfValues[index].Time) / (kfValues[index + 1].Time - kfValues[index].Time);
 
             // Both ends are normalized before Slerp so the blend works on unit rotations.
             Jalnetia.Math.Quaternion value = new Jalnetia.Math.Quaternion(Jalnetia.Math.Quaternion.Slerp(kfValues[index].Value.Normalize(), kfValues[index + 1].Value.Normalize(), timeCoeff, loop));

@@ -740,9 +740,9 @@ namespace Jalnetia.Core.Animation {
 				// Past the end, the targets are driven once more at exactly Duration so they land
 				// on the final pose, then the run state is dropped to Uninitialised, which leads
 				// to OnStop and may reset values.
-				if( time > (double)Duration.Value )
+				if( time > Duration.Value )
 				{
-					this.UpdateTarget( (double)this.Duration.Value );
+					this.UpdateTarget( this.Duration.Value );
 					this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 					if( AnimationFinished != null )
 					{
