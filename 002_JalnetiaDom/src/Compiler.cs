@@ -509,13 +509,12 @@ namespace Jalnetia.Dom
             // file path. Each one must hold the matching partial class parts.
             foreach (string sourceFile in m_codeBehindFiles)
             {
-                string filename = sourceFile;
                 // The true argument lets the reader detect the encoding from a byte order mark.
-                StreamReader sr = new StreamReader(filename, true);
+                StreamReader sr = new StreamReader(sourceFile, true);
                 string source = sr.ReadToEnd();
                 sourceCodes.Add(source);
                 sr.Close();
-                sourceFiles.Add(filename);
+                sourceFiles.Add(sourceFile);
             }
 
             CompilerResults results;

@@ -150,9 +150,7 @@ namespace Jalnetia.Core.Animation
 										Tension.ToString(fp)+" "+
 										Continuity.ToString(fp)+" "+
 										Bias.ToString(fp);
-			string str = strValue;
-		
-			return str;
+			return strValue;
 		}
 	}
 }
