@@ -978,12 +978,12 @@ namespace Jalnetia.Core.Rendering
 			{ m_nativeRenderer.DeleteIndexedLineSet(id); }
 			override public void SyncProperties(Handle id, object node)
 			{
-				IndexedLineSetNode ifs = (IndexedLineSetNode)node;
-				int[] cIndices = new int[ifs.CoordinateIndexes.Count];
-				ifs.CoordinateIndexes.CopyTo(cIndices, 0);
+				IndexedLineSetNode ils = (IndexedLineSetNode)node;
+				int[] cIndices = new int[ils.CoordinateIndexes.Count];
+				ils.CoordinateIndexes.CopyTo(cIndices, 0);
 				m_nativeRenderer.SetIndexedSetCoordinateIndices(id, cIndices);
-				int[] colIndices = new int[ifs.ColorIndexes.Count];
-				ifs.ColorIndexes.CopyTo(colIndices, 0);
+				int[] colIndices = new int[ils.ColorIndexes.Count];
+				ils.ColorIndexes.CopyTo(colIndices, 0);
 				m_nativeRenderer.SetIndexedSetColorIndices(id, colIndices);
 			}
 		}
@@ -1091,19 +1091,19 @@ namespace Jalnetia.Core.Rendering
 			{ m_nativeRenderer.DeleteAxisWidget(id); }
 			override public void SyncProperties(Handle id, object node)
 			{
-				AxisWidgetNode svg = (AxisWidgetNode)node;
+				AxisWidgetNode awn = (AxisWidgetNode)node;
 
 				Quaternion rot;
-				Matrix3 m = svg.CameraTransform.Transform.Rotation.GetRotationMatrix();
+				Matrix3 m = awn.CameraTransform.Transform.Rotation.GetRotationMatrix();
 				// The inverse of the camera rotation is sent, split into the vector part X, Y, Z
 				// followed by the scalar part.
 				rot = new Quaternion(m).Inverse();
 
-				m_nativeRenderer.SetAxisWidgetProperties(id, svg.Position.Value.X, svg.Position.Value.Y, svg.ZOrder.Value,
-				                                         svg.Size.Value.X, svg.Size.Value.Y, svg.Enabled.Value,
-				                                         svg.Visible.Value, rot.V.X, rot.V.Y, rot.V.Z, rot.S,
-				                                         svg.AbsoluteXAxisCoordinates.Value,
-				                                         svg.AbsoluteYAxisCoordinates.Value);
+				m_nativeRenderer.SetAxisWidgetProperties(id, awn.Position.Value.X, awn.Position.Value.Y, awn.ZOrder.Value,
+				                                         awn.Size.Value.X, awn.Size.Value.Y, awn.Enabled.Value,
+				                                         awn.Visible.Value, rot.V.X, rot.V.Y, rot.V.Z, rot.S,
+				                                         awn.AbsoluteXAxisCoordinates.Value,
+				                                         awn.AbsoluteYAxisCoordinates.Value);
 			}
 		}
 
@@ -1145,15 +1145,15 @@ namespace Jalnetia.Core.Rendering
 			{ m_nativeRenderer.DeleteScreen(id); }
 			override public void SyncProperties(Handle id, object node)
 			{
-				ScreenNode bn = (ScreenNode)node;
+				ScreenNode sn = (ScreenNode)node;
 
 				m_nativeRenderer.SetScreenProperties(id,
-				                                     new Vector2(bn.Position.Value.X, bn.Position.Value.Y),
-				                                     new Vector2(bn.Size.Value.X, bn.Size.Value.Y), bn.Enabled.Value,
-				                                     bn.Visible.Value,
-				                                     new Vector2(bn.MinSize.Value.X, bn.MinSize.Value.Y),
-				                                     new Vector2(bn.MaxSize.Value.X, bn.MaxSize.Value.Y),
-				                                     bn.AbsoluteXAxisCoordinates.Value, bn.AbsoluteYAxisCoordinates.Value);
+				                                     new Vector2(sn.Position.Value.X, sn.Position.Value.Y),
+				                                     new Vector2(sn.Size.Value.X, sn.Size.Value.Y), sn.Enabled.Value,
+				                                     sn.Visible.Value,
+				                                     new Vector2(sn.MinSize.Value.X, sn.MinSize.Value.Y),
+				                                     new Vector2(sn.MaxSize.Value.X, sn.MaxSize.Value.Y),
+				                                     sn.AbsoluteXAxisCoordinates.Value, sn.AbsoluteYAxisCoordinates.Value);
 
 			}
 		}
@@ -1194,19 +1194,19 @@ namespace Jalnetia.Core.Rendering
 			{ m_nativeRenderer.DeleteGeometry(id); }
 			override public void SyncProperties(Handle id, object unknode)
 			{
-				PanelNode bn = (PanelNode)unknode;
+				PanelNode pn = (PanelNode)unknode;
 
 				// A panel has no separate mouse-down colour, so its normal Color fills that slot
 				// as well.
-				m_nativeRenderer.SetGeometryProperties(id, new Vector3(bn.Position.Value.X, bn.Position.Value.Y, bn.ZOrder.Value), new Vector2(bn.Size.Value.X,
-				                                                                                                                                 bn.Size.Value.Y), bn.Color.Value,
-				                                       bn.DisabledColor.Value,
-				                                       bn.MouseoverColor.Value,
-				                                       bn.Color.Value,
-				                                       bn.Enabled.Value, bn.Visible.Value,
-				                                       new Vector2(bn.MinSize.Value.X, bn.MinSize.Value.Y),
-				                                       new Vector2(bn.MaxSize.Value.X, bn.MaxSize.Value.Y),
-				                                       bn.AbsoluteXAxisCoordinates.Value, bn.AbsoluteYAxisCoordinates.Value);
+				m_nativeRenderer.SetGeometryProperties(id, new Vector3(pn.Position.Value.X, pn.Position.Value.Y, pn.ZOrder.Value), new Vector2(pn.Size.Value.X,
+				                                                                                                                                 pn.Size.Value.Y), pn.Color.Value,
+				                                       pn.DisabledColor.Value,
+				                                       pn.MouseoverColor.Value,
+				                                       pn.Color.Value,
+				                                       pn.Enabled.Value, pn.Visible.Value,
+				                                       new Vector2(pn.MinSize.Value.X, pn.MinSize.Value.Y),
+				                                       new Vector2(pn.MaxSize.Value.X, pn.MaxSize.Value.Y),
+				                                       pn.AbsoluteXAxisCoordinates.Value, pn.AbsoluteYAxisCoordinates.Value);
 			}
 		}
 
