@@ -100,7 +100,7 @@ namespace NordeRia
             // GetTempFileName creates an empty file and returns its full path. Path.Combine
             // returns that rooted second argument unchanged, so the result is that temp file's
             // path with ".jpg" appended, for example "...\Temp\tmp3A.tmp.jpg".
-            string temThumbanilPath = Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetTempFileName() + ".jpg");
+            string tempThumbnailPath = Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetTempFileName() + ".jpg");
 
             // A thumbnail next to the content file is picked up by naming convention:
             // "C:\Work\Car.eop" looks for "C:\Work\Car_Thumbnail_0.png".
@@ -108,8 +108,8 @@ namespace NordeRia
 
             if (File.Exists(thumbnailPath))
             {
-                ImageToJPG(thumbnailPath, temThumbanilPath, false);
-                ThumbnailPath = temThumbanilPath;
+                ImageToJPG(thumbnailPath, tempThumbnailPath, false);
+                ThumbnailPath = tempThumbnailPath;
             }
             
 

@@ -228,7 +228,7 @@ namespace Jalnetia.Math
 		/// Returns all eight corners, so the bounds of a transformed box can be taken from them.
 		/// Each index bit selects max on an axis: bit 2 for X, bit 1 for Y, bit 0 for Z.
 		/// </summary>
-		private Vector3[] GetCoornerPoints ()
+		private Vector3[] GetCornerPoints ()
 		{
 			Vector3[] p = new Vector3[8];
 			p[0] = new Vector3(MinX, MinY, MinZ);
@@ -252,7 +252,7 @@ namespace Jalnetia.Math
 		{
 			// Transforms every corner and takes the axis-aligned bounds of the result. Under a
 			// rotation, the box grows to enclose the rotated shape.
-			Vector3[] p = b.GetCoornerPoints();
+			Vector3[] p = b.GetCornerPoints();
 			// Corners are lifted with w = 1 so the matrix translation applies. The output w is
 			// dropped without division.
 			Vector3 v = (m * new Vector4(p[0], 1.0)).XYZ;
@@ -282,7 +282,7 @@ namespace Jalnetia.Math
 		/// <returns>The result of the calculation.</returns>
 		public static Box Multiply (Box b, Matrix4 m)
 		{
-			Vector3[] p = b.GetCoornerPoints();
+			Vector3[] p = b.GetCornerPoints();
 			// This is the row-vector form, v * m. It uses the same corner bounding as the column
 			// form.
 			Vector3 v = (new Vector4(p[0], 1.0) * m).XYZ;
@@ -311,7 +311,7 @@ namespace Jalnetia.Math
 		/// <returns>The result of the calculation.</returns>
 		public static Box Multiply (Matrix3 m, Box b)
 		{
-			Vector3[] p = b.GetCoornerPoints();
+			Vector3[] p = b.GetCornerPoints();
 			// A Matrix3 carries no translation, so this only rotates or scales about the origin.
 			Vector3 v = m * p[0];
 			double minx, miny, minz, maxx, maxy, maxz;
@@ -339,7 +339,7 @@ namespace Jalnetia.Math
 		/// <returns>The result of the calculation.</returns>
 		public static Box Multiply (Box b, Matrix3 m)
 		{
-			Vector3[] p = b.GetCoornerPoints();
+			Vector3[] p = b.GetCornerPoints();
 			// This is the row-vector form with a 3×3 matrix.
 			Vector3 v = p[0] * m;
 			double minx, miny, minz, maxx, maxy, maxz;

@@ -35,7 +35,7 @@ namespace Jalnetia.Dom.Xml
     {
         XmlWriter writer;
         Stack<NodeInstance> nodeStack;
-        Dictionary<NodeInstance, NodeInstancePath> nodeInstnacePathMap;
+        Dictionary<NodeInstance, NodeInstancePath> nodeInstancePathMap;
 
 
         private DomXmlWriter(XmlWriter w)
@@ -734,10 +734,10 @@ namespace Jalnetia.Dom.Xml
             }
 
 
-            NodeInstancePath targetpath = nodeInstnacePathMap[ni];
+            NodeInstancePath targetpath = nodeInstancePathMap[ni];
 
             // compute relative path
-            NodeInstancePath parentpath = nodeInstnacePathMap[parent];
+            NodeInstancePath parentpath = nodeInstancePathMap[parent];
 
             if (parentpath == null && targetpath == null)
             {
@@ -786,29 +786,29 @@ namespace Jalnetia.Dom.Xml
 
 
             nodeStack.Push(ni);
-            NodeInstancePath curNodeInstnacePath = GetCurrentNodeInstancePath();
+            NodeInstancePath curNodeInstancePath = GetCurrentNodeInstancePath();
             nodeStack.Pop();
 
             bool isReferenceInstance = false;
 
-            if (curNodeInstnacePath == null)
+            if (curNodeInstancePath == null)
             {
                 // root node or orphan. don't know the absolute path to target yet.
                 // if the node is in map there must be one valid path (there is typically only one valid)
                 // if this is the case, write a definition because we don't know better
-                if (nodeInstnacePathMap.ContainsKey(ni))
+                if (nodeInstancePathMap.ContainsKey(ni))
                 {
                     isReferenceInstance = true;
                 }
                 else
                 {
-                    nodeInstnacePathMap.Add(ni, null);
+                    nodeInstancePathMap.Add(ni, null);
                 }
             }
             else
             {
-                NodeInstancePath mapNodeInstancePath = nodeInstnacePathMap[ni];
-                isReferenceInstance = !mapNodeInstancePath.Equals(curNodeInstnacePath);
+                NodeInstancePath mapNodeInstancePath = nodeInstancePathMap[ni];
+                isReferenceInstance = !mapNodeInstancePath.Equals(curNodeInstancePath);
             }
 
 
@@ -833,29 +833,29 @@ namespace Jalnetia.Dom.Xml
         protected void writeNodeAndChildren( SceneGraphInstance sg, NodeInstance parent, NodeInstance ni )
         {
             nodeStack.Push(ni);
-            NodeInstancePath curNodeInstnacePath = GetCurrentNodeInstancePath();
+            NodeInstancePath curNodeInstancePath = GetCurrentNodeInstancePath();
             nodeStack.Pop();
 
             bool isReferenceInstance = false;
 
-            if (curNodeInstnacePath == null)
+            if (curNodeInstancePath == null)
             {
                 // root node or orphan. don't know the absolute path to target yet.
                 // if the node is in map there must be one valid path (there is typically only one valid)
                 // if this is the case, write a definition because we don't know better
-                if (nodeInstnacePathMap.ContainsKey(ni))
+                if (nodeInstancePathMap.ContainsKey(ni))
                 {
                     isReferenceInstance = true;
                 }
                 else
                 {
-                    nodeInstnacePathMap.Add(ni, null);
+                    nodeInstancePathMap.Add(ni, null);
                 }
             }
             else
             {
-                NodeInstancePath mapNodeInstancePath = nodeInstnacePathMap[ni];
-                isReferenceInstance = !mapNodeInstancePath.Equals(curNodeInstnacePath);
+                NodeInstancePath mapNodeInstancePath = nodeInstancePathMap[ni];
+                isReferenceInstance = !mapNodeInstancePath.Equals(curNodeInstancePath);
             }
 
 
@@ -982,9 +982,9 @@ namespace Jalnetia.Dom.Xml
             }
 
 
-            nodeInstnacePathMap = new Dictionary<NodeInstance, NodeInstancePath>();
+            nodeInstancePathMap = new Dictionary<NodeInstance, NodeInstancePath>();
             nodeStack = new Stack<NodeInstance>();
-            CollectDagNodePaths(sg.RootNode, nodeInstnacePathMap);
+            CollectDagNodePaths(sg.RootNode, nodeInstancePathMap);
 
 
             nodeStack = new Stack<NodeInstance>();
@@ -1007,7 +1007,7 @@ namespace Jalnetia.Dom.Xml
             writer.WriteStartElement("Orphans");
             foreach (NodeInstance ni in sg.Nodes)
             {
-                if (!nodeInstnacePathMap.ContainsKey(ni))
+                if (!nodeInstancePathMap.ContainsKey(ni))
                 {
                     writeNodeAndChildren(sg, null, ni);
                 }

@@ -100,10 +100,10 @@ namespace Jalnetia.Core.Animation
 			}
 		}
 		
-		private SimpleProperty<Jalnetia.Math.Transform> manipulatorTranform;
+		private SimpleProperty<Jalnetia.Math.Transform> manipulatorTransform;
 		
 		/// <summary>
-		///Provides the relative transform to use for manipulatorTranform
+		///Provides the relative transform to use for manipulatorTransform
 		/// </summary>
 		[Property]
 		public SimpleProperty<Jalnetia.Math.Transform> ManipulatorTransform
@@ -119,18 +119,18 @@ namespace Jalnetia.Core.Animation
 				// keyframe in time order; in keyframe mode it is taken against the selected key.
 				if(TargetMode.Value == Animation.TargetMode.Spline)
 				{
-					manipulatorTranform.Value = new Jalnetia.Math.Transform(
+					manipulatorTransform.Value = new Jalnetia.Math.Transform(
 						t.Translation - vectorKeyframes.Values[0].Value,
 						new Jalnetia.Math.Rotation(t.Rotation.GetQuaternion()*rotationKeyframes.Values[0].Value.Inverse()));
 				}
 				else
 				{
-					manipulatorTranform.Value = new Jalnetia.Math.Transform(
+					manipulatorTransform.Value = new Jalnetia.Math.Transform(
 						t.Translation - vectorKeyframes.Values[selectedKeyIndex].Value,
 						new Jalnetia.Math.Rotation(t.Rotation.GetQuaternion()*rotationKeyframes.Values[selectedKeyIndex].Value.Inverse()));
 				}
 
-				return manipulatorTranform; 
+				return manipulatorTransform; 
 			}
 		}
 		
@@ -159,8 +159,8 @@ namespace Jalnetia.Core.Animation
 			displayObjectCopy.Value				= false;
 			displaySpline					= new SimpleProperty<bool>( this, "DisplaySpline" );
 			displaySpline.Value					= false;
-			manipulatorTranform 			= new SimpleProperty<Jalnetia.Math.Transform>( this, "ManipulatorTransform" );
-			manipulatorTranform.Value			= new Jalnetia.Math.Transform();
+			manipulatorTransform 			= new SimpleProperty<Jalnetia.Math.Transform>( this, "ManipulatorTransform" );
+			manipulatorTransform.Value			= new Jalnetia.Math.Transform();
 			relativeAnimation				= new SimpleProperty<bool>( this, "RelativeAnimation" );
 			// Relative animation is on by default.
 			relativeAnimation.Value				= true;
@@ -223,7 +223,7 @@ namespace Jalnetia.Core.Animation
 			// The same hidden node is moved from key to key so only one key representation at a
 			// time carries it.
 			selectedKeyframeVisibilityNode.Visible.Value = false;
-			selectedKeyframeTransformVisiblity = new NodeReferenceValue( selectedKeyframeVisibilityNode, new ReferenceType[]{ReferenceType.Property} );
+			selectedKeyframeTransformVisibility = new NodeReferenceValue( selectedKeyframeVisibilityNode, new ReferenceType[]{ReferenceType.Property} );
 			
 			// Initializing shape of the keyframe representations
 			BoxNode keyframeBoxNode = (BoxNode)this.Scene.CreateNode(typeof(BoxNode), "KeyframeShape");
@@ -276,7 +276,7 @@ namespace Jalnetia.Core.Animation
 			(manipulatorTargetNode.Value.Target as TransformNode).Children.Clear();
 			// The copy shares the original's child references, so the object is shown again at the
 			// manipulator without duplicating its geometry.
-			TransformNode node = GetTranformCopy(targetTransformNode.Value.Target as TransformNode);
+			TransformNode node = GetTransformCopy(targetTransformNode.Value.Target as TransformNode);
 			(manipulatorTargetNode.Value.Target as TransformNode).AddChild( node );
 			node.Properties.Add( new NodeReferenceValue(objectCopyVisibilityNode, new ReferenceType[]{ReferenceType.Property}) );
 			
@@ -524,18 +524,18 @@ namespace Jalnetia.Core.Animation
 				TransformNode node = manipulatorTargetNode.Value.Target as TransformNode;
 				
 				//Make selectedKey visible and make others invisible (temporarily while they are moved)
-				if(!keyframeTransforms[newIndex].Properties.Contains( selectedKeyframeTransformVisiblity ))
+				if(!keyframeTransforms[newIndex].Properties.Contains( selectedKeyframeTransformVisibility ))
 				{
 					List<Node> parents = new List<Node>();
-					foreach(Node n in ((Node)selectedKeyframeTransformVisiblity.Target).SceneParents)
+					foreach(Node n in ((Node)selectedKeyframeTransformVisibility.Target).SceneParents)
 					{
 						parents.Add(n);
 					}
 					foreach(Node n in parents)
 					{
-						n.Properties.Remove(selectedKeyframeTransformVisiblity);
+						n.Properties.Remove(selectedKeyframeTransformVisibility);
 					}
-					keyframeTransforms[newIndex].Properties.Add(selectedKeyframeTransformVisiblity);
+					keyframeTransforms[newIndex].Properties.Add(selectedKeyframeTransformVisibility);
 				}
 				
 				//Make spline invisible
@@ -574,9 +574,9 @@ namespace Jalnetia.Core.Animation
 			// This needs at least one key representation; with none, there is nothing to place.
 			if( keyframeTransforms.Count == 0 )
 				return;
-			if( keyframeTransforms[selectedKeyIndex].Properties.Contains( selectedKeyframeTransformVisiblity ) )
+			if( keyframeTransforms[selectedKeyIndex].Properties.Contains( selectedKeyframeTransformVisibility ) )
 			{
-				keyframeTransforms[selectedKeyIndex].Properties.Remove(selectedKeyframeTransformVisiblity);
+				keyframeTransforms[selectedKeyIndex].Properties.Remove(selectedKeyframeTransformVisibility);
 			}
 			
 			TransformNode splineNode = (TransformNode)this.Scene.CreateNode(typeof(TransformNode), "ManipulatorSplineTransform");
@@ -637,7 +637,7 @@ namespace Jalnetia.Core.Animation
 		/// <returns>
 		/// A <see cref="TransformNode"/>
 		/// </returns>
-		private TransformNode GetTranformCopy(TransformNode original)
+		private TransformNode GetTransformCopy(TransformNode original)
 		{
 			TransformNode result = (TransformNode)Scene.CreateNode(typeof(TransformNode), "TargetTransformCopy");
 			foreach(Reference r in original.Children)
@@ -787,7 +787,7 @@ namespace Jalnetia.Core.Animation
 		private MaterialNode splineMaterialNode;
 		
 		//Keyframe nodes
-		private Reference selectedKeyframeTransformVisiblity;
+		private Reference selectedKeyframeTransformVisibility;
 		private AutoTransformNode keyframeTransformNode;
 		private MaterialNode keyframeMaterialNode;
 		

@@ -2864,10 +2864,10 @@ namespace Jalnetia.Core.Rendering
     /// Nodes whose manager appears in the list are left out of the bounds. An inverted result
     /// returns null.
     /// </summary>
-    internal Jalnetia.Math.Box ComputeHierarchyBoundingBox(Handle thisId, string exludeManagedByList)
+    internal Jalnetia.Math.Box ComputeHierarchyBoundingBox(Handle thisId, string excludeManagedByList)
     {
       double[] bbox = new double[6];
-      int ret = NativeMethods.EON_NR_ComputeHierarchyBoundingBox3(m_osgGraph, thisId.ID, bbox, exludeManagedByList);
+      int ret = NativeMethods.EON_NR_ComputeHierarchyBoundingBox3(m_osgGraph, thisId.ID, bbox, excludeManagedByList);
       ErrorCodeToException(ret);
       Jalnetia.Math.Box box = Box.CreateFromMinMax(new Vector3(bbox[0], bbox[1], bbox[2]), new Vector3(bbox[3], bbox[4], bbox[5]));
       // This uses the same empty-box rule: an inverted extent on any axis returns null instead of
