@@ -26,14 +26,14 @@ namespace Jalnetia.Core {
 				// The lock is re-entered during fill for base types. Monitor locks are re-entrant,
 				// so building the chain does not deadlock.
 				lock (m_typePropertiesMap) {
-					NodePropertiesDatabase id;
+					NodePropertiesDatabase database;
 					if (!m_typePropertiesMap.ContainsKey(nodeType)) {
-						id = new NodePropertiesDatabase(nodeType);
-						m_typePropertiesMap.Add(nodeType, id);
+						database = new NodePropertiesDatabase(nodeType);
+						m_typePropertiesMap.Add(nodeType, database);
 					} else {
-						id = m_typePropertiesMap[nodeType];
+						database = m_typePropertiesMap[nodeType];
 					}
-					return id;
+					return database;
 				}
 			}
 
@@ -50,18 +50,18 @@ namespace Jalnetia.Core {
 				// A type that declares no properties has LastId = FirstId - 1.
 				int baseLastId = -1;
 				if (thisType.BaseType != null) {
-					NodePropertiesDatabase bid = GetOrCreateTypeProperties(thisType.BaseType);
-					baseLastId = bid.m_lastId;
+					NodePropertiesDatabase baseDatabase = GetOrCreateTypeProperties(thisType.BaseType);
+					baseLastId = baseDatabase.m_lastId;
 				}
 				m_firstId = baseLastId + 1;
 				m_lastId = m_firstId - 1;
 
-				MemberInfo[] mianArray = thisType.FindMembers(
+				MemberInfo[] members = thisType.FindMembers(
 					MemberTypes.Property,
 					BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.GetProperty | BindingFlags.Instance,
 					new MemberFilter(NodePropertyCriteria), null);
 
-				foreach (MemberInfo mi in mianArray) {
+				foreach (MemberInfo mi in members) {
 					NodePropertyInfo npi = new NodePropertyInfo(mi.Name, ++m_lastId, (PropertyInfo)mi);
 					InsertNodePropertyInfo(npi);
 				}
@@ -80,8 +80,8 @@ namespace Jalnetia.Core {
 				}
 				if (inherit) {
 					if (m_type.BaseType != null && m_type != typeof(object)) {
-						NodePropertiesDatabase id = GetOrCreateTypeProperties(m_type.BaseType);
-						foreach (NodePropertyInfo npi in id.Properties(inherit)) {
+						NodePropertiesDatabase baseDatabase = GetOrCreateTypeProperties(m_type.BaseType);
+						foreach (NodePropertyInfo npi in baseDatabase.Properties(inherit)) {
 							yield return npi;
 						}
 					}
@@ -98,8 +98,8 @@ namespace Jalnetia.Core {
 				if (m_nameMap.ContainsKey(name)) {
 					return m_nameMap[name];
 				} else if (inherit && m_type.BaseType != null) {
-					NodePropertiesDatabase id = GetOrCreateTypeProperties(m_type.BaseType);
-					return id.GetPropertyInfoByName(name, inherit);
+					NodePropertiesDatabase baseDatabase = GetOrCreateTypeProperties(m_type.BaseType);
+					return baseDatabase.GetPropertyInfoByName(name, inherit);
 				} else {
 					return null;
 				}
@@ -109,8 +109,8 @@ namespace Jalnetia.Core {
 				if (m_idMap.ContainsKey(id)) {
 					return m_idMap[id];
 				} else if (inherit && m_type.BaseType != null) {
-					NodePropertiesDatabase fc = GetOrCreateTypeProperties(m_type.BaseType);
-					return fc.GetPropertyInfoById(id, inherit);
+					NodePropertiesDatabase baseDatabase = GetOrCreateTypeProperties(m_type.BaseType);
+					return baseDatabase.GetPropertyInfoById(id, inherit);
 				} else {
 					return null;
 				}
