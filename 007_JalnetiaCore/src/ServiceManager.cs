@@ -25,8 +25,8 @@ namespace Jalnetia.Core
   {
     private bool disposed                        = false;
     private Dictionary<Type, Service> m_services = new Dictionary<Type, Service>();
-    private Type m_isCreating                    = null;
-    private Type m_isDisposing                   = null;
+    private Type m_creatingType                  = null;
+    private Type m_disposingType                 = null;
 
     #region Singleton/Constructor pattern
 
@@ -133,7 +133,7 @@ namespace Jalnetia.Core
       IDictionaryEnumerator e = (IDictionaryEnumerator)m_services.GetEnumerator();
       while (e.MoveNext())
       {
-        // Goes through DisposeService so that s_lock is taken and m_isDisposing names the type the
+        // Goes through DisposeService so that s_lock is taken and m_disposingType names the type the
         // service checks for.
         DisposeService((Type)e.Key);
         e = (IDictionaryEnumerator)m_services.GetEnumerator();
@@ -198,7 +198,7 @@ namespace Jalnetia.Core
 
       lock (s_lock)
       {
-        return m_isCreating == serviceType;
+        return m_creatingType == serviceType;
       }
     }
 
@@ -212,7 +212,7 @@ namespace Jalnetia.Core
 
       lock (s_lock)
       {
-        return m_isDisposing == serviceType;
+        return m_disposingType == serviceType;
       }
     }
 
@@ -237,14 +237,14 @@ namespace Jalnetia.Core
         throw new ArgumentNullException("serviceType");
 
       // make isCreating flag to indicate self to self that creating
-      m_isCreating = serviceType;
+      m_creatingType = serviceType;
 
       // check to see if service has already been created
       if (m_services.ContainsKey(serviceType))
         return;
       
       // Calls a static method named Create with no arguments, public or not. An exception from
-      // Create leaves m_isCreating set and nothing added; a type without such a method fails here.
+      // Create leaves m_creatingType set and nothing added; a type without such a method fails here.
       Service serv = (Service)serviceType.InvokeMember(
         "Create", 
           BindingFlags.Public
@@ -255,7 +255,7 @@ namespace Jalnetia.Core
 
       // Add follows the invocation so a failed Create never leaves an entry behind.
       m_services.Add(serviceType, serv);
-      m_isCreating = null;
+      m_creatingType = null;
     }
 
     private void DisposeServiceRaw(Type serviceType)
@@ -264,7 +264,7 @@ namespace Jalnetia.Core
         throw new ArgumentNullException("serviceType");
 
       // make isDisposing flag to indicate self to self that disposing
-      m_isDisposing = serviceType;
+      m_disposingType = serviceType;
 
       // check to see if service has been created
       if (!m_services.ContainsKey(serviceType))
@@ -275,7 +275,7 @@ namespace Jalnetia.Core
       m_services[serviceType].Dispose();
       m_services.Remove(serviceType);
 
-      m_isDisposing = null;
+      m_disposingType = null;
     }
 
     private Service GetServiceRaw(Type serviceType)

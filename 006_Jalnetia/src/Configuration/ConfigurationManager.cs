@@ -16,7 +16,7 @@ namespace Jalnetia.Configuration
         private static readonly object s_singletonLock = new object();
 
         private readonly Dictionary<Type, ConfigurationEntity> m_entities = new Dictionary<Type, ConfigurationEntity>();
-        private Type m_isCreating = null;
+        private Type m_creatingType = null;
 
         private ConfigurationManager()
         {
@@ -76,7 +76,7 @@ namespace Jalnetia.Configuration
                     return;
                 }
 
-                m_isCreating = entityType;
+                m_creatingType = entityType;
                 try
                 {
                     ConfigurationEntity entity = (ConfigurationEntity)entityType.InvokeMember(
@@ -87,7 +87,7 @@ namespace Jalnetia.Configuration
                 }
                 finally
                 {
-                    m_isCreating = null;
+                    m_creatingType = null;
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace Jalnetia.Configuration
         {
             lock (m_entities)
             {
-                return m_isCreating == entityType;
+                return m_creatingType == entityType;
             }
         }
 
