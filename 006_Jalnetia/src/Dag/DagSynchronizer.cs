@@ -133,10 +133,10 @@ namespace Jalnetia.Dag
 
 							foreach (DagNode child in copyChildren.Keys)
 							{
-								DagNode delchild;
-								if(!objdict.ContainsValue(child) && !AddDelayedDelete(child, r.Node, fieldName, objdict, out delchild))
+								DagNode leftNode;
+								if(!objdict.ContainsValue(child) && !AddDelayedDelete(child, r.Node, fieldName, objdict, out leftNode))
 								{
-									CompareSyncTreeStructures(delchild, child, objdict);
+									CompareSyncTreeStructures(leftNode, child, objdict);
 								}
 							}
 						}

@@ -1592,15 +1592,15 @@ namespace Jalnetia.Core.Visuals
 					TypeToGLSLTypeMap = new Dictionary<Type, GLSLType>();
 					// The map is derived from MapFromGLSLType over every enum value, so the two
 					// mappings stay in step when a case is added there.
-					var names = Enum.GetValues(typeof(GLSLType));
-					foreach (GLSLType name in names)
+					var glslTypes = Enum.GetValues(typeof(GLSLType));
+					foreach (GLSLType glslType in glslTypes)
 					{
 						try
 						{
-							var t = MapFromGLSLType(name);
+							var t = MapFromGLSLType(glslType);
 							// Types several GLSL types share (int[], bool[], Reference) keep the first.
 							if (!TypeToGLSLTypeMap.ContainsKey(t))
-								TypeToGLSLTypeMap.Add(t, name);
+								TypeToGLSLTypeMap.Add(t, glslType);
 						}
 						catch (NotImplementedException)
 						{
