@@ -353,15 +353,15 @@ namespace Jalnetia.Core
 		public virtual void SwitchToWindowMode(WindowMode mode)
 		{
 			WindowManagerService windowManager = WindowManagerService.Instance;
-			View wmDeferredView = windowManager.MainWindow;
+			View mainWindow = windowManager.MainWindow;
 
 			if (mode == WindowMode.FullScreen)
 			{
-				wmDeferredView.Fullsize = true;
+				mainWindow.Fullsize = true;
 			}
 			else if (mode == WindowMode.Window)
 			{
-				wmDeferredView.Fullsize = false;
+				mainWindow.Fullsize = false;
 			}
 		}
 
@@ -370,9 +370,9 @@ namespace Jalnetia.Core
 			get
 			{
 				WindowManagerService windowManager = WindowManagerService.Instance;
-				View wmDeferredView = windowManager.MainWindow;
+				View mainWindow = windowManager.MainWindow;
 
-				if (wmDeferredView.Fullsize)
+				if (mainWindow.Fullsize)
 				{
 					return WindowMode.FullScreen;
 				}
@@ -430,8 +430,8 @@ namespace Jalnetia.Core
 		private void ToggleFullscreen()
 		{
 			WindowManagerService windowManager = WindowManagerService.Instance;
-			View wmDeferredView = windowManager.MainWindow;
-			wmDeferredView.Fullsize = !wmDeferredView.Fullsize;
+			View mainWindow = windowManager.MainWindow;
+			mainWindow.Fullsize = !mainWindow.Fullsize;
 		}
 
 		/// <summary>

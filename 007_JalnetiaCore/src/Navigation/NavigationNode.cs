@@ -822,12 +822,12 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
       // orbit point, which is why DoOrbit keeps rho 0.05 rad away from the poles.
       Vector3 aZ = aNewPos - myLookAtPoint;
       aZ = aZ.Normalize();
-      Vector3 X1 = Vector3.CrossProduct(myDerivedUp, aZ);
-      X1 = X1.Normalize();
-      Vector3 X2 = Vector3.CrossProduct(aZ, X1);
-      X2 = X2.Normalize();
+      Vector3 aXAxis = Vector3.CrossProduct(myDerivedUp, aZ);
+      aXAxis = aXAxis.Normalize();
+      Vector3 aYAxis = Vector3.CrossProduct(aZ, aXAxis);
+      aYAxis = aYAxis.Normalize();
 
-      Matrix3 m = Matrix3.CreateFromColumns(X1, X2, aZ);
+      Matrix3 m = Matrix3.CreateFromColumns(aXAxis, aYAxis, aZ);
       Quaternion aNewOrientation = new Quaternion(m);
 
       // Picking a new orbit point does not snap the camera. Instead, this frame's computed pose
@@ -993,12 +993,12 @@ public class NavigationNode : GroupNode, ITransform, INavigationNode, IRemotable
       // size on screen. Example: at 10 units the scale is 0.165.
       double aScaleAmount = aZAxis.Length() * 0.0165;
       aZAxis = aZAxis.Normalize();
-      Vector3 X1 = Vector3.CrossProduct(myDerivedUp, aZAxis);
-      X1 = X1.Normalize();
-      Vector3 X2 = Vector3.CrossProduct(aZAxis, X1);
-      X2 = X2.Normalize();
+      Vector3 aXAxis = Vector3.CrossProduct(myDerivedUp, aZAxis);
+      aXAxis = aXAxis.Normalize();
+      Vector3 aYAxis = Vector3.CrossProduct(aZAxis, aXAxis);
+      aYAxis = aYAxis.Normalize();
 
-      Matrix3 m = Matrix3.CreateFromColumns(X1, X2, aZAxis);
+      Matrix3 m = Matrix3.CreateFromColumns(aXAxis, aYAxis, aZAxis);
       Quaternion aOrientation = new Quaternion(m);
 
       myOrbitPointCursorVisibility.Visible.Value = true;
