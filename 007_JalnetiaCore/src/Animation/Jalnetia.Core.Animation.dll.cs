@@ -170,15 +170,15 @@ namespace Jalnetia.Core.Animation {
 		{
 			// The indexer throws KeyNotFoundException when no keyframe exists at currentTime.
 			int index = m_keyframes.IndexOfKey( currentTime );
-			QuaternionKeyframe load = m_keyframes[currentTime];
+			QuaternionKeyframe original = m_keyframes[currentTime];
 
-			QuaternionKeyframe metadata = new QuaternionKeyframe( destinationTime, load.Value, load.Tension, load.Continuity, load.Bias );
+			QuaternionKeyframe keyframe = new QuaternionKeyframe( destinationTime, original.Value, original.Tension, original.Continuity, original.Bias );
 
 			// The keyframe is removed without rebasing and inserted at destinationTime; when the
 			// moved keyframe was the first, the whole list is rebased afterwards. Example: keys
 			// 0, 1, 3; moving 0 to 2 gives 1, 2, 3, rebased to 0, 1, 2.
 			this.m_keyframes.Remove( currentTime );
-			this.SetKeyframe( metadata );
+			this.SetKeyframe( keyframe );
 			if( index == 0 )
 			{
 				UpdateList();
@@ -188,12 +188,12 @@ namespace Jalnetia.Core.Animation {
 		public static SortedList<double, QuaternionKeyframe> MoveKeyframe( SortedList<double, QuaternionKeyframe> list, double currentTime, double destinationTime )
 		{
 			int index = list.IndexOfKey( currentTime );
-			QuaternionKeyframe load = list[currentTime];
+			QuaternionKeyframe original = list[currentTime];
 
-			QuaternionKeyframe metadata = new QuaternionKeyframe( destinationTime, load.Value, load.Tension, load.Continuity, load.Bias );
+			QuaternionKeyframe keyframe = new QuaternionKeyframe( destinationTime, original.Value, original.Tension, original.Continuity, original.Bias );
 
 			list.Remove( currentTime );
-			list = SetKeyframe( list, metadata );
+			list = SetKeyframe( list, keyframe );
 			if( index == 0 )
 			{
 				list = UpdateList( list );
@@ -286,11 +286,11 @@ namespace Jalnetia.Core.Animation {
 			double removed = firstKey.Time;
 
 			SortedList<double, QuaternionKeyframe> tempList = new SortedList<double, QuaternionKeyframe>();
-			QuaternionKeyframe metadata;
+			QuaternionKeyframe keyframe;
 			foreach( QuaternionKeyframe item in this.m_keyframes.Values )
 			{
-				metadata = new QuaternionKeyframe( item.Time - removed, item.Value, item.Tension, item.Continuity, item.Bias );
-				tempList.Add( metadata.Time, metadata );
+				keyframe = new QuaternionKeyframe( item.Time - removed, item.Value, item.Tension, item.Continuity, item.Bias );
+				tempList.Add( keyframe.Time, keyframe );
 			}
 
 			this.m_keyframes = tempList;
@@ -308,11 +308,11 @@ namespace Jalnetia.Core.Animation {
 			double removed = firstKey.Time;
 
 			SortedList<double, QuaternionKeyframe> tempList = new SortedList<double, QuaternionKeyframe>();
-			QuaternionKeyframe metadata;
+			QuaternionKeyframe keyframe;
 			foreach( QuaternionKeyframe item in list.Values )
 			{
-				metadata = new QuaternionKeyframe( item.Time - removed, item.Value, item.Tension, item.Continuity, item.Bias );
-				tempList.Add( metadata.Time, metadata );
+				keyframe = new QuaternionKeyframe( item.Time - removed, item.Value, item.Tension, item.Continuity, item.Bias );
+				tempList.Add( keyframe.Time, keyframe );
 			}
 
 			return tempList;
