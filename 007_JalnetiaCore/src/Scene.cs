@@ -1118,25 +1118,25 @@ namespace Jalnetia.Core
 
             // SceneParents is enumerated once to test for emptiness and then again from the start
             // to recurse.
-            IEnumerator<Node> siE = node.SceneParents.GetEnumerator();
+            IEnumerator<Node> sceneParents = node.SceneParents.GetEnumerator();
 
             // A node with no scene parent ends one path; the collected leaf-to-top list is
             // reversed so the path reads top-down.
-            if (!siE.MoveNext())
+            if (!sceneParents.MoveNext())
             {
-                List<Node> nice = new List<Node>(travelInfo.CurrentPath);
-                nice.Reverse();
-                result.Add(NodePathFromNodelist(nice));
+                List<Node> path = new List<Node>(travelInfo.CurrentPath);
+                path.Reverse();
+                result.Add(NodePathFromNodelist(path));
             }
             else
             {
-                siE = node.SceneParents.GetEnumerator();
-                while (siE.MoveNext())
+                sceneParents = node.SceneParents.GetEnumerator();
+                while (sceneParents.MoveNext())
                 {
                     // Each parent branch yields its own path, so a node reachable through two
                     // parents returns two NodePaths. A cycle in SceneParents would recurse without
                     // end.
-                    result.AddRange(GetNodePathsRaw(siE.Current, travelInfo));
+                    result.AddRange(GetNodePathsRaw(sceneParents.Current, travelInfo));
                 }
             }
             // The node is popped so the shared CurrentPath is correct again for sibling branches.
