@@ -69,7 +69,7 @@ namespace Jalnetia.Core.Rendering
 		/// A shape's Geometry field is a property, not a child link, so removing it clears the
 		/// shape's properties instead of calling RemoveChild.
 		/// </summary>
-		private static void applyRemoveChild(NativeRenderer nr, Handle nodeID, Type typeName, Handle parentID, Type parentType, string parentField)
+		private static void applyRemoveChild(NativeRenderer nr, Handle nodeID, Type nodeType, Handle parentID, Type parentType, string parentField)
 		{
 			if (typeof(ShapeNode).IsAssignableFrom(parentType) && parentField == "Geometry")
 			{
