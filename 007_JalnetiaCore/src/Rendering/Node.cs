@@ -470,7 +470,7 @@ namespace Jalnetia.Core.Rendering
                     System.Diagnostics.Trace.Assert(null != p);
                     System.Diagnostics.Trace.Assert(null != p.first);
 
-                    string s = p.first as string;
+                    string fieldName = p.first as string;
                     if (p.second != null)
                     {
                         // A child entry is either a list of nodes (Children, SubMaterials,
@@ -478,30 +478,30 @@ namespace Jalnetia.Core.Rendering
                         // ignored.
                         if (p.second is System.Collections.IList)
                         {
-                            System.Collections.IList child = p.second as System.Collections.IList;
-                            System.Diagnostics.Trace.Assert(null != child);
+                            System.Collections.IList childNodes = p.second as System.Collections.IList;
+                            System.Diagnostics.Trace.Assert(null != childNodes);
 
                             // Elements are cast to INode by foreach, so a list holding anything
                             // other than INode would throw here.
-                            foreach (INode t in child)
+                            foreach (INode t in childNodes)
                             {
                                 if (t != null)
                                 {
                                     System.Diagnostics.Trace.Assert(null != t);
                                     Node c = BuildDag(t, objdict);
-                                    if (null != c) dagnode.AddChild(s, c);
+                                    if (null != c) dagnode.AddChild(fieldName, c);
                                 }
                             }
                         }
                         else if (p.second is INode)
                         {
                             Node c = BuildDag(p.second as INode, objdict);
-                            if (null != c) dagnode.AddChild(s, c);
+                            if (null != c) dagnode.AddChild(fieldName, c);
                         }
                         else if (p.second is Resource)
                         {
                             Node c = BuildDag(p.second as Resource, objdict);
-                            if (null != c) dagnode.AddChild(s, c);
+                            if (null != c) dagnode.AddChild(fieldName, c);
                         }
                     }
                 }
