@@ -30,7 +30,7 @@ namespace Jalnetia.Core.Rendering
 	}
 
 	/// <summary>
-	/// Key that unique identifies a SceneNode, along with the owning Scene.</summary>
+	/// A child entry of a node: the field name (first) and the child or list of children (second).</summary>
 	internal class Pair
 	{
 		public Pair (object f, object s)
