@@ -33,12 +33,12 @@ namespace Jalnetia.Core
             
         }
 
-        public void Scale(Node n, Vector3 scale, TransformAffectMode modw) { }
+        public void Scale(Node n, Vector3 scale, TransformAffectMode mode) { }
 
-        public void ShearXY(Node n, double factor, TransformAffectMode modw) { }
+        public void ShearXY(Node n, double factor, TransformAffectMode mode) { }
 
-        public void ShearXZ(Node n, double factor, TransformAffectMode modw) { }
+        public void ShearXZ(Node n, double factor, TransformAffectMode mode) { }
 
-        public void ShearYZ(Node n, double factor, TransformAffectMode modw) { }
+        public void ShearYZ(Node n, double factor, TransformAffectMode mode) { }
     }
 }

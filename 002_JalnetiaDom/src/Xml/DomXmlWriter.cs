@@ -772,8 +772,8 @@ namespace Jalnetia.Dom.Xml
 
         private ReferenceInstance CreateNiceReferenceInstance( NodeInstance parent, NodeInstance ni )
         {
-            string type = CreateNiceReferenceInstanceTargetPath(parent, ni);
-            ReferenceInstance ri = new ReferenceInstance(type);
+            string targetPath = CreateNiceReferenceInstanceTargetPath(parent, ni);
+            ReferenceInstance ri = new ReferenceInstance(targetPath);
             ri.AddTypeScene();
             ri.AddTypeVisual();
             return ri;

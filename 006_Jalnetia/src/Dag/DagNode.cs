@@ -55,14 +55,14 @@ namespace Jalnetia.Dag
 		/// Child lists are SortedLists keyed by node, so a DagNode child must be IComparable or
 		/// adding a second child throws. Duplicate adds are ignored.
 		/// </summary>
-		public void AddChild(string childenFieldName, DagNode child)
+		public void AddChild(string childrenFieldName, DagNode child)
 		{
-			if(!m_childrenFields.Contains(childenFieldName))
+			if(!m_childrenFields.Contains(childrenFieldName))
 			{
-				m_childrenFields.Add(childenFieldName, new SortedList());
+				m_childrenFields.Add(childrenFieldName, new SortedList());
 			}
 		
-			SortedList fieldlist = m_childrenFields[childenFieldName] as SortedList;
+			SortedList fieldlist = m_childrenFields[childrenFieldName] as SortedList;
 			if (fieldlist.ContainsKey(child) == false)
 			{
 				// Right now, we don't have a use for the ordered integer, so the value is set to null.

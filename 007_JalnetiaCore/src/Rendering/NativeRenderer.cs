@@ -497,7 +497,7 @@ namespace Jalnetia.Core.Rendering
       internal static extern int EON_NR_SetSphereProperties(nint hSG, uint thisId, float radius);
 
       [DllImport(m_nativeRendererDll)]
-      internal static extern int EON_NR_SetIndexedSetCoordinates(nint hSG, uint thisId, uint corrdinatesID);
+      internal static extern int EON_NR_SetIndexedSetCoordinates(nint hSG, uint thisId, uint coordinatesID);
 
       [DllImport(m_nativeRendererDll)]
       internal static extern int EON_NR_SetIndexedSetColors(nint hSG, uint thisId, uint colorsID);
@@ -1798,9 +1798,9 @@ namespace Jalnetia.Core.Rendering
       ErrorCodeToException(ret);
     }
 
-    public void SetIndexedSetCoordinates(Handle thisId, Handle corrdinatesID)
+    public void SetIndexedSetCoordinates(Handle thisId, Handle coordinatesID)
     {
-      int ret = NativeMethods.EON_NR_SetIndexedSetCoordinates(m_osgGraph, thisId.ID, corrdinatesID.ID);
+      int ret = NativeMethods.EON_NR_SetIndexedSetCoordinates(m_osgGraph, thisId.ID, coordinatesID.ID);
       ErrorCodeToException(ret);
     }
 
