@@ -175,8 +175,6 @@ namespace Jalnetia.Core.Sensors
 		public event EventHandler<KeyboardSensorNodeKeyEventArgs> KeyReleased;
 
 		public event EventHandler<KeyboardSensorNodeKeyEventArgs> KeyPressed;
-
-		private bool myIsStarted;
 		#endregion Members
 
 		#region Methods
@@ -198,7 +196,7 @@ namespace Jalnetia.Core.Sensors
 		/// </summary>
 		private void Instance_InputSystemsRecreated(object sender, EventArgs e)
 		{
-			if (!myIsStarted)
+			if (CurrentRunState != Jalnetia.RunStateSystem.RunState.Started)
 			{
 				return;
 			}
@@ -212,7 +210,6 @@ namespace Jalnetia.Core.Sensors
 		/// </summary>
 		protected override bool OnStart()
 		{
-			myIsStarted = true;
 			PeripheralService.Instance.Keyboard.KeyboardPressEvent += new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardPressEvent);
 			PeripheralService.Instance.Keyboard.KeyboardReleaseEvent += new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardReleaseEvent);
 			WindowManagerService.Instance.KeyboardEvent += new EventHandler<KeyboardEventArgs>(myWindowManagerService_KeyboardEvent);
@@ -224,7 +221,6 @@ namespace Jalnetia.Core.Sensors
 			PeripheralService.Instance.Keyboard.KeyboardPressEvent -= new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardPressEvent);
 			PeripheralService.Instance.Keyboard.KeyboardReleaseEvent -= new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardReleaseEvent);
 			WindowManagerService.Instance.KeyboardEvent -= new EventHandler<KeyboardEventArgs>(myWindowManagerService_KeyboardEvent);
-			myIsStarted = false;
 			return base.OnPause();
 		}
 
@@ -233,7 +229,6 @@ namespace Jalnetia.Core.Sensors
 			PeripheralService.Instance.Keyboard.KeyboardPressEvent -= new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardPressEvent);
 			PeripheralService.Instance.Keyboard.KeyboardReleaseEvent -= new EventHandler<MouseKeyboardEventData>(myKeyboardDevice_KeyboardReleaseEvent);
 			WindowManagerService.Instance.KeyboardEvent -= new EventHandler<KeyboardEventArgs>(myWindowManagerService_KeyboardEvent);
-			myIsStarted = false;
 			return base.OnStop();
 		}
 
