@@ -252,9 +252,7 @@ namespace Jalnetia.Core.Overlay
 				// The flag makes the leave event and the intersect restart fire once when the
 				// cursor exits, not on every move outside.
 				if ( myHoveringFlag ) {
-					IntersectService.Instance.OverOverlay = false;
-					IntersectService.Instance.TryStart();
-					myHoveringFlag = false;
+					EndHover();
 					if ( ButtonNodeLeaveEvent != null ) {
 						ButtonNodeLeaveEvent( this, EventArgs.Empty );
 					}
@@ -262,6 +260,13 @@ namespace Jalnetia.Core.Overlay
 			}
 		}
 		
+		// Gives picking back to the intersect service at the end of a hover.
+		private void EndHover() {
+			IntersectService.Instance.OverOverlay = false;
+			IntersectService.Instance.TryStart();
+			myHoveringFlag = false;
+		}
+
 		private void Instance_RightButtonClickedEvent(object sender, MouseEventArgs e) {
 			if ( RenderService.Instance.NativeRenderer.WidgetHitTest( this.Handle, 
 																												e.CursorXPosition, 
@@ -309,9 +314,7 @@ namespace Jalnetia.Core.Overlay
 			WindowManagerService.Instance.RightButtonClickedEvent -= Instance_RightButtonClickedEvent;
 			WindowManagerService.Instance.CursorMoveEvent -= Instance_CursorMoveEvent;
 			if ( myHoveringFlag ) {
-				IntersectService.Instance.OverOverlay = false;
-				IntersectService.Instance.TryStart();
-				myHoveringFlag = false;
+				EndHover();
 			}
 			return base.OnPause();
 		}
@@ -322,9 +325,7 @@ namespace Jalnetia.Core.Overlay
 			WindowManagerService.Instance.RightButtonClickedEvent -= Instance_RightButtonClickedEvent;
 			WindowManagerService.Instance.CursorMoveEvent -= Instance_CursorMoveEvent;
 			if ( myHoveringFlag ) {
-				IntersectService.Instance.OverOverlay = false;
-				IntersectService.Instance.TryStart();
-				myHoveringFlag = false;
+				EndHover();
 			}
 			return base.OnStop();
 		}
