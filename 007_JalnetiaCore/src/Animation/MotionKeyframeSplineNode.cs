@@ -365,11 +365,12 @@ namespace Jalnetia.Core.Animation
 			
 			// The selection is clamped to the last key common to both lists; with no keys it
 			// becomes -1, and it goes back to the first key once keys are added again.
-			if(selectedKeyIndex.Value >= System.Math.Min(vectorKeyframes.Count, rotationKeyframes.Count))
+			int keyCount = System.Math.Min(vectorKeyframes.Count, rotationKeyframes.Count);
+			if(selectedKeyIndex.Value >= keyCount)
 			{
-				selectedKeyIndex.Value = System.Math.Min(vectorKeyframes.Count, rotationKeyframes.Count)-1;
+				selectedKeyIndex.Value = keyCount-1;
 			}
-			else if(selectedKeyIndex.Value < 0 && System.Math.Min(vectorKeyframes.Count, rotationKeyframes.Count) > 0)
+			else if(selectedKeyIndex.Value < 0 && keyCount > 0)
 			{
 				selectedKeyIndex.Value = 0;
 			}
