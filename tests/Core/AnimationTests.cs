@@ -398,35 +398,15 @@ namespace Jalnetia.Tests.Core
                 Assert.EndsWith(" 3 4 0", Field(tree.Values.Single(l => l.Contains(" Coordinates ")), "values"));
                 Assert.Equal(new Vector3(3, 4, 0), manipulator.Transform.Translation);
                 Assert.Equal(keys[2], spline.SelectedKeyHandle.Value);
-            });
-        }
 
-        [Fact]
-        public void MotionSplineWithoutKeysDrawsNothingAndDrawsKeysAddedLater()
-        {
-            TransformNode box = null;
-            VectorKeyframeNode moves = null;
-            RotationKeyframeNode turns = null;
-            MotionKeyframeNode motion = null;
-            MotionKeyframeSplineNode spline = null;
-            Run(app =>
-            {
-                box = app.Child(app.Child(app.Scene.Root, new GroupNode("Document")), new TransformNode("Box"));
-                moves = app.Add(new VectorKeyframeNode());
-                turns = app.Add(new RotationKeyframeNode());
-                motion = app.Add(new MotionKeyframeNode());
-                motion.Translation.Value = Reference.Create(moves);
-                motion.Rotation.Value = Reference.Create(turns);
-                spline = app.Child(app.Scene.Root, new MotionKeyframeSplineNode());
-            },
-            app =>
-            {
-                // With no keys nothing is drawn.
+                // With every key removed nothing is drawn, and a key added again is drawn and
+                // selected.
                 Change(() =>
                 {
-                    spline.MotionKeyframeNode.Value = Reference.Create(motion);
-                    spline.TargetTransformNode.Value = Reference.Create(box);
+                    moves.KeyframeList.Clear();
+                    turns.KeyframeList.Clear();
                 });
+                Assert.True(SpinWait.SpinUntil(() => !moves.KeyframesHasChanged.Value && !turns.KeyframesHasChanged.Value, 5000));
                 Assert.Empty(InputScene.Sim(() => spline.KeyframeHandles.ToList()));
                 Change(() =>
                 {
@@ -434,7 +414,8 @@ namespace Jalnetia.Tests.Core
                     turns.KeyframeList.Add(new QuaternionKeyframe(0, new Rotation().GetQuaternion()));
                 });
                 Assert.True(SpinWait.SpinUntil(() => !moves.KeyframesHasChanged.Value && !turns.KeyframesHasChanged.Value, 5000));
-                Assert.Single(InputScene.Sim(() => spline.KeyframeHandles.ToList()));
+                keys = InputScene.Sim(() => spline.KeyframeHandles.ToList());
+                Assert.Equal(keys.Single(), spline.SelectedKeyHandle.Value);
             });
         }
     }

@@ -145,20 +145,6 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
-        public void AHiddenNodeIsLeftOutUnderEachOfItsParents()
-        {
-            GroupNode hidden = null;
-            Run(app =>
-            {
-                GroupNode first = app.Child(app.Scene.Root, new GroupNode("First"));
-                GroupNode second = app.Child(app.Scene.Root, new GroupNode("Second"));
-                hidden = app.Child(first, new GroupNode("Hidden"));
-                second.AddChild(hidden);
-                app.Property(hidden, new VisibilityNode("Off")).Visible.Value = false;
-            }, app => Assert.False(Renderer().ContainsKey(hidden.Handle.ID)));
-        }
-
-        [Fact]
         public void SceneNodesAreCreatedChangedAndDeletedInTheRenderer()
         {
             TransformNode frame = null;
@@ -381,6 +367,7 @@ namespace Jalnetia.Tests.Core
                 hiddenFrame.Transform = new Transform(new Vector3(20, 0, 0));
                 app.Property(hiddenFrame, new ShapeNode("HiddenShape")).Geometry.Value = RenderTestApp.Ref(app.Add(new SphereNode("Sphere")));
                 app.Property(hiddenFrame, new VisibilityNode("Visibility", false));
+                world.AddChild(hiddenFrame);
                 eye = app.Child(app.Scene.Root, new TransformNode("Eye"));
                 eye.Transform = new Transform(new Vector3(5, 0, 10));
                 camera = app.Property(eye, new CameraNode("Camera"));
@@ -417,7 +404,7 @@ namespace Jalnetia.Tests.Core
                 Assert.Equal(new Vector3(4, -1, -1), new Vector3(bounds.MinX, bounds.MinY, bounds.MinZ));
                 Assert.Equal(new Vector3(6, 1, 1), new Vector3(bounds.MaxX, bounds.MaxY, bounds.MaxZ));
                 Assert.Null(RenderService.Instance.ComputeHierarchyBoundingBox(eye.Handle));
-                // A hidden branch never reaches the renderer.
+                // A hidden branch never reaches the renderer, under either of its parents.
                 var unknown = Assert.Throws<InvalidOperationException>(() => RenderService.Instance.ComputeHierarchyBoundingBox(hiddenFrame.Handle));
                 Assert.IsType<InvalidNodeIDSceneGraphNativeRendererException>(unknown.InnerException);
             });
