@@ -168,9 +168,8 @@ namespace Jalnetia.Dom {
             }
         }
         /// <summary>
-        /// Makes the node a top-level child or removes it. Adding a node already present does
-        /// nothing; removing a node not present appends it instead, because the loop falls through
-        /// to Add.
+        /// Makes the node a top-level child or removes it. Adding a node already present, or
+        /// removing a node not present, does nothing.
         /// </summary>
         public void SetAsRootChild(NodeInstance node, bool asRoot) {
             PropertyValue pv = m_rootNode.Properties["Children"].Value;
@@ -183,11 +182,14 @@ namespace Jalnetia.Dom {
                             return;
                         } else {
                             pv.RemoveAt(i);
+                            UpdateTimestamp();
                             return;
                         }
                     }
                 }
             }
+            if (!asRoot)
+                return;
             pv.Add(
                 new ReferenceInstance(
                     ReferenceInstance.SourceType.Instance,

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Jalnetia.Core.Visuals;
 using Jalnetia.Dom;
@@ -45,6 +46,33 @@ namespace Jalnetia.Tests.Dom
 			System.Threading.Tasks.Task<bool> longName = System.Threading.Tasks.Task.Run(() => Document.IsValidNamespace("ApartmentLivingRoomWithFurniture-v2"));
 			Assert.True(longName.Wait(5000));
 			Assert.False(longName.Result);
+		}
+
+		[Fact]
+		public void ValuesOfReferenceAndUniformTypeMetaTextNodeDefinitionsAndOrphansAreRead()
+		{
+			Document doc = DomDocuments.Read(DomDocuments.Head + "<Node name='Later'/><Application name='A'><Interface/><Scene>" +
+				"<Group name='G'><Meta><Description>d</Description><Icon>i</Icon><Custom name='c'>v</Custom></Meta>" +
+				"<Property name='R'><Value type='ReferenceValue' target='#x'/></Property>" +
+				"<Property name='U'><Value type='UniformValue' name='u'><FloatValue>0.5</FloatValue></Value></Property></Group>" +
+				"<Orphans><Group name='O'/></Orphans></Scene></Application></Jalnetia>");
+			SceneGraphInstance sg = DomDocuments.SceneOf(doc);
+			NodeInstance group = sg.Nodes[0];
+
+			Assert.IsType<ApplicationDefinition>(Assert.Single(doc.TypeDefinitions));
+			Assert.Equal("c", Assert.Single(group.Meta.CustomMeta).Name);
+			ReferenceInstance reference = Assert.IsType<ReferenceInstance>(group.GetSimpleValue("R"));
+			Assert.Equal("#x", reference.Target);
+			Assert.Empty(reference.Type);
+			Uniform uniform = Assert.IsType<Uniform>(group.GetSimpleValue("U"));
+			Assert.Equal(new object[] { "u", GLSLType.Float, 0.5f }, new[] { uniform.Name, uniform.GLSLType, uniform.Value });
+			Assert.Equal(new[] { "G", "O" }, sg.Nodes.Select(n => n.Name));
+			Assert.Equal(new[] { "G" }, sg.RootChildren.Select(n => n.Name));
+
+			Jalnetia.Timing.Timestamp before = sg.Timestamp;
+			sg.SetAsRootChild(group, false);
+			Assert.Empty(sg.RootChildren);
+			Assert.NotSame(before, sg.Timestamp);
 		}
 
 		[Fact]

@@ -581,11 +581,12 @@ namespace Jalnetia.Dom.Xml
         protected Uniform readUniform(SceneGraphInstance sg)
         {
             String name = this.reader.GetAttribute("name");
-            String typeString = this.reader.GetAttribute("type");
+            // On a Value element the type attribute names the value type, not the GLSL type.
+            String typeString = this.reader.Name == "Value" ? null : this.reader.GetAttribute("type");
 
             // The name and type attributes are read first, because ReadStartElement moves the
-            // reader off them.
-            reader.ReadStartElement("UniformValue");
+            // reader off them. The element is a UniformValue, or a Value of that type.
+            reader.ReadStartElement();
 
             List<object> l = new List<object>();
             while (this.reader.NodeType == XmlNodeType.Element)
@@ -656,7 +657,8 @@ namespace Jalnetia.Dom.Xml
         /// <returns>ReferenceInstance</returns>
         protected ReferenceInstance readReference(SceneGraphInstance sg)
         {
-            string valueType = this.reader.GetAttribute("type");
+            // On a Value element the type attribute names the value type, not the reference types.
+            string valueType = this.reader.Name == "Value" ? null : this.reader.GetAttribute("type");
             if (valueType != null)
                 valueType = valueType.Trim();
             else
@@ -676,14 +678,14 @@ namespace Jalnetia.Dom.Xml
             }
 
             // The attributes must be read before this check, because ReadStartElement moves the
-            // reader off them.
+            // reader off them. The element is a ReferenceValue, or a Value of that type.
             if (reader.IsEmptyElement)
             {
-                reader.ReadStartElement("ReferenceValue");// an empty element
+                reader.ReadStartElement();// an empty element
                 return reference;
             }
 
-            reader.ReadStartElement("ReferenceValue");
+            reader.ReadStartElement();
             NodeInstance nodeInstance = tryReadNodeInstance(sg);
             if (nodeInstance != null)
             {
@@ -961,8 +963,8 @@ namespace Jalnetia.Dom.Xml
                         meta.CustomMeta.Add(c);
                         break;
                     case "Description":
-                        break;
                     case "Icon":
+                        reader.Skip();
                         break;
                 }
 
@@ -2017,8 +2019,11 @@ namespace Jalnetia.Dom.Xml
                 else if (this.reader.Name == "Node")
                 {
                     TypeDefinition n = readNodeDef();
-                    SetBeginEnd(n);
-                    Document.TypeDefinitions.Add(n);
+                    if (n != null)
+                    {
+                        SetBeginEnd(n);
+                        Document.TypeDefinitions.Add(n);
+                    }
                 }
                 else if (this.reader.Name == "Interface")
                 {
