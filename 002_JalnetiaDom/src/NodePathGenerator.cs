@@ -73,10 +73,9 @@ namespace Jalnetia.Dom
                 {
                     NodeInstancePath toPath = toPaths[toidx];
 
-                    // Leaves the inner loop for this fromPath, so the remaining toPaths are
-                    // skipped. If every pair stops here, bestParts stays null.
+                    // Skips this toPath only; another path to the same node may go around fromNode.
                     if (toPath.Contains(fromNode)) // Cannot point back to self or child nodes...
-                        break;
+                        continue;
                     
                     int len = System.Math.Min(fromPath.Count, toPath.Count);
                     int same = 0;
@@ -114,6 +113,8 @@ namespace Jalnetia.Dom
                 }
             }
             
+            if (bestParts == null)
+                throw new NodePathException("Every path to " + toNode.Name + " passes through " + fromNode.Name);
             return new NodePath(bestParts.ToArray());
         }
     }

@@ -47,6 +47,17 @@ namespace Jalnetia.Tests.Dom
 		}
 
 		[Fact]
+		public void ARelativePathGoesAroundTheSourceAndNoneLeadsOnlyBelowIt()
+		{
+			SceneGraphInstance sg = DomDocuments.SceneOf(DomDocuments.ReadScene("<Group name='A'><Group name='B'/><Group name='D'/></Group><Group name='C'><ReferenceValue type='scene' target='/A/B'/></Group>"));
+			NodePathResolver.ResolveAndReplacePathsToNodeInstance(sg);
+			NodeInstance a = sg.FindNodeByPath("/A");
+
+			Assert.Equal("..Root/C/B", NodePathGenerator.ComputeRelativePath(sg, a, sg.FindNodeByPath("/A/B")).ToString());
+			Assert.Throws<NodePathException>(() => NodePathGenerator.ComputeRelativePath(sg, a, sg.FindNodeByPath("/A/D")));
+		}
+
+		[Fact]
 		public void NodeTypesAndPropertiesResolveAgainstCoreNodesAndUnknownTypesAreReported()
 		{
 			Document doc = DomDocuments.ReadScene("<Node type='TextBlock' name='Text'/><Camera/><Group/><Node type='Nothing'/>");
