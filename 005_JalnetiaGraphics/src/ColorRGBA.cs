@@ -284,14 +284,13 @@ public class ColorRGBA : ColorRGB
     /// <returns>The converted color value.</returns>
     public static ColorRGBA sRGBFromscRGB(ColorRGBA scRGBColor)
     {
-        // Alpha goes through the same curve as the colors. The curve maps [0,1] into [0,1], so the
-        // alpha check passes for alpha in that range. A null argument throws
+        // Alpha is opacity, not a color, so it is kept as it is. A null argument throws
         // NullReferenceException.
         return new ColorRGBA(
             (float)ColorRGB.CsrgbFromLinear(scRGBColor.Red),
             (float)ColorRGB.CsrgbFromLinear(scRGBColor.Green),
             (float)ColorRGB.CsrgbFromLinear(scRGBColor.Blue),
-            (float)ColorRGB.CsrgbFromLinear(scRGBColor.m_alpha)
+            scRGBColor.m_alpha
         );
     }
 
@@ -302,13 +301,12 @@ public class ColorRGBA : ColorRGB
     /// <returns>Converted color value.</returns>
     public static ColorRGBA scRGBFromsRGB(ColorRGBA sRGBColor)
     {
-        // The decoding curve also maps [0,1] into [0,1], so the alpha check holds the same way
-        // here.
+        // Alpha is kept as it is here too.
         return new ColorRGBA(
             (float)ColorRGB.LinearFromKsrgb(sRGBColor.Red),
             (float)ColorRGB.LinearFromKsrgb(sRGBColor.Green),
             (float)ColorRGB.LinearFromKsrgb(sRGBColor.Blue),
-            (float)ColorRGB.LinearFromKsrgb(sRGBColor.m_alpha)
+            sRGBColor.m_alpha
         );
     }
 

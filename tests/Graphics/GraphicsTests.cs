@@ -18,8 +18,10 @@ namespace Jalnetia.Tests.Graphics
 			ColorRGB back = ColorRGB.scRGBFromsRGB(s);
 			Assert.Equal(0.5, back.Green, 5);
 			Assert.Equal(0.002, back.Red, 5);
-			ColorRGBA a = ColorRGBA.scRGBFromsRGB(ColorRGBA.sRGBFromscRGB(new ColorRGBA(0.5f, 0.5f, 0.5f, 0.5f)));
+			// Alpha is opacity: each direction keeps it.
+			ColorRGBA a = ColorRGBA.sRGBFromscRGB(new ColorRGBA(0.5f, 0.5f, 0.5f, 0.5f));
 			Assert.Equal(0.5, a.Alpha, 5);
+			Assert.Equal(0.5, ColorRGBA.scRGBFromsRGB(new ColorRGBA(0.5f, 0.5f, 0.5f, 0.5f)).Alpha, 5);
 			Assert.Equal("0.25 0.5 1", new ColorRGBA(0.25f, 0.5f, 1f, 0.5f).RGB.ToString(null, null));
 		}
 
