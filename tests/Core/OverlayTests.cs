@@ -123,6 +123,7 @@ namespace Jalnetia.Tests.Core
             ButtonNode button = null;
             StatisticsLabelNode statistics = null;
             AxisWidgetNode axis = null;
+            TextAlignment bottomAlignment = TextAlignment.TopLeft;
             // Overlays come into a running scene, as the program makes them: a button attaches
             // its label when it starts.
             InputScene.Run(app => { }, () =>
@@ -139,6 +140,7 @@ namespace Jalnetia.Tests.Core
                     button = app.Child(panel, new ButtonNode("Button"));
                     button.Position.Value = new Vector2(0.5, 0.5);
                     statistics = app.Child(screen, new StatisticsLabelNode("Statistics"));
+                    bottomAlignment = statistics.Alignment.Value;
                     statistics.OverlayPosition.Value = StatisticsOverlayPosition.TopLeftCorner;
                     axis = app.Child(screen, new AxisWidgetNode("Axis"));
                     axis.CameraTransform = InputScene.Eye;
@@ -150,6 +152,8 @@ namespace Jalnetia.Tests.Core
                 Assert.StartsWith("0.25 0.5 -99 ", Field(Line(tree, label), "settings"));
                 Assert.Contains(" textLength=5", Line(tree, label));
                 Assert.StartsWith("0.5 0.5 -98 ", Field(Line(tree, button), "settings"));
+                // A statistics label starts at the bottom left, its text standing on that corner.
+                Assert.Equal(TextAlignment.BottomLeft, bottomAlignment);
                 double[] placed = Settings(tree, statistics);
                 Assert.Equal(0.02, placed[0], 6);
                 Assert.Equal(0.98, placed[1], 6);

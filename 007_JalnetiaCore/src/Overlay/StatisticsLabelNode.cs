@@ -27,7 +27,6 @@ namespace Jalnetia.Core.Overlay {
 		
 		private void Init() {
 			myOverlayPosition = new SimpleProperty<StatisticsOverlayPosition>( this, "OverlayPosition" );
-			myOverlayPosition.Value = StatisticsOverlayPosition.BottomLeftCorner;
 			myUpdateInterval = new SimpleProperty<Double>( this, "UpdateInterval" );
 			myUpdateInterval.Value = 3.0; // Once every three seconds
 
@@ -35,6 +34,8 @@ namespace Jalnetia.Core.Overlay {
 			Color.Value = new ColorRGBA(1f, 1f, 1f, 1f);
 			FontHeight.Value = 18;
 			Alignment.Value = Jalnetia.Core.TextAlignment.TopLeft;
+			// After the alignment, so the one the position sets in OnPropertyChanged stays.
+			myOverlayPosition.Value = StatisticsOverlayPosition.BottomLeftCorner;
 
 			// Without a running runtime the simulation service is not read and the rate stays 0.
 			if ( Runtime.Instance != null ) {
