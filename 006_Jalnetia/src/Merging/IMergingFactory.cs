@@ -7,7 +7,7 @@ namespace Jalnetia.Merging
     {
         ITwoWayMerger<T> CreateTwoWayMerger();
 
-        ITwoWayMerger<T> CreateThreeWayMerger();
+        IThreeWayMerger<T> CreateThreeWayMerger();
 
         IDiffer<T> CreateDiffer();
 
