@@ -52,11 +52,15 @@ namespace Jalnetia.Tests.Base
 			root.Pause();
 			Assert.Throws<RunStateException>(() => child.Start());
 			Assert.Equal(RunState.Paused, child.CurrentRunState);
+			// The Try forms tell whether the state asked for was reached.
+			Assert.False(child.TryStart());
+			Assert.True(root.TryStart());
 
 			var refusing = new Refusing();
 			refusing.RunStateDependencies.RunStateCombiner = new StartedRunStateCombiner();
 			refusing.Start();
 			Assert.Equal(RunState.Stopped, refusing.CurrentRunState);
+			Assert.False(refusing.TryStart());
 
 			RunStateBase cycleRoot = Root(), a = Child(cycleRoot), b = Child(a);
 			a.RunStateDependencies.Add(b);

@@ -64,8 +64,8 @@ namespace Jalnetia.RunStateSystem
         }
 
         /// <summary>
-        /// Returns true when the current state ends up unchanged, including a transition that did
-        /// not happen. Returns false only when the state actually changed.
+        /// Returns true when the current state ends up as the one asked for, also when it already
+        /// was. Returns false when the dependencies or the host refused the transition.
         /// </summary>
         public bool TrySetRunState(RunState runState)
         {
@@ -75,9 +75,8 @@ namespace Jalnetia.RunStateSystem
                 return true;
             }
 
-            RunState old = host.CurrentRunState;
             RevaluateCurrentRunState(new Visited());
-            if (old == host.CurrentRunState)
+            if (host.CurrentRunState == runState)
             {
                 return true;
             }
