@@ -275,7 +275,7 @@ namespace Jalnetia.Design.SceneBuilder
 			}
 			catch (System.SystemException)
 			{
-				return;
+				throw;
 			}
 
 			// The package's main scene becomes the document, and its resources are registered

@@ -437,6 +437,7 @@ namespace Jalnetia.Tests.SceneBuilder
 			Assert.Throws<ArgumentException>(() => builder.SetActiveCamera("Nowhere", null));
 			Assert.Throws<ArgumentException>(() => builder.SetMetaData(At("Nowhere"), "Author", "Ann"));
 			Assert.Throws<ArgumentException>(() => builder.CreateLight(new SceneLight("Odd", (SceneLight.LightType)7), At(""), Place(new Transform()), Place(new Transform())));
+			Assert.Throws<FileNotFoundException>(() => builder.InitFromFile(Path.Combine(folder, "Missing.vis")));
 		}
 	}
 }
