@@ -222,7 +222,7 @@ namespace Jalnetia.Core.Visuals
             SetUniform(envMapUniform);
             Uniform diffuseTexUniform = new Uniform("diffuseTexture1", GLSLType.Sampler2D, m_diffuseTexture.Value);
             SetUniform(diffuseTexUniform);
-            Uniform normalMapUniform = new Uniform("normalMap", GLSLType.SamplerCube, m_normalTexture.Value);
+            Uniform normalMapUniform = new Uniform("normalMap", GLSLType.Sampler2D, m_normalTexture.Value);
             SetUniform(normalMapUniform);
         }
 
@@ -318,7 +318,7 @@ namespace Jalnetia.Core.Visuals
 
             if ("NormalTexture" == e.PropertyName)
             {
-                Uniform normalMapUniform = new Uniform("normalMap", GLSLType.SamplerCube, m_normalTexture.Value);
+                Uniform normalMapUniform = new Uniform("normalMap", GLSLType.Sampler2D, m_normalTexture.Value);
                 SetUniform(normalMapUniform);
             }
 
