@@ -499,11 +499,12 @@ namespace Jalnetia.Core
 				throw new ArgumentNullException("type");
 			}
 			// Needs a public parameterless constructor. A previously loaded application is
-			// overwritten without being disposed.
+			// unloaded first.
 			if(!typeof(Application).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes)==null)
 			{
 				throw new TypeLoadException("The type is not a Jalnetia.Core.Application with a public parameterless constructor: " + type.FullName);
 			}
+			UnloadApplication();
 			m_application = (Application)Activator.CreateInstance(type);
 			// Settles the new application's run state right after construction, starting from an
 			// empty visited set.

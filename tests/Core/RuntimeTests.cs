@@ -118,10 +118,12 @@ namespace Jalnetia.Tests.Core
 
 				manager.LoadApplication(assemblyName, typeName);
 				Assert.IsType<EmptyApplication>(manager.Application);
-				manager.UnloadApplication();
+				application = manager.Application;
 
+				// A further load unloads the loaded application first.
 				manager.LoadApplicationFrom(new Uri(typeof(EmptyApplication).Assembly.Location), typeName);
 				Assert.IsType<EmptyApplication>(manager.Application);
+				Assert.Equal(RunState.Stopped, application.CurrentRunState);
 				manager.UnloadApplication();
 			}
 		}
