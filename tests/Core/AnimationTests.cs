@@ -88,10 +88,11 @@ namespace Jalnetia.Tests.Core
         }
 
         [Theory]
-        [InlineData(AnimationRepeatMode.Single)]
-        [InlineData(AnimationRepeatMode.Loop)]
-        [InlineData(AnimationRepeatMode.PingPong)]
-        public void DoubleKeyframesDriveAPropertyInEachRepeatMode(AnimationRepeatMode mode)
+        [InlineData(AnimationRepeatMode.Single, 0)]
+        [InlineData(AnimationRepeatMode.Loop, 0)]
+        [InlineData(AnimationRepeatMode.PingPong, 0)]
+        [InlineData(AnimationRepeatMode.Loop, 0.1)]
+        public void DoubleKeyframesDriveAPropertyInEachRepeatMode(AnimationRepeatMode mode, double offset)
         {
             RotationNode spinner = null;
             SequencerNode sequencer = null;
@@ -101,13 +102,15 @@ namespace Jalnetia.Tests.Core
                 sequencer = Spinning(app, spinner, 0.2, 0.5);
                 sequencer.RepeatMode.Value = mode;
                 sequencer.Relative.Value = false;
+                sequencer.Offset.Value = offset;
             },
             app =>
             {
-                // Two keys make the TCB curve a straight line: 10 at 0.2 s is 50 per second.
+                // Two keys make the TCB curve a straight line: 10 at 0.2 s is 50 per second. The
+                // animation repeats its own 0.2 s from the offset on.
                 var steps = Play(sequencer, () => spinner.Speed);
                 foreach (var step in steps)
-                    Assert.Equal(50 * AnimationTime(mode, step.Item1), step.Item2, 9);
+                    Assert.Equal(step.Item1 > offset ? 50 * AnimationTime(mode, step.Item1 - offset) : 0, step.Item2, 9);
                 // Past its duration the sequencer plays its last step at the duration itself.
                 Assert.Equal(0.5, steps.Last().Item1);
             });

@@ -648,19 +648,12 @@ namespace Jalnetia.Core.Animation {
 		/// </summary>
 		public double GetEndTime()
 		{
-			// A sequencer with an animation reports that animation's length, plus Offset only at
-			// the root. Without an animation it reports the latest child end, each child's offset
-			// plus its length; with no children this is 0.
+			// A sequencer with an animation reports that animation's length, which its repeat
+			// mode repeats or clamps to. Without an animation it reports the latest child end,
+			// each child's offset plus its length; with no children this is 0.
 			if( this.Animation.Value.Target != null )
 			{
-				if( isRootSequencer )
-				{
-					return ( ( this.Animation.Value.Target as AnimationNode ).GetEndTime() + (double)this.Offset );
-				}
-				else
-				{
-					return ( ( this.Animation.Value.Target as AnimationNode ).GetEndTime() );
-				}
+				return ( ( this.Animation.Value.Target as AnimationNode ).GetEndTime() );
 			}
 			else
 			{
@@ -668,9 +661,6 @@ namespace Jalnetia.Core.Animation {
 				double highest = 0;
 				foreach( SequencerNode seq in sequencers )
 				{
-					// A child's GetEndTime already includes its offset if it is itself a root, but
-					// isRootSequencer is only refreshed in OnStart, so before the first start the
-					// offset is counted once.
 					double currentKeyEnd = seq.Offset.Value + seq.GetEndTime();
 					if( currentKeyEnd > highest )
 						highest = currentKeyEnd;
