@@ -117,6 +117,36 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
+        public void ASequencerInAGroupPlaysFromItsOffsetOnTheGroupsClockAndTheGroupPauses()
+        {
+            RotationNode spinner = null;
+            SequencerNode group = null;
+            Run(app =>
+            {
+                spinner = app.Add(new RotationNode());
+                group = app.Child(app.Scene.Root, new SequencerNode("Group"));
+                group.Duration.Value = 0.5;
+                SequencerNode child = Spinning(app, spinner, 0.2, 0.5);
+                child.Offset.Value = 0.1;
+                child.Relative.Value = false;
+                group.Properties.Add(Reference.Create(child, ReferenceType.Scene, ReferenceType.Property));
+                // The document starts the child and its animation; the group drives them.
+                child.DesiredRunState = RunState.Started;
+                ((Node)child.Animation.Value.Target).DesiredRunState = RunState.Started;
+            },
+            app =>
+            {
+                // The group takes the child's offset off once: 50 per second from 0.1 s on.
+                foreach (var step in Play(group, () => spinner.Speed))
+                    Assert.Equal(50 * AnimationTime(AnimationRepeatMode.Single, System.Math.Max(step.Item1 - 0.1, 0)), step.Item2, 9);
+                // A group without an animation of its own pauses too.
+                Change(group.Trig);
+                Change(() => group.DesiredRunState = RunState.Paused);
+                Assert.Equal(RunState.Paused, group.CurrentRunState);
+            });
+        }
+
+        [Fact]
         public void VectorKeyframesMoveAPropertyFromWhereItStood()
         {
             RotationNode spinner = null;

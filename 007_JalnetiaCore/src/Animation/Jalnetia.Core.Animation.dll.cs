@@ -793,12 +793,9 @@ namespace Jalnetia.Core.Animation {
 				}
 				if( this.animation != null )// This is not allowed for Sequence but needed for use from script
 				{
-					var animationTime = time - (double)this.offset;
-					if( animationTime > 0 )
-					{
-						double animationTimeAfterRepeatTransform = GetAnimationTime( this, animationTime );
-						this.AnimateTarget( animationTimeAfterRepeatTransform );
-					}
+					// The parent has already taken this sequencer's offset off and applied its
+					// scale and repeat mode, so the time is played as it comes.
+					this.AnimateTarget( time );
 				}
 			}
 		}
@@ -1105,12 +1102,14 @@ namespace Jalnetia.Core.Animation {
 			{
 				SimulationService.Instance.Tick -= OnTick;
 				subscribing = false;
-				( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
+				if( this.Animation.Value.Target != null )
+					( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 			}
 			else
 			{
 				this.DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
-				( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
+				if( this.Animation.Value.Target != null )
+					( this.Animation.Value.Target as Jalnetia.RunStateSystem.IRunState ).DesiredRunState = Jalnetia.RunStateSystem.RunState.Stopped;
 			}
 			return true;
 		}
