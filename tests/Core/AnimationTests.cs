@@ -288,12 +288,30 @@ namespace Jalnetia.Tests.Core
         }
 
         [Fact]
-        public void MovingTheFirstKeyframeKeepsTheOtherKeysWhereTheyWere()
+        public void MovedAndScaledKeyframesKeepTheirTimes()
         {
             var keys = new SortedList<double, DoubleKeyframe> { { 0, new DoubleKeyframe(0, 1) }, { 2, new DoubleKeyframe(2, 2) }, { 5, new DoubleKeyframe(5, 3) } };
             keys = DoubleKeyframeNode.MoveKeyframe(keys, 0, 3);
             Assert.Equal(new double[] { 0, 1, 3 }, keys.Keys);
             Assert.Equal(new double[] { 2, 1, 3 }, keys.Values.Select(k => k.Value));
+
+            // A scaled timeline stays scaled when the node starts.
+            DoubleKeyframeNode numbers = null;
+            RotationKeyframeNode turns = null;
+            Run(app =>
+            {
+                numbers = app.Child(app.Scene.Root, new DoubleKeyframeNode());
+                numbers.KeyframeList.Add(new DoubleKeyframe(1, 0));
+                numbers.ScaleTime(2);
+                turns = app.Child(app.Scene.Root, Turns(1));
+                turns.ScaleTime(2);
+            },
+            app =>
+            {
+                Change(() => numbers.DesiredRunState = turns.DesiredRunState = RunState.Started);
+                Assert.Equal(2, numbers.GetEndTime());
+                Assert.Equal(2, turns.GetEndTime());
+            });
         }
 
         [Fact]

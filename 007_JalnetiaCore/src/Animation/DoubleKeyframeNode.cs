@@ -199,9 +199,14 @@ namespace Jalnetia.Core.Animation
                                                                 oldKeyFrame.Bias);
                 tempList.Add(newKeyFrame.Time, newKeyFrame);
             }
-            // The sorted list is replaced, not changed in place, and keyframeList is left alone,
-            // so the next OnStart brings back the unscaled times.
+            // The sorted list is replaced, not changed in place, and keyframeList is scaled too,
+            // since the next OnStart rebuilds the sorted list from it.
             m_doubleKeyframes = tempList;
+            for (int i = 0; i < keyframeList.Count; i++)
+            {
+                DoubleKeyframe key = keyframeList[i];
+                keyframeList[i] = new DoubleKeyframe(key.Time * factor, key.Value, key.Tension, key.Continuity, key.Bias);
+            }
         }
         #endregion
 

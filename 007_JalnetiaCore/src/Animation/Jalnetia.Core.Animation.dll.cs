@@ -219,6 +219,12 @@ namespace Jalnetia.Core.Animation {
 				tempList.Add( postFrame.Time, postFrame );
 			}
 			this.m_keyframes = tempList;
+			// The list property is scaled too, since OnStart rebuilds the sorted keyframes from it.
+			for( int i = 0; i < keyframeList.Count; i++ )
+			{
+				QuaternionKeyframe key = keyframeList[i];
+				keyframeList[i] = new QuaternionKeyframe( key.Time * factor, key.Value, key.Tension, key.Continuity, key.Bias );
+			}
 		}
 
 		/// <summary>
