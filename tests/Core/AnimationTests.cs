@@ -168,6 +168,8 @@ namespace Jalnetia.Tests.Core
                 }
                 // The sequencer puts its targets back when it finishes.
                 Assert.Equal(new Vector3(1, 0, 0), spinner.Axis);
+                // The keys played are there to read, each at its own time.
+                Assert.Equal(new Vector3(0, 10, -10), ((VectorKeyframeNode)sequencer.Animation.Value.Target).GetKeyframeValues(0.2));
             });
         }
 

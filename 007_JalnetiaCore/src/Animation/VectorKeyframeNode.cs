@@ -169,8 +169,8 @@ namespace Jalnetia.Core.Animation
         /// <returns>A 3d vector that represents the value of this vector keyframe node at a specified time.</returns>
         public Vector3 GetKeyframeValues(double time)
         {
-            // These read the per-axis nodes, which are separate from vectorKeyframes, so the
-            // result can differ from GetAnimationValue for the same time.
+            // These read the per-axis nodes, which OnStart fills from the same keyframes as
+            // vectorKeyframes.
             double vX = m_x.GetKeyframe(time).Value;
             double vY = m_y.GetKeyframe(time).Value;
             double vZ = m_z.GetKeyframe(time).Value;
@@ -356,13 +356,21 @@ namespace Jalnetia.Core.Animation
         protected override bool OnStart()
         {
             vectorKeyframes.Clear();
+            m_x.Keyframes.Clear();
+            m_y.Keyframes.Clear();
+            m_z.Keyframes.Clear();
 
             foreach (VectorKeyframe keyframe in keyframeList)
             {
                 // Keyframes with a time already seen are skipped, so the first one in KeyframeList
-                // wins.
+                // wins; each per-axis node gets that keyframe's coordinate.
                 if (!vectorKeyframes.ContainsKey(keyframe.Time))
+                {
                     vectorKeyframes.Add(keyframe.Time, keyframe);
+                    m_x.Keyframes.Add(keyframe.Time, new DoubleKeyframe(keyframe.Time, keyframe.Value.X, keyframe.Tension, keyframe.Continuity, keyframe.Bias));
+                    m_y.Keyframes.Add(keyframe.Time, new DoubleKeyframe(keyframe.Time, keyframe.Value.Y, keyframe.Tension, keyframe.Continuity, keyframe.Bias));
+                    m_z.Keyframes.Add(keyframe.Time, new DoubleKeyframe(keyframe.Time, keyframe.Value.Z, keyframe.Tension, keyframe.Continuity, keyframe.Bias));
+                }
             }
 
             return base.OnStart();
