@@ -324,17 +324,26 @@ namespace Jalnetia.Tests.Core
             {
                 recorder = app.Child(app.Scene.Root, new RecordingNode());
                 recorder.TargetNode.Value = Reference.Create(app.Child(app.Scene.Root, new TransformNode("Frame")));
+                // x is not recorded: each take keeps it from the old keys.
+                recorder.XRecord.Value = false;
+                recorder.OldTranslationKeys.Add(new VectorKeyframe(0, new Vector3(5, 0, 0)));
             },
             app =>
             {
                 Func<int> samples = () => InputScene.Sim(() => recorder.TranslationKeys.Count);
                 Change(() => recorder.DesiredRunState = RunState.Started);
                 Assert.True(SpinWait.SpinUntil(() => samples() == 2, 5000));
+                Assert.Equal(5, recorder.TranslationKeys[0].Value.X);
                 Change(() => recorder.DesiredRunState = RunState.Stopped);
                 Change(() => recorder.DesiredRunState = RunState.Started);
                 Assert.True(SpinWait.SpinUntil(() => samples() == 1, 5000));
+                // A pause and a start again resume the take.
+                Change(() => recorder.DesiredRunState = RunState.Paused);
+                Change(() => recorder.DesiredRunState = RunState.Started);
+                Assert.Equal(1, samples());
                 Change(() => recorder.DesiredRunState = RunState.Stopped);
                 Assert.InRange(recorder.TranslationKeys[0].Time, 0.4, 0.45);
+                Assert.Equal(5, recorder.TranslationKeys[0].Value.X);
                 Assert.Single(recorder.RotationKeys);
             });
         }

@@ -20,7 +20,7 @@ namespace Jalnetia.Core.Animation
         /// </summary>
         private double deltaTime = 0.4;
         private bool isRecording = false;
-        private bool restart = false;
+        private bool restart = true;
         private double lastSampleTime = 0;
         private double recordingTime = 0;
         private SimpleListProperty<QuaternionKeyframe> rotationKeys = null;
@@ -118,19 +118,19 @@ namespace Jalnetia.Core.Animation
 
         protected override bool OnStart()
         {
-            // restart is set only by OnStop, so resuming after OnPause keeps the recording time
-            // and the keys already collected.
+            // restart is set at first and by OnStop, and cleared here, so resuming after OnPause
+            // keeps the recording time and the keys already collected.
             if (restart)
             {
                 recordingTime = 0;
                 lastSampleTime = 0;
                 translationKeys.Clear();
                 rotationKeys.Clear();
-                oldTranslationKeys.Clear();
-                oldRotationKeys.Clear();
+                myOldTranslationKeys.Clear();
+                myOldRotationKeys.Clear();
+                restart = false;
 
-                // These loops run right after the old lists are cleared, so they add nothing to
-                // the lookup tables.
+                // The lookup tables are filled from the old keys for the axes not recorded.
                 foreach (VectorKeyframe tKeyframe in oldTranslationKeys)
                 {
                     myOldTranslationKeys.Add(tKeyframe.Time, tKeyframe);
