@@ -103,7 +103,7 @@ namespace Jalnetia.Tests.Dom
 			File.WriteAllText(Path.Combine(m_dir, "greeting.txt"), "Hello");
 			Document doc = DomDocuments.Read(DomDocuments.Head +
 				"<TextResource name='Greeting' file='greeting.txt'/>\n" +
-				"<CompositeNode name='SpinnerNode'><Interface/><Scene><Group name='Inner'/></Scene><Code>public int Turns = 2;</Code></CompositeNode>\n" +
+				"<CompositeNode name='SpinnerNode'><Meta><Icon/></Meta><Interface/><Scene><Group name='Inner'/></Scene><Code>public int Turns = 2;</Code></CompositeNode>\n" +
 				"<Application name='Counter'><Interface>\n" +
 				"<Property name='Count' type='System.Int32' value='3'/><Property name='Speed' type='System.Double'/><Property name='Label' type='System.String'/>\n" +
 				"<Method name='Twice' type='System.Int32' parameters='System.Int32 extra'><Code>return Count * 2 + extra</Code></Method>\n" +

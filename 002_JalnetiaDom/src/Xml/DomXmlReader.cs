@@ -70,7 +70,6 @@ namespace Jalnetia.Dom.Xml
             }
             
             reader.ReadStartElement(elementName);
-            if (reader.IsEmptyElement) return;
             while (!(this.reader.NodeType == XmlNodeType.EndElement && this.reader.Name.Equals(elementName)))
             {
                 this.reader.Read();
