@@ -126,6 +126,8 @@ namespace Jalnetia.Tests.Core
                 spinner = app.Add(new RotationNode());
                 group = app.Child(app.Scene.Root, new SequencerNode("Group"));
                 group.Duration.Value = 0.5;
+                // Targets without an animation are left to the children.
+                group.Targets.Add(Reference.Create(spinner));
                 SequencerNode child = Spinning(app, spinner, 0.2, 0.5);
                 child.Offset.Value = 0.1;
                 child.Relative.Value = false;

@@ -702,13 +702,12 @@ namespace Jalnetia.Core.Animation {
 		}
 
 		/// <summary>
-		/// Assumes startValue has one entry per target. If targets were added after capture, or
-		/// TargetProperty was null at capture time, startValue[i] throws
-		/// ArgumentOutOfRangeException.
+		/// Resets the targets whose start values were captured; none are captured without an
+		/// animation or a TargetProperty, and targets added after capture keep their values.
 		/// </summary>
 		private void ResetToStartValues()
 		{
-			for( int i = 0; i < targets.Count; i++ )
+			for( int i = 0; i < startValue.Count; i++ )
 			{
 				targets[i].Target.SetPropertyByName( targetProperty.Value, startValue[i] );
 			}
@@ -746,10 +745,7 @@ namespace Jalnetia.Core.Animation {
 					}
 					return;
 				}
-				// animation holds the ReferenceProperty object created in Init, so this test only
-				// fails before Init; an unset reference still reaches AnimateTarget, which uses
-				// the referenced target.
-				if( this.animation != null )// This is not allowed for Sequence but needed for use from script
+				if( this.Animation.Value.Target != null )// This is not allowed for Sequence but needed for use from script
 				{
 					var animationTime = time - (double)this.offset;
 					// Nothing is animated until the offset has elapsed; at exactly the offset time
@@ -797,7 +793,7 @@ namespace Jalnetia.Core.Animation {
 					}
 
 				}
-				if( this.animation != null )// This is not allowed for Sequence but needed for use from script
+				if( this.Animation.Value.Target != null )// This is not allowed for Sequence but needed for use from script
 				{
 					// The parent has already taken this sequencer's offset off and applied its
 					// scale and repeat mode, so the time is played as it comes.
